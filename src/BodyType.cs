@@ -1,0 +1,9 @@
+/// <summary>
+/// The values are stored as uint.
+/// </summary>
+public enum BodyType : uint
+{ 
+	Male, 
+	Female, 
+	Mermaid 
+}

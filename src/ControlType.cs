@@ -1,0 +1,6 @@
+public enum ControlType
+{
+	Touch,
+	KeyboardMouse,
+	Gamepad
+}

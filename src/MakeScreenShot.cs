@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class MakeScreenShot : Singleton<MakeScreenShot>
+{
+    private void Update()
+    {
+    }
+}
