@@ -23,7 +23,7 @@ public class AppPromoViewController : TSViewController
     {
         base.ViewDidAppear(animated);
 
-        UphillRushFramework.UREvents.SetCurrentScreen("App Promo");
+        UREvents.SetCurrentScreen("App Promo");
     }
 
     public override void ViewDidDisappear(bool animated)

@@ -137,9 +137,9 @@ public class Character : MonoBehaviour {
             // Set main camera to spectate the ragdoll
             SingleSceneSingleton<LevelManager>.Instance.MainCamera.SetCamera(FollowingCamera, 0.5f, MainCamera.Blender.FadeCurve.EaseOut);
 
-            // Game over fires only in the Started state; in other unpaused states the rider still
+            // Game over fires only in the Playing state; in other unpaused states the rider still
             // falls but the run result is not sent.
-            if (SingleSceneSingleton<LevelManager>.Instance.GameState == GameState.Started)
+            if (SingleSceneSingleton<LevelManager>.Instance.GameState == GameState.Playing)
                 SingleSceneSingleton<LevelManager>.Instance.OnGameOver(GameOverReason.HitHead);
         }
     }

@@ -159,7 +159,7 @@ public sealed class ChestRewardViewController : TSViewController
 
         PlayClosedChestEffects();
 
-        UphillRushFramework.UREvents.SetCurrentScreen("Chest Reward");
+        UREvents.SetCurrentScreen("Chest Reward");
     }
 
     #endregion
@@ -518,8 +518,8 @@ public sealed class ChestRewardViewController : TSViewController
         // The button hides right away so it cannot start a second ad.
         SetAdAvailability(false);
 
-        UphillRushFramework.FabricEvents.LogShowVideoAdEvent("Chest Double Reward Button");
-        UphillRushFramework.UREvents.TrackShowVideoAdEvent("Chest Double Reward Button");
+        FabricEvents.LogShowVideoAdEvent("Chest Double Reward Button");
+        UREvents.TrackShowVideoAdEvent("Chest Double Reward Button");
 
         SpilAds.Show(enumAdType.RewardVideo, OnHasWatchedAd);
     }

@@ -10,15 +10,6 @@ using TS.Common.Http.Runtime.Webrequest;
 using TS.Common.Http;
 using CodeStage.AntiCheat.ObscuredTypes;
 
-public enum DailyChallengeState
-{
-    NotYetStarted,
-    CompletedRace,
-    MatchMaking,
-    WaitingForServer,
-    LoadingRace
-}
-
 class DailyChallengeController : Singleton<DailyChallengeController>
 {	
     const string ServerHost = "https://backend.example";

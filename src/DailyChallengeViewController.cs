@@ -3,6 +3,7 @@ using TSGUI;
 using UnityEngine.UI;
 using System.Collections.Generic;
 using System;
+using ExtensionMethods;
 
 /// <summary>
 /// Pairs the active and inactive visuals for one league; used both for the clickable tabs and for
@@ -537,7 +538,7 @@ public partial class DailyChallengeViewController : TSViewController
     public void OnClickedRaceButton()
     {
         // Closing the loading popup cancels the matchmaking search.
-        PopupUtil.Show("downloading_match_with_x", useLoadingIndicator: true, closeAction: () =>
+        PopupUtil.Show("downloading_match_with_x", true, () =>
         {
             DailyChallengeController.StopMatchMakingSearch();
         });
@@ -545,11 +546,33 @@ public partial class DailyChallengeViewController : TSViewController
         DailyChallengeController.StartMatchmakingSearch(OnMatchmakingSearchCompleted);
     }
 
+    /// <summary>
+    /// The matchmaking answer: an empty code means a rival and their ghost were found and the race
+    /// starts; "no_internet" shows the no-internet popup, any other code the failed-download one.
+    /// </summary>
+    private void OnMatchmakingSearchCompleted(string errorCode)
+    {
+        PopupUtil.Hide("downloading_match_with_x", true, PopupActionType.Close);
+
+        if (string.IsNullOrEmpty(errorCode))
+        {
+            StartDailyChallengeRace();
+            return;
+        }
+
+        if (GameController.debugMessagesActive)
+        {
+            Debug.LogError("Daily challenge matchmaking failed: " + errorCode);
+        }
+
+        PopupUtil.Show(errorCode == "no_internet" ? "error_nointernet" : "failed_download_ghost", true);
+    }
+
     public void OnClickedRaceForDiamondsButton()
     {
         // A negative amount takes the price away; if the player has too little, the buy-diamonds
         // popup is offered for the full price instead.
-        if (!PlayerData.Currencies.AddDiamonds(-raceDiamondPrice, "Start Daily Challenge Race", "DailyChallenge", showToast: true))
+        if (!PlayerData.Currencies.AddDiamonds(-raceDiamondPrice, "Start Daily Challenge Race", "DailyChallenge"))
         {
             if (instantBuyDiamondPopupView != null)
             {
@@ -628,7 +651,7 @@ public partial class DailyChallengeViewController : TSViewController
     private void OnClickedRaceAgainstGhost(DailyChallengeCellData userCellData)
     {
         // Show downloading indicator and wait to recive callback from DailyChallengeController
-        PopupUtil.Show("downloading_match_with_x", useLoadingIndicator: true, closeAction: () =>
+        PopupUtil.Show("downloading_match_with_x", true, () =>
         {
             DailyChallengeController.StopGetGhostForUser();
         });
@@ -636,13 +659,13 @@ public partial class DailyChallengeViewController : TSViewController
         {
 
             // Remove downloading indicator
-            PopupUtil.Hide("downloading_match_with_x", useLoadingIndicator: true, closeAction: PopupActionType.Close);
+            PopupUtil.Hide("downloading_match_with_x", true, PopupActionType.Close);
 
             // A null ghost means the download failed; the loading popup is already hidden, so only
             // the error popup stays on screen.
             if (ghostData == null)
             {
-                PopupUtil.Show("failed_download_ghost", useLoadingIndicator: true);
+                PopupUtil.Show("failed_download_ghost", true);
                 if (GameController.debugMessagesActive)
                 {
                     Debug.LogError("Error occured when downloading ghost data!");
@@ -659,7 +682,7 @@ public partial class DailyChallengeViewController : TSViewController
     {
 
         // Show downloading indicator and wait to recive callback from DailyChallengeController
-        PopupUtil.Show("downloading_match_with_x", useLoadingIndicator: true, closeAction: () =>
+        PopupUtil.Show("downloading_match_with_x", true, () =>
         {
             DailyChallengeController.StopGetGhostForUser();
         });
@@ -667,10 +690,10 @@ public partial class DailyChallengeViewController : TSViewController
         DailyChallengeController.StartGetGhostForUser(userCellData, ghostData =>
         {
             // Remove downloading indicator
-            PopupUtil.Hide("downloading_match_with_x", useLoadingIndicator: true, closeAction: PopupActionType.Close);
+            PopupUtil.Hide("downloading_match_with_x", true, PopupActionType.Close);
             if (ghostData == null)
             {
-                PopupUtil.Show("failed_download_ghost", useLoadingIndicator: true);
+                PopupUtil.Show("failed_download_ghost", true);
                 if (GameController.debugMessagesActive)
                 {
                     Debug.LogError("Error occured when downloading ghost data!");

@@ -89,7 +89,7 @@ public class DataCooldownTimesModel
 	/// Restarts the cooldown of every limited offer in IAP packs and store items; does nothing
 	/// until the tutorial state is -1.
 	/// </summary>
-	public void StartTimeLimitedOffers(bool ignoreIfHasAlreadyBought, bool onlyResetAfterThreshold = true)
+	public void StartTimeLimitedOffers(bool ignoreIfHasAlreadyBought = true, bool onlyResetAfterThreshold = true)
 	{
 		if (TutorialManager.TutorialState != -1)
 		{

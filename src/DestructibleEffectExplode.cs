@@ -86,7 +86,7 @@ public class DestructibleEffectExplode : DestructibleEffect
             // stops after 50 ticks, then the piece falls.
             Delta.y -= Gravity;
 
-            yield return T6Coroutine.WaitForFixedUpdate;
+            yield return CoroutineUtil.WaitForFixedUpdate;
         }
 
         // The piece is hidden rather than destroyed, so ResetEffect can show it again.

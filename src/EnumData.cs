@@ -10,20 +10,7 @@ public enum DailyChallengeState
 	Racing,
 	CompletedRace,
 	CompletedAllRaces,
-	
-}
-public enum Direction
-{
-	None,
-	Up,
-	Down,
-	Left,
-	Right,
-	UpperLeft,
-	BottomLeft,
-	UpperRight,
-	BottomRight,
-
+	RewardReady,
 }
 public enum Effects
 {
@@ -126,7 +113,7 @@ public enum IKType
 {
 	Male,
 	Female,
-	
+	Humanoid,
 }
 public enum KnotType
 {
@@ -199,7 +186,7 @@ public enum MultiplayerStateType
 	CreatingNewFacebookMatch,
 	RecordingExistingMatch,
 	PlayingMatch,
-	
+	PlayAgainstRandom,
 }
 public enum NavigateToType
 {

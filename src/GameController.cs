@@ -82,7 +82,7 @@ public class GameController : Singleton<GameController>
 
     private void Update()
     {
-        DaltavikWalletUtil.LogQueues();
+        SpilWalletUtil.LogQueues();
         // The shader time vector scales unscaled time by 0.05, 1, 2 and 3 per component. Shaders
         // keep animating while the game is paused.
         Shader.SetGlobalVector(UphillRushHash.SHADER_REALTIME, new Vector4(.05f, 1, 2, 3) * Time.unscaledTime);
@@ -126,7 +126,7 @@ public class GameController : Singleton<GameController>
     private void OnUserHasNewGameVersion()
     {
         DataSheet.CooldownTimes.ResetRateAppState();
-        DataSheet.CooldownTimes.StartTimeLimitedOffers(forANewGameversion: false, forDebugPurposesResetToNow: false);
+        DataSheet.CooldownTimes.StartTimeLimitedOffers(ignoreIfHasAlreadyBought: true, onlyResetAfterThreshold: true);
         PlayerData.lastBoughtOffersPerGameVersion.Clear();
         PlayerData.Chests.ResetTimesChestsOpenedThisGameversionViaAd();
         PlayerData.HasUsedFreeTurboThisGameversion = false;
@@ -164,7 +164,7 @@ public class GameController : Singleton<GameController>
         // returns early even if something after this line fails.
         PlayerData.HasUsedFreeTurboThisGameversion = true;
         PlayerData.Powerups.AddPowerupCount("PU_SuperTurbo", 1, _walletEventFlag, "Menu", true, true);
-        DaltavikWalletUtil.SendWalletEvent(_walletEventFlag);
+        SpilWalletUtil.SendWalletEvent(_walletEventFlag);
         PlayerData.Powerups.SelectPowerup("PU_SuperTurbo");
     }
 
@@ -571,7 +571,7 @@ public class GameController : Singleton<GameController>
 
     #region Load Scenes
 
-    public void LoadMainMenuScene(bool fromMainMenu, bool showLoadingPopup, bool shouldShowAd)
+    public void LoadMainMenuScene(bool fromMainMenu = false, bool showLoadingPopup = true, bool shouldShowAd = false)
     {
         string currentTryingOutIdentifier = PlayerData.TryOuts.CurrentTryingOutIdentifier;
         bool onTryingOut = !string.IsNullOrEmpty(currentTryingOutIdentifier);
@@ -608,7 +608,7 @@ public class GameController : Singleton<GameController>
 
                 if (shouldShowAd && PlayerData.canShowAds && !PlayerData.purchasedAnyIAP)
                 {
-                    DaltavikEvents.TrackPlayerDiesEvent("-1");
+                    SpilEvents.TrackPlayerDiesEvent("-1");
                 }
             }
         }
@@ -618,7 +618,7 @@ public class GameController : Singleton<GameController>
         PlayerStatsViewController.CanPlayTransition = true;
         MainMenuViewController.CanShowDailyLogin = true;
         MainMenuViewController.ComingFromGame = !fromMainMenu;
-        DaltavikEvents.TrackTransitionToMenu();
+        SpilEvents.TrackTransitionToMenu();
         UREvents.TrackTransitionToMenu(GetGameModeString());
     }
 
@@ -626,7 +626,7 @@ public class GameController : Singleton<GameController>
     {
         if (TutorialManager.TutorialState == -1)
         {
-            DaltavikEvents.TrackLevelStartEvent(GameMode);
+            SpilEvents.TrackLevelStartEvent(GameMode);
             UREvents.TrackLevelStartEvent(GameMode);
         }
 
@@ -636,7 +636,7 @@ public class GameController : Singleton<GameController>
         }
 
         SwitchScenes(new string[] { "GameTest" }, fromMainMenu, showLoadingPopup);
-        DaltavikEvents.TrackTransitionToGame("Normal");
+        SpilEvents.TrackTransitionToGame("Normal");
         UREvents.TrackTransitionToGame("Normal");
     }
 
@@ -644,12 +644,12 @@ public class GameController : Singleton<GameController>
     {
         if (TutorialManager.TutorialState == -1)
         {
-            DaltavikEvents.TrackLevelStartEvent(GameMode);
+            SpilEvents.TrackLevelStartEvent(GameMode);
             UREvents.TrackLevelStartEvent(GameMode);
         }
 
         SwitchScenes(new string[] { "GameEndless" }, fromMainMenu, showLoadingPopup);
-        DaltavikEvents.TrackTransitionToGame(Instance.GetGameModeString());
+        SpilEvents.TrackTransitionToGame(Instance.GetGameModeString());
         UREvents.TrackTransitionToGame(Instance.GetGameModeString());
     }
 
@@ -672,12 +672,12 @@ public class GameController : Singleton<GameController>
                 return;
             }
             PlayerData.Currencies.AddTickets(-costsTicketAmount, "Start User Created Game", "Menu", true, true);
-            DaltavikWalletUtil.SendWalletEvent("Start User Created Game");
+            SpilWalletUtil.SendWalletEvent("Start User Created Game");
         }
 
         if (TutorialManager.TutorialState == -1)
         {
-            DaltavikEvents.TrackLevelStartEvent(GameMode.UserCreated);
+            SpilEvents.TrackLevelStartEvent(GameMode.UserCreated);
             UREvents.TrackLevelStartEvent(GameMode);
 
             if (!PlayerData.canShowAds)
@@ -687,11 +687,11 @@ public class GameController : Singleton<GameController>
         }
 
         SwitchScenes(new string[] { "GameUserCreated" }, fromMainMenu, showLoadingPopup);
-        DaltavikEvents.TrackTransitionToGame("UserCreated");
+        SpilEvents.TrackTransitionToGame("UserCreated");
         UREvents.TrackTransitionToGame("UserCreated");
     }
 
-    public void LoadGameEditorScene(Action notEnoughTicketsCallback, bool fromMainMenu, bool showLoadingPopup, bool costsTickets)
+    public void LoadGameEditorScene(Action notEnoughTicketsCallback = null, bool fromMainMenu = true, bool showLoadingPopup = true, bool costsTickets = false)
     {
         if (costsTickets)
         {
@@ -706,13 +706,13 @@ public class GameController : Singleton<GameController>
                 return;
             }
             PlayerData.Currencies.AddTickets(-costsTicketAmount, "Start User Created Game", "Menu", true, true);
-            DaltavikWalletUtil.SendWalletEvent("Start User Created Game");
+            SpilWalletUtil.SendWalletEvent("Start User Created Game");
         }
 
         // Progress is saved before the editor loads, so the ticket charge above is stored.
         Instance.SavePlayerData();
         SwitchScenes(new string[] { "LevelEditor" }, fromMainMenu, showLoadingPopup);
-        DaltavikEvents.TrackTransitionToGame("LevelEditor");
+        SpilEvents.TrackTransitionToGame("LevelEditor");
         UREvents.TrackTransitionToGame("LevelEditor");
     }
 
@@ -911,7 +911,7 @@ public class GameController : Singleton<GameController>
         }
         else if (response.content.data) {
             Debug.Log("Rate success");
-            DaltavikEvents.TrackUCLRateEvent(isRatedUp);
+            SpilEvents.TrackUCLRateEvent(isRatedUp);
         }
         else {
             Debug.Log("Rate failed");
@@ -990,7 +990,7 @@ public class GameController : Singleton<GameController>
         StartCampaignGameInternal(notEnoughTicketsCallback, costsTickets, true);
     }
 
-    public void StartCampaignGameFromGame(Action notEnoughTicketsCallback, bool costsTickets)
+    public void StartCampaignGameFromGame(Action notEnoughTicketsCallback = null, bool costsTickets = false)
     {
         StartCampaignGameInternal(notEnoughTicketsCallback, costsTickets, false);
     }
@@ -1040,7 +1040,7 @@ public class GameController : Singleton<GameController>
             // The cost is deducted only after the balance check passes, as a negative AddTickets.
             // When there are too few tickets, nothing is charged and no scene loads.
             PlayerData.Currencies.AddTickets(-ticketCost, "Start Normal Game", "Menu", true, true);
-            DaltavikWalletUtil.SendWalletEvent("Start Normal Game");
+            SpilWalletUtil.SendWalletEvent("Start Normal Game");
         }
 
         AudioController.Play("sfx_gui_levelstart", AudioListenerUtil.Get().transform);

@@ -86,7 +86,7 @@ public sealed class GameFailedViewController : TSViewController
         {
             if (!SingleSceneSingleton<LevelManager>.Instance.IsLevelEditor)
             {
-                if (GameController.GameMode == GameMode.Campaign && showTimes >= 2 && isVideoAvailable)
+                if (GameController.GameMode == GameMode.Normal && showTimes >= 2 && isVideoAvailable)
                 {
                     ShowRecommendedRide();
                 }
@@ -194,7 +194,7 @@ public sealed class GameFailedViewController : TSViewController
 
     public void OnRideClicked()
     {
-        if(GameController.GameMode == GameMode.Campaign)
+        if(GameController.GameMode == GameMode.Normal)
         {
             PlayerData.navigateToToken = NavigateToType.Worldmap;
             PlayerData.navigateToTokenTwo = NavigateToType.Select_Ride;

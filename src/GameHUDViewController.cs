@@ -635,7 +635,7 @@ public sealed class GameHUDViewController : TSViewController
     }
 #endregion
 
-    public void ShowGameResults(bool reachedNewHighscore, bool isPlayerDead)
+    public void ShowGameResults(bool reachedNewHighscore = false, bool isPlayerDead = false)
     {
         HideBetterUI();
 

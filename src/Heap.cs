@@ -57,6 +57,33 @@ public partial class Heap<T> where T : IHeapItem<T>
         return Equals(Items[Item.Index], Item);
     }
 
+    private void Sortdown(T Item)
+    {
+        while (true)
+        {
+            // Children of slot i are 2i + 1 and 2i + 2; the item swaps with the child that ranks higher.
+            int Left = Item.Index * 2 + 1;
+            int Right = Left + 1;
+            if (Left >= ItemCount)
+            {
+                break;
+            }
+            int Swapindex = Left;
+            if (Right < ItemCount && Items[Left].CompareTo(Items[Right]) < 0)
+            {
+                Swapindex = Right;
+            }
+            if (Item.CompareTo(Items[Swapindex]) < 0)
+            {
+                Swap(Item, Items[Swapindex]);
+            }
+            else
+            {
+                break;
+            }
+        }
+    }
+
     private void SortUp(T Item)
     {
         while (true)

@@ -322,8 +322,8 @@ public class IAPInstantBuyCurrencyPopupView : MonoBehaviour
         else
         {
             // Diamonds are taken first, then gold is granted, both under the same source label.
-            PlayerData.Currencies.AddDiamonds(-amountOfDiamondsToBuyGold, DaltavikWalletUtil.Reason_ItemBought, "Add Currency Via Popup");
-            SingleSceneSingleton<RewardManager>.Instance.Reward(RewardSource.OTHER, new DataReward() { goldAmount = amountOfGoldToBuy }, "Add Currency Via Popup");
+            PlayerData.Currencies.AddDiamonds(-amountOfDiamondsToBuyGold, SpilWalletUtil.Reason_ItemBought, "Add Currency Via Popup");
+            SingleSceneSingleton<RewardManager>.Instance.Reward(RewardSource.Other, new DataReward() { goldAmount = amountOfGoldToBuy }, "Add Currency Via Popup");
             Hide();
         }
     }

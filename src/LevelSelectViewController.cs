@@ -179,6 +179,12 @@ public class LevelSelectViewController : TSGUI.TSViewController
 		base.ViewWillDisappear(animated);
 	}
 
+	public void SetValuesEarlyUnlockScreen(bool isAdAvailable, int worldId, System.Action onHasWatchedAd)
+	{
+		needToShowEarlyUnlockScreen = true;
+		earlyunlockPanel.SetValues(isAdAvailable, worldId, onHasWatchedAd);
+	}
+
 	private void ShowEarlyUnlockScreen()
 	{
 		earlyunlockPanel.gameObject.SetActive(needToShowEarlyUnlockScreen);

@@ -154,7 +154,7 @@ public sealed class LevelSelectionViewController : TSGUI.TSViewController
 
 		yield return CoroutineUtil.WaitForSeconds(0.5f);
 
-		SpilGames.Unity.SpilAds.RequestAvailable(SpilGames.Unity.Base.SDK.enumAdType.RewardVideo, (success) => {
+		SpilAds.RequestAvailable(SpilGames.Unity.Base.SDK.enumAdType.RewardVideo, (success) => {
 			isAdAvailable = success;
 		});
 	}
@@ -310,7 +310,7 @@ public sealed class LevelSelectionViewController : TSGUI.TSViewController
 		if (PlayerData.CooldownTimes.GetTimeLeftInSecondsOnCooldown("worldmap_pack_tease") <= 0)
 		{
 			int packId = -1;
-			if (PlayerData.CharacterSkinSelections.GetSelectedGender() == Gender.Girl)
+			if (PlayerData.CharacterSkinSelections.GetSelectedGender() == Sex.Female)
 			{
 				packId = DataSheet.Settings.GetInt("worldmap_girls_pack_id");
 			}

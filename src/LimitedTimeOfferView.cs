@@ -86,7 +86,7 @@ public class LimitedTimeOfferView : MonoBehaviour
     /// </summary>
     private void OnEnable()
     {
-        if (PlayerData.CharacterSkinSelections.GetSelectedGender() == Gender.FEMALE)
+        if (PlayerData.CharacterSkinSelections.GetSelectedGender() == Sex.Female)
         {
             packIdFallback = DataSheet.Settings.GetInt("limited_time_is_over_girl_pack_id");
         }

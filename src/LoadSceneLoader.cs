@@ -272,7 +272,7 @@ public class LoadSceneLoader : MonoBehaviour
         }
 
         //This is what happens while not done!
-        if (showingLogoState > default(LoadSceneShowingState) && showingLogoState <= LoadSceneShowingState.DuringFirstLogoFadingOut && currentLogoShowingIndex < 1)
+        if (showingLogoState > default(LoadSceneShowingState) && showingLogoState <= LoadSceneShowingState.PopupFadingOut && currentLogoShowingIndex < 1)
             UpdateShowPopup();
         else
         {

@@ -127,7 +127,7 @@ internal class MultiplayerController : Singleton<MultiplayerController>
 		MultiplayerPlayer ownPlayer = CurrentMatch.GetOwnPlayer();
 		ownPlayer.Distance = distanceToBeat;
 
-		DaltavikEvents.TrackMultiplayerFinishedCreate(0f);
+		SpilEvents.TrackMultiplayerFinishedCreate(0f);
 	}
 
 	public void CreateNewRecordingForCurrentMatch(MatchDataObject matchData, float distanceToBeat)
@@ -234,11 +234,11 @@ internal class MultiplayerController : Singleton<MultiplayerController>
 		if (hasClickedNewMatch)
 		{
 			hasClickedNewMatch = false;
-			DaltavikEvents.TrackMultiplayerFinishedCreate(0f);
+			SpilEvents.TrackMultiplayerFinishedCreate(0f);
 		}
 		else
 		{
-			DaltavikEvents.TrackMultiplayerFinishedPlay(failedToBeatOpponent, 0f);
+			SpilEvents.TrackMultiplayerFinishedPlay(failedToBeatOpponent, 0f);
 		}
 	}
 	#endregion Public MatchStuff

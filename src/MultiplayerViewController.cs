@@ -71,6 +71,128 @@ public partial class MultiplayerViewController : TSViewController
 		facebookListTableView.ShowUniqueFriendList(matchListPlayerIds);
 	}
 
+	/// <summary>
+	/// Shows the match list and loads it from the server; a load error closes the screen when its
+	/// popup is closed.
+	/// </summary>
+	private void OpenMatchList()
+	{
+		CloseFacebookList();
+
+		inputDisabled = false;
+
+		if (externalBackButtonAction == null)
+		{
+			externalBackButtonAction = Back;
+		}
+		PlayerStatsViewController.CurrentBackAction = externalBackButtonAction;
+
+		buttonFriendList.gameObject.SetActive(true);
+
+		// Removed first so a second open cannot subscribe them twice.
+		matchesListTableView.OnCellClickedStart -= OnStartMatchClicked;
+		matchesListTableView.OnCellClickedNewRandom -= OnClickedRandom;
+		matchesListTableView.OnCellClickedDelete -= OnCellDelete;
+		matchesListTableView.OnCellClickedStart += OnStartMatchClicked;
+		matchesListTableView.OnCellClickedNewRandom += OnClickedRandom;
+		matchesListTableView.OnCellClickedDelete += OnCellDelete;
+		matchesListTableView.SetOnErrorPopupClosedAction(Back);
+
+		matchesListTableView.gameObject.SetActive(true);
+		matchesListTableView.ReloadData();
+	}
+
+	/// <summary>
+	/// The first value tells whether the server accepts this app version for the track pieces, the
+	/// second that no valid answer came back. Only an accepted version opens the match list; an
+	/// old version offers the app store.
+	/// </summary>
+	private void OnTrackpieceVersionChecked(bool hasCorrectVersion, bool hasError)
+	{
+		if (hasError)
+		{
+			ShowGenericErrorPopup();
+			return;
+		}
+
+		if (!hasCorrectVersion)
+		{
+			PopupUtil.Show("multiplayer_update_required", true, OnClickRateAppConfirm, Back);
+			return;
+		}
+
+		OpenMatchList();
+	}
+
+	/// <summary>
+	/// A new match against a random opponent: the match is created here, listed as searching for
+	/// a player once the race is uploaded, and the ride selection opens to record the race.
+	/// </summary>
+	private IEnumerator FindNewRandomMatchRoutine()
+	{
+		if (Application.internetReachability == NetworkReachability.NotReachable)
+		{
+			inputDisabled = false;
+			PopupUtil.Show("error_nointernet", true);
+			yield break;
+		}
+
+		MultiplayerController.PrepareToCreateNewMatchForRandom();
+
+		// One frame so the tap that started this does not reach the next screen.
+		yield return null;
+
+		inputDisabled = false;
+
+		selectionViewController.SetSelection(LevelSelectionType.Endless, SelectionType.Ride);
+		NavigationController.PushViewController(selectionViewController, true);
+	}
+
+	/// <summary>
+	/// Downloads the opponent's recording of the selected match (the data uploaded with
+	/// matches/uploadmatchdata) and opens the ride selection to race it. A failed download shows
+	/// the download error, whose close goes Back.
+	/// </summary>
+	private IEnumerator DownloadMatchObject(string matchId)
+	{
+		loadingBackgroundOverlay.SetActive(true);
+		PopupUtil.Show("multiplayer_downloading", true, (Action)null);
+
+		StringRequest requestObject = new StringRequest();
+		requestObject.data = matchId;
+		WebRequest<StringResponse> request = new WebRequest<StringResponse>("matches/downloadmatchdata", HttpRequestMethod.GET, requestObject, false);
+
+		while (!request.IsDone())
+		{
+			yield return null;
+		}
+
+		WebResponse<StringResponse> response = request.GetResponse();
+
+		loadingBackgroundOverlay.SetActive(false);
+		inputDisabled = false;
+
+		MatchDataObject matchData = null;
+		if (string.IsNullOrEmpty(response.Error) && response.content != null && !string.IsNullOrEmpty(response.content.data))
+		{
+			matchData = JsonUtility.FromJson<MatchDataObject>(response.content.data);
+		}
+
+		if (matchData == null)
+		{
+			Debug.LogError("Failed to download match " + matchId + ": " + response.Error);
+			ShowFailedDownloadErrorPopup();
+			yield break;
+		}
+
+		PopupUtil.Hide("multiplayer_downloading", true, PopupActionType.Close);
+
+		MultiplayerController.SetMatchData(matchData);
+
+		selectionViewController.SetSelection(LevelSelectionType.Endless, SelectionType.Ride);
+		NavigationController.PushViewController(selectionViewController, true);
+	}
+
 	private void CloseFacebookList()
 	{
 		buttonInviteFriends.gameObject.SetActive(false);
@@ -200,8 +322,8 @@ public partial class MultiplayerViewController : TSViewController
 	}
 
 	/// <summary>
-	/// inputDisabled is set here and in OnStartMatchClicked, and nothing in this file sets it back,
-	/// so the reset has to happen elsewhere before taps work again.
+	/// inputDisabled is set here and in OnStartMatchClicked; the find and download routines and
+	/// OpenMatchList set it back.
 	/// </summary>
 	private void OnClickedRandom()
 	{

@@ -307,7 +307,7 @@ public sealed class OutOfLivesViewController : TSViewController
 			GoBackToGame(true, true);
 		}
 		// Retry from normal game mode to level start
-		else if (HasEnoughTickets && PlayerData.Currencies.AddTickets(-ticketsNeeded, "Retry Game", "Out of Lives", checkForCheats: true))
+		else if (HasEnoughTickets && PlayerData.Currencies.AddTickets(-ticketsNeeded, "Retry Game", "Out of Lives", trackDifference: true))
 		{
 			SpilWalletUtil.SendWalletEvent("Retry Game");
 
@@ -358,7 +358,7 @@ public sealed class OutOfLivesViewController : TSViewController
 			{
 				// A non-refill video grants one ticket, then retries, which immediately spends it.
 				var ticketReward = 1;
-				PlayerData.Currencies.AddTickets(ticketReward, "Refill Lives", "Out of Lives", checkForCheats: true);
+				PlayerData.Currencies.AddTickets(ticketReward, "Refill Lives", "Out of Lives", trackDifference: true);
 				SpilWalletUtil.SendWalletEvent("Retry Game");
 				OnRetryButtonClick();
 			}

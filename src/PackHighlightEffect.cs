@@ -12,7 +12,7 @@ public class PackHighlightEffect : MonoBehaviour
 
     private bool prevHighlighEffect;
 
-    public static void SetHighlightEffect(bool enabled)
+    public static void SetHighlightEffect(bool enabled = false)
     {
         shouldHighlight = enabled;
     }

@@ -159,7 +159,7 @@ public sealed class PausedViewController : TSViewController
 		}
 		else
 		{
-			PlayerData.Currencies.AddTickets(-ticketsNeeded, "Rewatch Observer Match ( Daily Challenge )", "Game Results", checkForCheats: true);
+			PlayerData.Currencies.AddTickets(-ticketsNeeded, "Rewatch Observer Match ( Daily Challenge )", "Game Results", trackDifference: true);
 			SpilWalletUtil.SendWalletEvent("Rewatch Observer Match ( Daily Challenge )");
 			return true;
 		}
@@ -207,7 +207,7 @@ public sealed class PausedViewController : TSViewController
 		var ticketsNeeded = 1;
 
 		var HasEnoughTickets = PlayerData.Currencies.HasEnoughTicketsForValue(ticketsNeeded);
-		if (HasEnoughTickets && PlayerData.Currencies.AddTickets(-ticketsNeeded, "Retry Game", "Game Paused", checkForCheats: true))
+		if (HasEnoughTickets && PlayerData.Currencies.AddTickets(-ticketsNeeded, "Retry Game", "Game Paused", trackDifference: true))
 		{
 			SpilWalletUtil.SendWalletEvent("Retry Game");
 
@@ -227,7 +227,7 @@ public sealed class PausedViewController : TSViewController
 		if (success)
 		{
 			var ticketReward = 1;
-			PlayerData.Currencies.AddTickets(ticketReward, SpilWalletUtil.Reason_RewardAds, "Game Paused", checkForCheats: true);
+			PlayerData.Currencies.AddTickets(ticketReward, SpilWalletUtil.Reason_RewardAds, "Game Paused", trackDifference: true);
 			SpilWalletUtil.SendWalletEvent(SpilWalletUtil.Reason_RewardAds);
 			// The granted ticket is spent by the retry that follows.
 			OnRetryButtonClick();

@@ -131,6 +131,9 @@ public class PlayerData
         }
     } 
 
+    [JsonIgnore]
+    public string DaltavikUserId { get { return SpilUserId; } }
+
     [fsIgnore, JsonIgnore]
     public bool HasVIPSubscription {
         get { return UnityIAP.HasVIPSubscription || this.VIPCheat; }

@@ -8,7 +8,7 @@ using TSGUI;
 /// </summary>
 public class PopupUtil
 {
-    public static void Show(string identifier, bool animated /*Not(Yet) in use*/, Action onClose)
+    public static void Show(string identifier, bool animated /*Not(Yet) in use*/ = true, Action onClose = null)
     {
         if (PopupController.Instance != null)
         {

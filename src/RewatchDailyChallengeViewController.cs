@@ -71,7 +71,7 @@ public class RewatchDailyChallengeViewController : TSViewController
     public override void ViewDidAppear(bool animated)
     {
         base.ViewDidAppear(animated);
-        UphillRushFramework.UREvents.SetCurrentScreen("Rewatch Daily Challenge");
+        UREvents.SetCurrentScreen("Rewatch Daily Challenge");
     }
 
     /// <summary>
@@ -121,7 +121,7 @@ public class RewatchDailyChallengeViewController : TSViewController
     {
         switch (GameController.GameMode)
         {
-            case GameMode.Campaign:
+            case GameMode.Normal:
                 PlayerData.navigateToToken = NavigateToType.Worldmap;
                 break;
             case GameMode.UserCreated:

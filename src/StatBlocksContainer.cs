@@ -36,7 +36,7 @@ public class StatBlocksContainer : MonoBehaviour
 	/// Does nothing while inactive, because StartCoroutine fails on an inactive object. A new call
 	/// stops the running animation so two never fill the bars together.
 	/// </summary>
-	public void UpdateBlocks( string statName, int statSelected, int statRecommended, bool playerOwned, bool showAsFree )
+	public void UpdateBlocks( string statName, int statSelected, int statRecommended, bool playerOwned = false, bool showAsFree = false )
 	{
 		// Only update if block was used
 		if (gameObject.activeInHierarchy)

@@ -67,6 +67,10 @@ public class StoreProductData
 		this.pack = pack;
 	}
 
+	public StoreProductData()
+	{
+	}
+
 	public StoreProductData( bool isVideoCell )
 	{
 		if ( isVideoCell )

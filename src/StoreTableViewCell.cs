@@ -629,7 +629,7 @@ public sealed class StoreTableViewCell : EnhancedScrollerCellView
 				goldAmount = cachedData.value,
 			};
 
-			SingleSceneSingleton<RewardManager>.Instance.Reward(RewardSource.Store, reward, "Store");
+			SingleSceneSingleton<RewardManager>.Instance.Reward(RewardSource.Purchase, reward, "Store");
 		}
 		else if (cachedData.category == "tickets")
 		{
@@ -638,7 +638,7 @@ public sealed class StoreTableViewCell : EnhancedScrollerCellView
 				otherPrizes = "ticket_refill",
 			};
 
-			SingleSceneSingleton<RewardManager>.Instance.Reward(RewardSource.Store, reward, "Store");
+			SingleSceneSingleton<RewardManager>.Instance.Reward(RewardSource.Purchase, reward, "Store");
 		}
 
 		isPurchasing = false;

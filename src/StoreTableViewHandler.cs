@@ -264,7 +264,7 @@ public sealed class StoreTableViewHandler : MonoBehaviour, IEnhancedScrollerDele
     /// Type 0 and unknown types go to "diamond", 1 gold, 2 tickets, 3 pack; if no row has that
     /// category the list jumps to row 0.
     /// </summary>
-    public void SnapToCellType(int type, bool instant)
+    public void SnapToCellType(int type, bool instant = false)
     {
         var time = instant ? 0.0f : 0.5f;
         // This is "diamond" while rows are tested against "diamonds" elsewhere, so type 0 reaches

@@ -30,11 +30,11 @@ public abstract class T6InputKey : T6MonoBehaviour
     {
         if (Down())
         {
-            Dispatch( Listeners[(int)InputState.Down]);
+            Dispatch( Listeners[(int)InputState.Pressed]);
         }
         if (Up())
         {
-            Dispatch(Listeners[(int)InputState.Up]);
+            Dispatch(Listeners[(int)InputState.Released]);
         }
     }
 

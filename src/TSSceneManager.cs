@@ -125,7 +125,7 @@ public class TSSceneManager : Singleton<TSSceneManager> {
 
 //----| NAMED SCENE LOADER |-----------------------------------------
 
-    public static void LoadScene(string levelName, bool loadAsync, LoadSceneMode loadSceneMode, System.Action onSceneLoaded = null){
+    public static void LoadScene(string levelName, bool loadAsync = true, LoadSceneMode loadSceneMode = LoadSceneMode.Single, System.Action onSceneLoaded = null){
         Singleton<TSSceneManager>.Instance.LoadSceneInternal(levelName, loadAsync, loadSceneMode, onSceneLoaded);
     }
     /// <summary>

@@ -9,7 +9,7 @@ using AchievementEnum = UphillRushAchievement;
 using StringExt;
 using TSLocalization = TSGUI.TSLocalization;
 using Asynchronous.AsyncFunction;
-using SpilGames.Unity.Spil;
+using SpilGames.Unity;
 using SpilGames.Unity.Base.SDK;
 
 
@@ -78,7 +78,7 @@ public sealed class TestCompleteViewController : TSViewController
     {
         base.ViewDidAppear(animated);
 
-        UphillRushFramework.UREvents.SetCurrentScreen("Test Complete");
+        UREvents.SetCurrentScreen("Test Complete");
     }
 
     public override void ViewWillDisappear(bool animated)

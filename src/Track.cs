@@ -2,12 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
-public enum TrackFileLocation
-{
-    LocalFolder,
-    Resource,
-}
-
 //Old JsonFormat used in beta-04
 [System.Serializable]
 public class JsonTrack

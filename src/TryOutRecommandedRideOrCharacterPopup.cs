@@ -406,7 +406,7 @@ public class TryOutRecommandedRideOrCharacterPopup : BoostView
             }
             else
             {
-                PopupUtil.Show("purchase_notenoughdiamonds", force: true, delegate
+                PopupUtil.Show("purchase_notenoughdiamonds", true, delegate
                 {
                 });
             }

@@ -12,6 +12,15 @@ public class TutorialManager : Singleton<TutorialManager>
     private ParsedDataSheet DataSheet { get { return GameController.DataSheet; } }
     private PlayerData PlayerData { get { return GameController.PlayerData; } }
 
+    /// <summary>
+    /// Named tutorial states: step 15 recovers from a crash, step 16 collects the diamond.
+    /// </summary>
+    public enum EEvents
+    {
+        Recover = 15,
+        StepCollect = 16,
+    }
+
     public static bool ShouldPlayTutorial;
 
     /// <summary>
@@ -26,11 +35,11 @@ public class TutorialManager : Singleton<TutorialManager>
         }
         set
         {
-            // Events fire only on a change; the -1 reset goes to DaltavikEvents but not to UREvents
+            // Events fire only on a change; the -1 reset goes to SpilEvents but not to UREvents
             // step tracking.
             if (tutorialState != value)
             {
-                DaltavikEvents.TrackTutorialEvent(value);
+                SpilEvents.TrackTutorialEvent(value);
                 if (value != -1)
                 {
                     UREvents.TrackTutorialStep(value);

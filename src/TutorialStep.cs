@@ -53,7 +53,7 @@ public class TutorialStep : MonoBehaviour
     {
         // The selected skin's character decides which gender image shows; either image may be
         // unset.
-        CharDesc character = DataSheet.Characters.GetCharacterByIdentifier(PlayerData.CharacterSkinSelections.mainSelectedSkin.identifier);
+        DataCharacter character = DataSheet.Characters.GetCharacterByIdentifier(PlayerData.CharacterSkinSelections.mainSelectedSkin.identifier);
         Sex sex = character.sex;
 
         if (FemaleImage)

@@ -62,11 +62,11 @@ public sealed class TutorialViewController : TSViewController
         {
             if (currentViewingSkinIdentifier == maleCharacterIdentifier)
             {
-                Singleton<ResourceLoader>.Instance.Unload("Player/Characters/" + femaleCharacterIdentifier, unloadAssets: false);
+                Singleton<ResourceLoader>.Instance.Unload("Player/Characters/" + femaleCharacterIdentifier, performGCCollect: false);
             }
             else
             {
-                Singleton<ResourceLoader>.Instance.Unload("Player/Characters/" + maleCharacterIdentifier, unloadAssets: false);
+                Singleton<ResourceLoader>.Instance.Unload("Player/Characters/" + maleCharacterIdentifier, performGCCollect: false);
             }
         }
     }
@@ -210,7 +210,7 @@ public sealed class TutorialViewController : TSViewController
             Singleton<TutorialManager>.Instance.HideStep("step_2");
             PlayerData.selectedLevelIndex = tutorialLevelIndex;
             PlayerData.selectedWorldIndex = tutorialWorldIndex;
-            Singleton<GameController>.Instance.LoadGameScene(loadLevelData: true, loadHaze: true, forceNewLevel: true);
+            Singleton<GameController>.Instance.LoadGameScene(fromMainMenu: true, showLoadingPopup: true);
         }
     }
 

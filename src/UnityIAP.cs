@@ -73,7 +73,7 @@ public sealed class UnityIAP : Singleton<UnityIAP>
         ReInitialize();
     }
 
-    public static List<Product> GetStoreProducts(bool includeFake)
+    public static List<Product> GetStoreProducts(bool includeFake = false)
     {
         if (Singleton<UnityIAP>.Instance != null)
         {
@@ -273,22 +273,22 @@ public sealed class UnityIAP : Singleton<UnityIAP>
         switch (msg)
         {
             case "save_failed":
-                PopupUtil.Show("iap_error_savefailed", force: true);
+                PopupUtil.Show("iap_error_savefailed", true);
                 break;
             case "PurchasingUnavailable":
-                PopupUtil.Show("iap_error_purchasingunavailable", force: true);
+                PopupUtil.Show("iap_error_purchasingunavailable", true);
                 break;
             case "ExistingPurchasePending":
-                PopupUtil.Show("iap_error_existingpurchasepending", force: true);
+                PopupUtil.Show("iap_error_existingpurchasepending", true);
                 break;
             case "ProductUnavailable":
-                PopupUtil.Show("iap_error_productunavailable", force: true);
+                PopupUtil.Show("iap_error_productunavailable", true);
                 break;
             case "UserCancelled":
             case "already_purchasing":
                 break;
             default:
-                PopupUtil.Show("error_generic", force: true);
+                PopupUtil.Show("error_generic", true);
                 break;
         }
     }

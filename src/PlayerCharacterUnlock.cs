@@ -1,0 +1,9 @@
+using System;
+
+/// <summary>
+/// An owned character.
+/// </summary>
+[Serializable]
+public class PlayerCharacterUnlock : PlayerSelectableUnlock
+{
+}

@@ -1,0 +1,9 @@
+using System;
+
+/// <summary>
+/// An owned ride.
+/// </summary>
+[Serializable]
+public class PlayerRideUnlock : PlayerSelectableUnlock
+{
+}

@@ -1,0 +1,11 @@
+using System;
+
+/// <summary>
+/// A score for a leaderboard.
+/// </summary>
+[Serializable]
+public class SubmitScoreRequest : BaseRequest
+{
+	public string leaderboardIdentifier;
+	public int score;
+}
