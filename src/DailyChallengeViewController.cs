@@ -481,6 +481,29 @@ public partial class DailyChallengeViewController : TSViewController
         timeleftText.text = TimeToStringUtil.SecondsToStringHHMMSS(remainingTime);
     }
 
+    /// <summary>
+    /// Starts the daily challenge mode (today's races, the server clock, yesterday's rank rewards)
+    /// and opens the league list, which stays open while the replay popup was on top.
+    /// </summary>
+    public override void ViewDidAppear(bool animated)
+    {
+        base.ViewDidAppear(animated);
+
+        DailyChallengeController.InitializeDailyChallengeMode();
+
+        if (externalBackButtonAction == null)
+        {
+            externalBackButtonAction = Back;
+        }
+        PlayerStatsViewController.CurrentBackAction = externalBackButtonAction;
+
+        if (!hasOpenedReplayPopup)
+        {
+            OpenMatchList();
+        }
+        hasOpenedReplayPopup = false;
+    }
+
     public override void ViewWillDisappear(bool animated)
     {
         // The shared back action is cleared only if this view set it, so another screen's back

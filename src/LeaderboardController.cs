@@ -6,7 +6,8 @@ using UnityEngine;
 
 /// <summary>
 /// The per-level leaderboards on the game server: submits the player's fastest time and reads
-/// the ranks. Both need the login token that a social login gives; scores travel in milliseconds.
+/// the ranks (ScoreRankResponse rows: rank 0 is the best, the score a time in seconds). Both need the
+/// login token that a social login gives; a submitted time travels in milliseconds (the request's score is an int).
 /// </summary>
 public class LeaderboardController : Singleton<LeaderboardController>
 {
@@ -20,18 +21,9 @@ public class LeaderboardController : Singleton<LeaderboardController>
     }
 
     [Serializable]
-    private class ScoreRow
-    {
-        public int rank;
-        public string name;
-        public int score;
-        public bool isUser;
-    }
-
-    [Serializable]
     private class RetrieveScoresResponse
     {
-        public List<ScoreRow> ranks = new List<ScoreRow>();
+        public List<ScoreRankResponse> ranks = new List<ScoreRankResponse>();
     }
 
     private const string LeaderboardIdentifierFormat = "campaign_level_{0}";
@@ -88,12 +80,9 @@ public class LeaderboardController : Singleton<LeaderboardController>
 
         List<ScoreRankResponse> rankings = new List<ScoreRankResponse>();
         WebResponse<RetrieveScoresResponse> response = webRequest.GetResponse();
-        if (response != null && string.IsNullOrEmpty(response.Error) && response.content != null)
+        if (response != null && string.IsNullOrEmpty(response.Error) && response.content != null && response.content.ranks != null)
         {
-            foreach (ScoreRow row in response.content.ranks)
-            {
-                rankings.Add(new ScoreRankResponse() { Rank = row.rank, Name = row.name, Score = row.score / 1000f, IsUser = row.isUser });
-            }
+            rankings = response.content.ranks;
         }
 
         if (onRetrieved != null)

@@ -1106,7 +1106,7 @@ public class LevelManager : SingleSceneSingleton<LevelManager> {
 
 			this.DailyChallengeController.FinishRace();
 		} else if ( this.MultiplayerController.MultiplayerState == MultiplayerStateType.None 
-					|| MultiplayerController.MultiplayerState == MultiplayerStateType.CreatingNewFacebookMatch){
+					|| MultiplayerController.MultiplayerState == MultiplayerStateType.CreatingNewFacebookMatch || MultiplayerController.MultiplayerState == MultiplayerStateType.CreatingNewMatch ){
 			// The ghost bytes are read, then one frame passes before the match object is built.
 			byte[] ghostByteData = this.PhysicalPlayer.Recorder.GetRecordingBytes();
 			yield return null;

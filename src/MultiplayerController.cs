@@ -32,7 +32,7 @@ internal class MultiplayerController : Singleton<MultiplayerController>
 	{
 		get
 		{
-			bool matchStateDependency = MultiplayerState == MultiplayerStateType.None || MultiplayerState == MultiplayerStateType.RecordingExistingMatch || MultiplayerState == MultiplayerStateType.CreatingNewFacebookMatch;
+			bool matchStateDependency = MultiplayerState == MultiplayerStateType.None || MultiplayerState == MultiplayerStateType.RecordingExistingMatch || MultiplayerState == MultiplayerStateType.CreatingNewFacebookMatch || MultiplayerState == MultiplayerStateType.CreatingNewMatch;
 			return matchStateDependency && GameController.GameMode == GameMode.Multiplayer;
 		}
 	}

@@ -2,7 +2,7 @@ using TSGUI;
 using UnityEngine;
 
 /// <summary>
-/// A target that particles fly to (UIParticleMoveToPlayer); each arriving particle plays the
+/// A target that particles fly to (UIParticleMoveToPlayer); the first arriving particle plays the
 /// target's hit effect.
 /// </summary>
 public class ParticleToTarget : MonoBehaviour

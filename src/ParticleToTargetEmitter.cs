@@ -4,8 +4,9 @@ using UnityEngine;
 
 /// <summary>
 /// Sends a burst of particles from where it was spawned to a target transform. Particles leave
-/// one after another, each takes travelTime to arrive, and the callback runs once per arriving
-/// particle. The emitter destroys itself when the last one has arrived.
+/// one after another, each takes travelTime to arrive, and the callback runs once, when the first
+/// particle arrives (callers pay out and start their follow-up there). The emitter destroys itself
+/// when the last one has arrived.
 /// </summary>
 public class ParticleToTargetEmitter : MonoBehaviour
 {
@@ -61,7 +62,7 @@ public class ParticleToTargetEmitter : MonoBehaviour
                 arrivedCount++;
                 if (particlePrefab != null)
                     particles[i].gameObject.SetActive(false);
-                if (onParticleReachedTarget != null)
+                if (arrivedCount == 1 && onParticleReachedTarget != null)
                     onParticleReachedTarget();
             }
         }

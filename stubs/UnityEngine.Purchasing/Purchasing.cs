@@ -44,10 +44,11 @@ namespace UnityEngine.Purchasing
         }
     }
 
-    /// <summary>Store-side texts and price. The stand-in store has no price list, so they are blank.</summary>
+    /// <summary>Store-side texts and price. The stand-in store has no price list: the price is 0, shown as the store
+    /// formats a price, and the description is blank.</summary>
     public class ProductMetadata
     {
-        public string localizedPriceString { get; } = string.Empty;
+        public string localizedPriceString { get { return localizedPrice.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture); } }
         public string localizedDescription { get; } = string.Empty;
         public decimal localizedPrice { get; }
     }

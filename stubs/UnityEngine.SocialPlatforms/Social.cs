@@ -17,6 +17,13 @@ namespace UnityEngine
         private static readonly LocalUser user = new LocalUser();
         private static readonly Dictionary<string, Achievement> achievements = new Dictionary<string, Achievement>();
 
+        /// <summary>EngineLoop.Reset: a new device run, nobody signed in, nothing reported yet.</summary>
+        internal static void Reset()
+        {
+            user.authenticated = false;
+            achievements.Clear();
+        }
+
         public static ILocalUser localUser
         {
             get { return user; }
@@ -79,7 +86,7 @@ namespace UnityEngine.SocialPlatforms.Impl
 {
     public class LocalUser : ILocalUser
     {
-        public bool authenticated { get; private set; }
+        public bool authenticated { get; internal set; }
 
         public void Authenticate(Action<bool> callback)
         {

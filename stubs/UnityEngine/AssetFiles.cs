@@ -1,7 +1,10 @@
 // Stand-in for the engine's asset loading (UnityEngine), shared by Resources and AssetBundle: an asset is a file in a
 // folder, found by its path without extension. Text files become TextAssets; a ".prefab" file is a tiny JSON tree
-// {"name":..,"components":["TypeName",..],"children":[..]} turned into a GameObject template (outside any scene, never
-// running; Instantiate makes live copies); a ScriptableObject type is filled from its JSON file; art (sprites,
+// {"name":..,"components":["TypeName" or {"type":"TypeName","fields":{..}},..],"children":[..]} turned into a GameObject
+// template (outside any scene, never running; Instantiate makes live copies); a ScriptableObject type is filled from its
+// JSON file, and a ".asset" file {"type":"TypeName","fields":{..}} is that ScriptableObject whatever type is asked. A
+// field's JSON value is converted to the field's type; for an engine object field a string names an object of the same
+// prefab by its child path ("/" the root, "/Child/Sub") or else another asset of the folder; art (sprites,
 // textures, audio clips, materials, meshes...) is a blank placeholder made by name, with no file needed.
 using System;
 using System.Collections.Generic;
@@ -98,7 +101,15 @@ namespace UnityEngine
         static Object Create(string file, string ext, string name, Type type, bool art)
         {
             string assetName = Path.GetFileNameWithoutExtension(name);
-            if (ext == ".prefab") return BuildTemplate(JObject.Parse(File.ReadAllText(file)));
+            if (ext == ".prefab") return BuildTemplate(JObject.Parse(File.ReadAllText(file)), file);
+            if (ext == ".asset")
+            {
+                JObject node = JObject.Parse(File.ReadAllText(file));
+                Object so = (Object)Cloner.New(ObjectType((string)node["type"]));
+                SetFields(so, (JObject)node["fields"], null, Folder(file));
+                so.name = assetName;
+                return so;
+            }
             if (art)
             {
                 Object placeholder = (Object)Cloner.New(type);
@@ -124,34 +135,115 @@ namespace UnityEngine
             && type != typeof(Object) && type != typeof(GameObject) && type != typeof(TextAsset) && type != typeof(AssetBundle)
             && !typeof(Component).IsAssignableFrom(type) && !typeof(ScriptableObject).IsAssignableFrom(type);
 
-        static GameObject BuildTemplate(JObject node)
+        /// <summary>The bundle (or Resources) folder holding an asset file: the asset's other names are relative to it.</summary>
+        static string Folder(string file)
+        {
+            string dir = Path.GetDirectoryName(file);
+            while (dir != null && Path.GetFileName(Path.GetDirectoryName(dir) ?? "").StartsWith("AssetBundles_") == false
+                && Path.GetFileName(dir) != "Resources") dir = Path.GetDirectoryName(dir);
+            return dir ?? Path.GetDirectoryName(file);
+        }
+
+        static GameObject BuildTemplate(JObject node, string file)
         {
             bool wasCreating = EngineLoop.creatingAsset;
             EngineLoop.creatingAsset = true;
             try
             {
-                List<Type> types = new List<Type>();
-                foreach (JToken component in (JArray)node["components"] ?? new JArray())
-                {
-                    Type type = ComponentType((string)component);
-                    if (type == null) Debug.LogError("Prefab " + node["name"] + ": no component type " + component);
-                    else types.Add(type);
-                }
-                GameObject go = new GameObject((string)node["name"] ?? "GameObject", types.FindAll(t => typeof(Transform).IsAssignableFrom(t)).ToArray());
-                foreach (Type type in types)
-                {
-                    if (!typeof(Transform).IsAssignableFrom(type)) go.AddComponent(type);
-                }
-                foreach (JToken child in (JArray)node["children"] ?? new JArray())
-                {
-                    BuildTemplate((JObject)child).transform.SetParent(go.transform, false);
-                }
+                List<KeyValuePair<Component, JObject>> fields = new List<KeyValuePair<Component, JObject>>();
+                GameObject go = BuildNode(node, fields);
+                foreach (KeyValuePair<Component, JObject> pair in fields) SetFields(pair.Key, pair.Value, go, Folder(file));
                 return go;
             }
             finally
             {
                 EngineLoop.creatingAsset = wasCreating;
             }
+        }
+
+        static GameObject BuildNode(JObject node, List<KeyValuePair<Component, JObject>> fields)
+        {
+            List<KeyValuePair<Type, JObject>> types = new List<KeyValuePair<Type, JObject>>();
+            foreach (JToken component in (JArray)node["components"] ?? new JArray())
+            {
+                string name = component is JObject entry ? (string)entry["type"] : (string)component;
+                Type type = ComponentType(name);
+                if (type == null) Debug.LogError("Prefab " + node["name"] + ": no component type " + name);
+                else types.Add(new KeyValuePair<Type, JObject>(type, component is JObject e ? (JObject)e["fields"] : null));
+            }
+            GameObject go = new GameObject((string)node["name"] ?? "GameObject", types.FindAll(t => typeof(Transform).IsAssignableFrom(t.Key)).ConvertAll(t => t.Key).ToArray());
+            foreach (KeyValuePair<Type, JObject> type in types)
+            {
+                Component c = typeof(Transform).IsAssignableFrom(type.Key) ? go.transform : go.AddComponent(type.Key);
+                if (type.Value != null) fields.Add(new KeyValuePair<Component, JObject>(c, type.Value));
+            }
+            foreach (JToken child in (JArray)node["children"] ?? new JArray())
+            {
+                BuildNode((JObject)child, fields).transform.SetParent(go.transform, false);
+            }
+            return go;
+        }
+
+        static void SetFields(object target, JObject fields, GameObject root, string folder)
+        {
+            if (fields == null) return;
+            foreach (JProperty property in fields.Properties())
+            {
+                System.Reflection.FieldInfo field = null;
+                for (Type t = target.GetType(); t != null && field == null; t = t.BaseType)
+                {
+                    field = t.GetField(property.Name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
+                }
+                if (field == null)
+                {
+                    Debug.LogError("Asset field " + property.Name + " not found on " + target.GetType().Name);
+                    continue;
+                }
+                field.SetValue(target, Value(property.Value, field.FieldType, root, folder));
+            }
+        }
+
+        static object Value(JToken value, Type type, GameObject root, string folder)
+        {
+            if (typeof(Object).IsAssignableFrom(type) && value.Type == JTokenType.String) return Reference((string)value, type, root, folder);
+            if (type.IsArray && typeof(Object).IsAssignableFrom(type.GetElementType()) && value is JArray items)
+            {
+                Array array = Array.CreateInstance(type.GetElementType(), items.Count);
+                for (int i = 0; i < items.Count; i++) array.SetValue(Value(items[i], type.GetElementType(), root, folder), i);
+                return array;
+            }
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) && typeof(Object).IsAssignableFrom(type.GetGenericArguments()[0]) && value is JArray entries)
+            {
+                System.Collections.IList list = (System.Collections.IList)Activator.CreateInstance(type);
+                foreach (JToken entry in entries) list.Add(Value(entry, type.GetGenericArguments()[0], root, folder));
+                return list;
+            }
+            return value.ToObject(type, Newtonsoft.Json.JsonSerializer.Create(JsonUtility.Settings));
+        }
+
+        static Object Reference(string path, Type type, GameObject root, string folder)
+        {
+            if (root == null || !path.StartsWith("/")) return Load(folder, path, type);
+            Transform node = root.transform;
+            foreach (string part in path.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                Transform found = null;
+                for (int i = 0; i < node.childCount && found == null; i++) if (node.GetChild(i).name == part) found = node.GetChild(i);
+                if (found == null) return null;
+                node = found;
+            }
+            if (type == typeof(GameObject)) return node.gameObject;
+            return node.gameObject.GetComponent(type);
+        }
+
+        static Type ObjectType(string name)
+        {
+            foreach (System.Reflection.Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                Type t = assembly.GetType(name, false);
+                if (t != null && typeof(ScriptableObject).IsAssignableFrom(t)) return t;
+            }
+            throw new InvalidOperationException("No ScriptableObject type " + name);
         }
 
         static Type ComponentType(string name)

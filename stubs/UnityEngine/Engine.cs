@@ -35,9 +35,15 @@ namespace UnityEngine
         /// <summary>A clean world: destroys every object, clears scenes, coroutines, loaded assets and PlayerPrefs, time = 0.</summary>
         public static void Reset(string dataFolder, string persistentFolder)
         {
-            foreach (GameObject go in gameObjects.ToArray())
+            // A teardown message may create objects (a singleton asked for in OnDisable): those go too.
+            while (gameObjects.Exists(go => !go.destroyed))
             {
-                if (!go.destroyed && ReferenceEquals(go.transform.parent, null)) DestroyNow(go);
+                foreach (GameObject go in gameObjects.ToArray())
+                {
+                    Transform parent = go.transform.parent;
+                    if (!go.destroyed && (ReferenceEquals(parent, null) || parent.gameObject.destroyed)) DestroyNow(go);
+                }
+                gameObjects.RemoveAll(go => go.destroyed);
             }
             gameObjects.Clear();
             behaviours.Clear();
@@ -51,6 +57,7 @@ namespace UnityEngine
             PersistentFolder = Path.GetFullPath(persistentFolder);
             Directory.CreateDirectory(PersistentFolder);
             PlayerPrefs.Clear();
+            Social.Reset();
             Time.Reset();
             QuitRequested = false;
             quitSent = false;

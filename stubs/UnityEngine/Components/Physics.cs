@@ -72,7 +72,8 @@ namespace UnityEngine
             m_AngularVelocity = Vector3.zero;
         }
 
-        // A force changes the velocity the way one fixed step of the engine would apply it.
+        // A force changes the velocity the way one fixed step of the engine would apply it (mass 1,
+        // the engine's default; no code sets another).
         public void AddForce(Vector3 force, ForceMode mode)
         {
             if (isKinematic) return;

@@ -61,7 +61,7 @@ namespace UnityEngine
         // A copy with the same shader and values (what a renderer hands out as its own material).
         internal Material Copy()
         {
-            Material m = new Material { name = name, shader = shader };
+            Material m = new Material { name = name + " (Instance)", shader = shader };
             foreach (var kv in floats) m.floats[kv.Key] = kv.Value;
             foreach (var kv in textureOffsets) m.textureOffsets[kv.Key] = kv.Value;
             return m;
@@ -81,8 +81,8 @@ namespace UnityEngine
 
     public class Texture : Object
     {
-        public virtual int width { get; set; }
-        public virtual int height { get; set; }
+        public int width { get; internal set; }
+        public int height { get; internal set; }
     }
 
     public class Texture2D : Texture
@@ -98,14 +98,11 @@ namespace UnityEngine
 
         void Resize(int w, int h)
         {
-            base.width = w;
-            base.height = h;
+            width = w;
+            height = h;
             pixels = new Color[Math.Max(0, w) * Math.Max(0, h)];
             for (int i = 0; i < pixels.Length; i++) pixels[i] = Color.white;
         }
-
-        public override int width { get => base.width; set => Resize(value, base.height); }
-        public override int height { get => base.height; set => Resize(base.width, value); }
 
         public Color GetPixel(int x, int y)
         {

@@ -13,14 +13,15 @@ namespace UnityEngine
     [Serializable]
     public struct Keyframe
     {
-        public float time { get; set; }
-        public float value { get; set; }
-        public float inTangent { get; set; }
-        public float outTangent { get; set; }
+        public float time { get; internal set; }
+        internal float value;
+        internal float inTangent;
+        internal float outTangent;
 
         internal Keyframe(float time, float value, float inTangent, float outTangent)
         {
-            this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent;
+            this.value = value; this.inTangent = inTangent; this.outTangent = outTangent;
+            this.time = time;
         }
     }
 
@@ -31,16 +32,7 @@ namespace UnityEngine
 
         public AnimationCurve() { }
 
-        public Keyframe[] keys
-        {
-            get => m_Keys.ToArray();
-            set
-            {
-                m_Keys.Clear();
-                if (value != null) m_Keys.AddRange(value);
-                m_Keys.Sort((a, b) => a.time.CompareTo(b.time));
-            }
-        }
+        public Keyframe[] keys => m_Keys.ToArray();
 
         public int length => m_Keys.Count;
 

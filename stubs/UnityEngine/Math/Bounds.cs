@@ -23,7 +23,7 @@ namespace UnityEngine
             m_Center = mn + m_Extents;
         }
 
-        public void Encapsulate(Vector3 point)
+        internal void Encapsulate(Vector3 point)
         {
             Vector3 mn = min, mx = max;
             SetMinMax(new Vector3(Math.Min(mn.x, point.x), Math.Min(mn.y, point.y), Math.Min(mn.z, point.z)),

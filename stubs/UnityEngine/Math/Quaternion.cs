@@ -62,7 +62,7 @@ namespace UnityEngine
         static float Wrap360(float a)
         {
             a %= 360f;
-            return a < 0f ? a + 360f : a;
+            return (a < 0f ? a + 360f : a) + 0f;
         }
 
         static Quaternion Normalize(Quaternion q)

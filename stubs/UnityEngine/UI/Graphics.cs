@@ -12,7 +12,7 @@ namespace UnityEngine
     {
         public Vector3 position;
         public Color32 color;
-        public Vector2 uv0;
+        internal Vector2 uv0;
     }
 
     // Text layout results; nothing is measured, so best fit settles on the largest size allowed.
@@ -151,9 +151,6 @@ namespace UnityEngine.UI
             if (sprite == null || rectTransform == null) return;
             rectTransform.sizeDelta = new Vector2(sprite.rect.width, sprite.rect.height);
         }
-
-        protected override void OnEnable() { base.OnEnable(); }
-        protected override void OnDisable() { base.OnDisable(); }
     }
 
     public class RawImage : MaskableGraphic

@@ -1,5 +1,5 @@
 // Stand-in for the engine's UnityEngine.UI controls: Selectable, Button, Slider, ScrollRect. They hold
-// their state; a click or submit on an interactable button invokes its onClick listeners, and a new
+// their state; a click or submit on an active, interactable button invokes its onClick listeners, and a new
 // slider value invokes onValueChanged.
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -15,14 +15,13 @@ namespace UnityEngine.UI
 
         public virtual void OnPointerEnter(PointerEventData eventData) { pointerInside = true; }
         public virtual void OnPointerExit(PointerEventData eventData) { pointerInside = false; }
-        public virtual void OnPointerDown(PointerEventData eventData) { if (IsInteractable()) pointerDown = true; }
+        public virtual void OnPointerDown(PointerEventData eventData) { if (interactable) pointerDown = true; }
         public virtual void OnPointerUp(PointerEventData eventData) { pointerDown = false; }
         public virtual void OnSelect(BaseEventData eventData) { selected = true; }
         public virtual void OnDeselect(BaseEventData eventData) { selected = false; }
         // No navigation between selectables is set up, so a move selects nothing else.
         public virtual void OnMove(AxisEventData eventData) { }
 
-        internal bool IsInteractable() => interactable;
     }
 
     public class Button : Selectable, IPointerClickHandler, ISubmitHandler
@@ -33,7 +32,7 @@ namespace UnityEngine.UI
 
         void Press()
         {
-            if (!IsActive() || !IsInteractable()) return;
+            if (!IsActive() || !interactable) return;
             onClick.Invoke();
         }
 

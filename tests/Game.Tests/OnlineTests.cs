@@ -1,0 +1,527 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using Launcher;
+using Newtonsoft.Json.Linq;
+using ServerStandIn;
+using TSGUI;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>Daily challenge, multiplayer matches and level leaderboards against the server stand-in on 127.0.0.1.</summary>
+public class OnlineTests : IDisposable
+{
+    readonly GameServer server;
+    readonly string previousServerUrl = Environment.GetEnvironmentVariable("GAME_SERVER_URL");
+    readonly NetworkReachability previousReachability = Application.internetReachability;
+
+    public OnlineTests()
+    {
+        TestGame.Reset();
+        TestGame.LoadData();
+        TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        server = GameServer.Start(port);
+        Environment.SetEnvironmentVariable("GAME_SERVER_URL", server.Url);
+        Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+    }
+
+    public void Dispose()
+    {
+        Environment.SetEnvironmentVariable("GAME_SERVER_URL", previousServerUrl);
+        Application.internetReachability = previousReachability;
+        server.Stop();
+        foreach (string scene in new[] { "LoadingScreen", "GameEndless", "IngameGUI_Observer" }) SceneManager.SceneBuilders.Remove(scene);
+    }
+
+    static PlayerData Player { get { return GameController.PlayerData; } }
+
+    static T Make<T>(string name = null) where T : Component
+    {
+        return new GameObject(name ?? typeof(T).Name).AddComponent<T>();
+    }
+
+    // DailyChallengeController and MultiplayerController are internal to the game: reached by name.
+    static object Controller(string name)
+    {
+        Type type = typeof(GameController).Assembly.GetType(name);
+        return typeof(Singleton<>).MakeGenericType(type).GetProperty("Instance").GetValue(null);
+    }
+
+    static object Daily { get { return Controller("DailyChallengeController"); } }
+
+    static object Multiplayer { get { return Controller("MultiplayerController"); } }
+
+    static object Get(object target, string name)
+    {
+        const System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic;
+        var property = target.GetType().GetProperty(name, flags);
+        return property != null ? property.GetValue(target) : target.GetType().GetField(name, flags).GetValue(target);
+    }
+
+    static object Call(object target, string name, params object[] args)
+    {
+        return target.GetType().GetMethod(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).Invoke(target, args);
+    }
+
+    /// <summary>Steps frames until done, giving the server's answers real time to arrive (at most about 5 s).</summary>
+    static bool RunUntil(Func<bool> done)
+    {
+        for (int i = 0; i < 2500 && !done(); i++)
+        {
+            EngineLoop.Step();
+            System.Threading.Thread.Sleep(2);
+        }
+        return done();
+    }
+
+    const string Races = "{\"RandomId\":[3,1,2],\"RaceData\":[{\"WorldNumber\":1,\"RandomizedEndlesTrack\":[\"Endless_1\",\"Endless_2\",\"Endless_3\",\"Endless_1\"]}]}";
+
+    static T Screen<T>(Action<T> wire = null) where T : Component
+    {
+        GameObject gameObject = new GameObject(typeof(T).Name);
+        gameObject.SetActive(false);
+        T view = gameObject.AddComponent<T>();
+        if (wire != null) wire(view);
+        return view;
+    }
+
+    static TSNavigationController Navigation()
+    {
+        TSNavigationController navigation = Make<TSNavigationController>();
+        navigation.rootViewController = Screen<TSViewController>();
+        EngineLoop.Step();
+        return navigation;
+    }
+
+    /// <summary>A list cell prefab with its rank, name and score texts.</summary>
+    static DailyChallengeTableViewCell DailyCell()
+    {
+        DailyChallengeTableViewCell cell = Screen<DailyChallengeTableViewCell>();
+        foreach (string text in new[] { "textRank", "textName", "textScore" }) Host.SetField(cell, text, Make<Text>(text));
+        return cell;
+    }
+
+    /// <summary>The daily challenge screen as its scene holds it, pushed the way the main menu pushes it.</summary>
+    DailyChallengeViewController OpenDailyChallenge(TSNavigationController navigation, SelectionViewController selection = null)
+    {
+        server.DailyChallengeRacesJson = Races;
+        Make<TrackManager>();
+        DailyChallengeTableViewHandler table = Make<DailyChallengeTableViewHandler>();
+        Host.SetField(table, "enhancedScroller", Make<EnhancedUI.EnhancedScroller.EnhancedScroller>());
+        Host.SetField(table, "cellPrefab", DailyCell());
+        DailyChallengeViewController view = Screen<DailyChallengeViewController>(v =>
+        {
+            Host.SetField(v, "dailychallengeTableviewHandler", table);
+            Host.SetField(v, "selectionViewController", selection);
+        });
+        navigation.PushViewController(view, false);
+        return view;
+    }
+
+    /// <summary>A score of today (or another day) as a player's submitscore leaves it, with a ghost of the given bytes.</summary>
+    void AddDailyScore(string user, string name, float distance, byte[] ghost, string league = "Bronze", int dayOffset = 0)
+    {
+        server.PlayerNames[user] = name;
+        server.DailyChallengeScores.Add(new JObject
+        {
+            ["Day"] = server.Now.Date.AddDays(dayOffset).ToString("yyyy-MM-dd"), ["LeaderboardIdentifier"] = "DailyChallenge_" + league,
+            ["GuestUserId"] = user, ["Score"] = distance, ["CharacterId"] = "CH_Boy", ["RideId"] = "RI_Bike", ["PlayerLevel"] = 3,
+            ["AnteAmount"] = 10, ["JSONGhostData"] = JsonUtility.ToJson(new SerializedGhostData { Data = ghost })
+        });
+    }
+
+    static DailyChallengeTableViewCell[] Cells(Component table)
+    {
+        return ((Component)Get(table, "enhancedScroller")).GetComponentsInChildren<DailyChallengeTableViewCell>();
+    }
+
+    static List<string> ListedNames(Component table)
+    {
+        return Cells(table).Select(c => ((Text)Get(c, "textName")).text).ToList();
+    }
+
+    [Fact]
+    public void DailyChallengeScreenLoadsTodayTheServerClockAndTheLeagueList()
+    {
+        AddDailyScore("rival-1", "Rival", 640f, new byte[] { 1 });
+        AddDailyScore("old-1", "Yesterday", 900f, new byte[] { 2 }, "Bronze", -1);
+        DailyChallengeViewController view = OpenDailyChallenge(Navigation());
+        Component table = (Component)Get(view, "dailychallengeTableviewHandler");
+
+        Assert.True(RunUntil(() => ListedNames(table).Count > 0), "the league list did not load");
+        Assert.Equal(new[] { "Rival" }, ListedNames(table));
+        DateTime serverTime = (DateTime)Get(Daily, "ServerTime");
+        Assert.Equal(server.Now.Date, serverTime.Date);
+        Assert.Equal(serverTime.DayOfYear, (int)Player.DaynumberDailyChallenge);
+        Assert.Equal(DailyChallengeState.NotYetStarted, (DailyChallengeState)Get(Daily, "DailyChallengeState"));
+        Assert.Contains(((List<TopPlayerData>)Get(Daily, "YesterdaysTopPlayerList")), p => p.name == "Yesterday" && p.rank == 1 && p.leagueName == "Bronze");
+    }
+
+    [Fact]
+    public void TheRaceButtonFindsARivalsGhostAndOpensTheRideSelection()
+    {
+        AddDailyScore("far", "Far", 2000f, new byte[] { 9 });
+        AddDailyScore("near", "Near", 700f, new byte[] { 4, 5, 6 });
+        TSNavigationController navigation = Navigation();
+        SelectionViewController selection = Screen<SelectionViewController>();
+        DailyChallengeViewController view = OpenDailyChallenge(navigation, selection);
+        RunUntil(() => (DateTime)Get(Daily, "ServerTime") != default(DateTime));
+
+        view.OnClickedRaceButton();
+
+        Assert.True(RunUntil(() => navigation.TopViewController == selection), "the ride selection did not open");
+        Assert.Equal(new byte[] { 4, 5, 6 }, (byte[])Get(Daily, "GhostData"));
+        Assert.Equal("Near", ((OnlinePlayer)Get(Daily, "CurrentOtherPlayer")).PlayerName);
+        Assert.Equal(1, (int)Player.selectedWorldIndex);
+        Assert.Equal(new[] { "Endless_1", "Endless_2", "Endless_3", "Endless_1" }, Singleton<GameController>.Instance.GetPlayerSelectedEndlessTracks());
+    }
+
+    [Fact]
+    public void ScoreAndGhostAreSubmittedOnlyWhenBetterThanThisSessionsBest()
+    {
+        OpenDailyChallenge(Navigation());
+        RunUntil(() => (DateTime)Get(Daily, "ServerTime") != default(DateTime));
+        LevelManager level = Make<LevelManager>();
+        level.PhysicalPlayer = Screen<PhysicalPlayer>();
+        level.PhysicalPlayer.Recorder = Screen<GhostRecorder>();
+        Call(Daily, "UpdateOwnPlayer");
+
+        Call(Daily, "SubmitLeaderboardScore", 800f);
+        Assert.True(RunUntil(() => server.DailyChallengeScores.Any(x => (string)x["GuestUserId"] == Player.SpilUserId)), "the score was not submitted");
+        Call(Daily, "SubmitLeaderboardScore", 500f);
+        EngineLoop.Run(50);
+        Call(Daily, "SubmitLeaderboardScore", 950f);
+        RunUntil(() => server.DailyChallengeScores.Any(x => (float)x["Score"] == 950f));
+
+        Assert.Equal(2, server.ReceivedCalls.Count(c => c == "POST dailychallenge/submitscore"));
+        JObject own = server.DailyChallengeScores.Single(x => (string)x["GuestUserId"] == Player.SpilUserId);
+        Assert.Equal(950f, (float)own["Score"]);
+        Assert.Equal("DailyChallenge_Bronze", (string)own["LeaderboardIdentifier"]);
+        Assert.NotNull(JsonUtility.FromJson<SerializedGhostData>((string)own["JSONGhostData"]));
+    }
+
+    [Fact]
+    public void AListedGhostCanBeRaced()
+    {
+        AddDailyScore("rival-2", "Listed", 1234f, new byte[] { 7, 7 });
+        TSNavigationController navigation = Navigation();
+        SelectionViewController selection = Screen<SelectionViewController>();
+        PopupReplayViewController popup = Screen<PopupReplayViewController>();
+        DailyChallengeViewController view = OpenDailyChallenge(navigation, selection);
+        Host.SetField(view, "replayPopupViewController", popup);
+        Host.SetField(view, "nostatsReplayPopupViewController", popup);
+        Component table = (Component)Get(view, "dailychallengeTableviewHandler");
+        RunUntil(() => ListedNames(table).Count > 0);
+
+        Cells(table)[0].OnDownloadGhostButtonClick();
+        Assert.Same(popup, navigation.TopViewController);
+        popup.OnClickedRaceForFree();
+
+        Assert.True(RunUntil(() => navigation.TopViewController == selection), "the race did not start");
+        Assert.Equal(new byte[] { 7, 7 }, (byte[])Get(Daily, "GhostData"));
+        Assert.Contains("POST dailychallenge/downloadghostdata", server.ReceivedCalls);
+    }
+
+    /// <summary>The scenes an observed race loads (see GameplayTests): the ghost's rider only, and the observer HUD.</summary>
+    static void AddObserverScenes()
+    {
+        UnityEngine.Object.DontDestroyOnLoad(Make<AudioListener>().gameObject);
+        SceneManager.SceneBuilders["LoadingScreen"] = scene =>
+            Make<LoadSceneLoader>().loadingPopupObject = new LoadSceneLoader.LoadingPopupObject { inEffects = new List<TSEffectsGroup>(), outEffects = new List<TSEffectsGroup>() };
+        SceneManager.SceneBuilders["GameEndless"] = scene =>
+        {
+            GameObject root = new GameObject("Game");
+            SceneInitializer initializer = root.AddComponent<SceneInitializer>();
+            initializer.SceneName = scene.name;
+            root.AddComponent<UpdatableManager>();
+            TrackManager tracks = root.AddComponent<TrackManager>();
+            Host.SetField(tracks, "segmentSets", new List<TrackSegmentSet>());
+            Host.SetField(tracks, "endlessStartPiece", Screen<TrackPiece>());
+            LevelManager level = root.AddComponent<LevelManager>();
+            level.TrackNames = new[] { "Endless_1" };
+            level.scoreManager = root.AddComponent<ScoreManager>();
+            Host.SetField(level, "sceneInitializer", initializer);
+            level.GhostPlayerPrefab = Screen<GhostPlayer>();
+            level.GhostPlayerPrefab.characterContainer = Make<Transform>("Character");
+            level.GhostPlayerPrefab.rideContainer = Make<Transform>("Ride");
+            Host.SetField(level.GhostPlayerPrefab, "destructibleCollider", Make<BoxCollider>());
+        };
+        SceneManager.SceneBuilders["IngameGUI_Observer"] = scene =>
+        {
+            TSNavigationController navigation = Make<TSNavigationController>();
+            navigation.allowTransitionQueueing = true;
+            navigation.rootViewController = Wire(Make<GameHUDViewController>());
+            Host.SetField(navigation.rootViewController, "rewatchDailyChallengeViewcontroller", Screen<RewatchDailyChallengeViewController>());
+        };
+    }
+
+    [Fact]
+    public void AListedGhostCanBeWatched()
+    {
+        AddObserverScenes();
+        var ghost = new RecordingContainerBinary { characterId = "CH_Boy", rideId = "RI_Bike" };
+        for (int i = 0; i < 3; i++) ghost.recording.Add(new RecordObjectBinary(new Vector3(i * 10f, 0f, 0f), Quaternion.identity, i));
+        AddDailyScore("rival-3", "Watched", 900f, RecordingContainerBinary.ToByteArray(ghost));
+        TSNavigationController navigation = Navigation();
+        PopupReplayViewController popup = Screen<PopupReplayViewController>();
+        DailyChallengeViewController view = OpenDailyChallenge(navigation);
+        Host.SetField(view, "replayPopupViewController", popup);
+        Host.SetField(view, "nostatsReplayPopupViewController", popup);
+        Component table = (Component)Get(view, "dailychallengeTableviewHandler");
+        RunUntil(() => ListedNames(table).Count > 0);
+        EngineLoop.Run(40); // the menu was up a while: a scene switch within 0.5 s of start is dropped
+
+        Cells(table)[0].OnDownloadGhostButtonClick();
+        popup.OnClickedObserveForFree();
+
+        Assert.True(RunUntil(() => LevelManager.Exists && LevelManager.Instance.GhostPlayer != null && LevelManager.Instance.gameHUDViewController != null), "the observed race did not start");
+        Assert.True(Singleton<GameController>.Instance.IsObserving);
+        Assert.Null(LevelManager.Instance.PhysicalPlayer);
+        Assert.Equal(3, ((System.Collections.ICollection)Get(LevelManager.Instance.GhostPlayer, "loadedRecording")).Count); // the downloaded ghost plays
+        Assert.Contains("POST dailychallenge/downloadghostdata", server.ReceivedCalls);
+        LevelManager.Instance.GhostPlayer.OnDidFinishGhost(); // the ghost's run has ended
+        EngineLoop.Step();
+        Assert.IsType<RewatchDailyChallengeViewController>(LevelManager.Instance.gameHUDViewController.NavigationController.TopViewController);
+    }
+
+    [Fact]
+    public void YesterdaysRanksAreRewardedOnceTheNextDay()
+    {
+        Make<RewardManager>();
+        AddDailyScore("best", "Best", 900f, new byte[] { 1 }, "Bronze", -1);
+        AddDailyScore(Player.SpilUserId, "Me", 600f, new byte[] { 1 }, "Bronze", -1);
+        int gold = Player.Currencies.currencyData.goldAmount, diamonds = Player.Currencies.currencyData.diamondAmount;
+
+        OpenDailyChallenge(Navigation());
+        RunUntil(() => Player.Currencies.currencyData.goldAmount != gold);
+
+        Assert.Equal(gold + 250, Player.Currencies.currencyData.goldAmount);
+        Assert.Equal(diamonds + 10, Player.Currencies.currencyData.diamondAmount);
+        Assert.Equal(2, (int)Get(Daily, "LastRank"));
+        Call(Daily, "ResetDailyChallenge");
+        RunUntil(() => server.ReceivedCalls.Count(c => c == "POST dailychallenge/getlastrank") == 2);
+        EngineLoop.Run(20);
+        Assert.Equal(gold + 250, Player.Currencies.currencyData.goldAmount);
+    }
+
+    [Fact]
+    public void TheInRaceChestGrantsABronzeChestReward()
+    {
+        Make<RewardManager>();
+        IngameDailyChallengeViewController view = Screen<IngameDailyChallengeViewController>();
+        var before = Player.Currencies.currencyData;
+        long total = before.goldAmount + before.diamondAmount + before.ticketAmount + (int)Get(Get(Player.Experience, "data"), "experience");
+
+        view.OnClickedChestButton();
+
+        var after = Player.Currencies.currencyData;
+        Assert.NotEqual(total, after.goldAmount + after.diamondAmount + after.ticketAmount + (int)Get(Get(Player.Experience, "data"), "experience"));
+        Assert.Equal(ChestType.Bronze, RewardManager.activeRewardChestType);
+    }
+
+    [Theory]
+    [InlineData(700f, 25)] // a win pays both antes (own 10, rival 15)
+    [InlineData(640.4f, 10)] // a draw on rounded metres returns the own ante
+    public void TheRaceResultPaysTheAntes(float ownDistance, int paid)
+    {
+        GameHUDViewController hud = Screen<GameHUDViewController>();
+        Make<TSNavigationController>().rootViewController = hud;
+        EngineLoop.Step();
+        Singleton<GameController>.Instance.InitializeDailyChallengeGameMode();
+        Call(Daily, "SetLeague", DailyChallengeLeague.Silver);
+        Call(Daily, "SelectNewPlayer", "rival", "Rival", "CH_Boy", "RI_Bike", 640f, false, 15);
+        LevelManager level = Make<LevelManager>();
+        level.PhysicalPlayer = Screen<PhysicalPlayer>();
+        typeof(PhysicalPlayer).GetProperty("FurthestDistance").SetValue(level.PhysicalPlayer, ownDistance);
+        Make<UIParticleMoveToPlayer>();
+        IngameDailyChallengeViewController results = Wire(Screen<IngameDailyChallengeViewController>());
+        Host.SetField(results, "particleToTargetEmitterPrefab", Make<ParticleToTargetEmitter>("GoldParticles"));
+        Host.SetField(results, "chestResultsViewController", Screen<ChestResultViewController>());
+        Host.SetField(hud, "ingameDailyChallengeViewController", results);
+        int gold = Player.Currencies.currencyData.goldAmount;
+
+        hud.ShowGameResults(); // the race's end (time up or fall) shows the results this way
+        RunUntil(() => Player.Currencies.currencyData.goldAmount != gold);
+        EngineLoop.Run(120);
+
+        Assert.Equal(gold + paid, Player.Currencies.currencyData.goldAmount);
+    }
+
+    /// <summary>Gives every unset GameObject, Text, Image, Button and effects field of a component a fresh object, as its prefab would.</summary>
+    static T Wire<T>(T component) where T : Component
+    {
+        foreach (var field in typeof(T).GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public))
+        {
+            if (field.GetValue(component) != null) continue;
+            if (field.FieldType == typeof(GameObject)) field.SetValue(component, new GameObject(field.Name));
+            else if (field.FieldType == typeof(Text) || field.FieldType == typeof(Image) || field.FieldType == typeof(Button) || field.FieldType == typeof(TSEffectsGroup))
+                field.SetValue(component, new GameObject(field.Name).AddComponent(field.FieldType));
+        }
+        return component;
+    }
+
+    /// <summary>The multiplayer lobby as its scene holds it, pushed the way the main menu pushes it.</summary>
+    MultiplayerViewController OpenLobby(TSNavigationController navigation, SelectionViewController selection = null)
+    {
+        MatchesTableViewHandler matches = Wire(Screen<MatchesTableViewHandler>());
+        Host.SetField(matches, "enhancedScroller", Make<EnhancedUI.EnhancedScroller.EnhancedScroller>());
+        Host.SetField(matches, "cellPrefab", Wire(Screen<MatchesTableViewCell>()));
+        MultiplayerViewController view = Screen<MultiplayerViewController>(v =>
+        {
+            Wire(v);
+            Host.SetField(v, "matchesListTableView", matches);
+            Host.SetField(v, "facebookListTableView", Screen<FacebookTableViewHandler>());
+            Host.SetField(v, "selectionViewController", selection ?? Screen<SelectionViewController>());
+        });
+        navigation.PushViewController(view, false);
+        return view;
+    }
+
+    static List<MatchLobbyInfoObj> Listed(MultiplayerViewController lobby)
+    {
+        object matches = Get(lobby, "matchesListTableView");
+        return ((List<MatchLobbyInfoObj>)Get(matches, "matchesData")).Where(m => m.CellType == MatchCellType.Normal).ToList();
+    }
+
+    JObject AddMatch(string id, string p1, string p2, bool searching, float p1Distance)
+    {
+        JObject match = new JObject
+        {
+            ["MatchId"] = id, ["AppVersion"] = Application.version, ["SearchingForPlayer"] = searching,
+            ["P1_Id"] = p1, ["P1_Name"] = p1, ["P1_Distance"] = p1Distance, ["P1_IsReady"] = false, ["P1_CharId"] = "CH_Boy", ["P1_RideId"] = "RI_Bike",
+            ["P2_Id"] = p2, ["P2_Name"] = p2, ["P2_IsReady"] = true
+        };
+        server.Matches.Add(match);
+        server.MatchData[id] = JsonUtility.ToJson(new MatchDataObject(new byte[] { 1, 2 }, new[] { "endless_c" }, new[] { 2, 1 }) { MatchId = id });
+        return match;
+    }
+
+    static LevelManager MultiplayerRace()
+    {
+        Singleton<GameController>.Instance.GameMode = GameMode.Multiplayer;
+        LevelManager level = Make<LevelManager>();
+        level.CurrentLevelType = GameMode.Multiplayer;
+        Make<TrackManager>();
+        return level;
+    }
+
+    [Fact]
+    public void TheLobbyListsThePlayersMatchesAndDeletingOneRemovesIt()
+    {
+        AddMatch("m1", "rival-a", Player.DaltavikUserId, false, 300f);
+        AddMatch("other", "rival-b", "someone-else", false, 300f);
+        MultiplayerViewController lobby = OpenLobby(Navigation());
+
+        Assert.True(RunUntil(() => Listed(lobby).Count > 0), "the lobby did not list the matches");
+        MatchLobbyInfoObj match = Listed(lobby).Single();
+        Assert.Equal("m1", match.MatchId);
+        Assert.Equal("rival-a", match.GetOtherPlayer().PlayerName);
+
+        ((MatchesTableViewHandler)Get(lobby, "matchesListTableView")).OnCellClickedDelete(match);
+        RunUntil(() => server.ReceivedCalls.Count(c => c == "POST matches/list") == 2 && Listed(lobby).Count == 0);
+        Assert.DoesNotContain(server.Matches, m => (string)m["MatchId"] == "m1");
+        Assert.Empty(Listed(lobby));
+    }
+
+    [Fact]
+    public void AnOldAppVersionIsNotShownTheMatches()
+    {
+        server.TrackPiecesGameVersion = "99.0";
+        AddMatch("m1", "rival-a", Player.DaltavikUserId, false, 300f);
+        OpenLobby(Navigation());
+        RunUntil(() => server.ReceivedCalls.Contains("GET settings/trackpiecesgameversion"));
+        EngineLoop.Run(20);
+        Assert.DoesNotContain("POST matches/list", server.ReceivedCalls);
+    }
+
+    [Fact]
+    public void AFoundRandomMatchIsRacedAndItsResultUploadedBeforeTheSceneSwitch()
+    {
+        AddMatch("open", "rival-r", null, true, 500f);
+        TSNavigationController navigation = Navigation();
+        SelectionViewController selection = Screen<SelectionViewController>();
+        MultiplayerViewController lobby = OpenLobby(navigation, selection);
+        Assert.True(RunUntil(() => Listed(lobby).Count > 0), "no random opponent was found");
+
+        ((MatchesTableViewHandler)Get(lobby, "matchesListTableView")).OnCellClickedStart(Listed(lobby)[0]);
+        Assert.True(RunUntil(() => navigation.TopViewController == selection), "the match was not downloaded");
+        Assert.Equal(MultiplayerStateType.PlayingMatch, (MultiplayerStateType)Get(Multiplayer, "MultiplayerState"));
+
+        MultiplayerRace();
+        Call(Multiplayer, "InitializeMultiplayerMode");
+        Assert.Equal(new[] { "endless_c" }, Singleton<GameController>.Instance.GetPlayerSelectedEndlessTracks());
+        Call(Multiplayer, "RegisterNewDistance", 800f, -1f);
+        Call(Multiplayer, "UploadData");
+        Assert.False((bool)Get(Multiplayer, "UploadingIsDone"));
+        Assert.True(RunUntil(() => (bool)Get(Multiplayer, "UploadingIsDone")), "the upload did not end");
+
+        JObject match = server.Matches.Single(m => (string)m["MatchId"] == "open");
+        Assert.Equal(Player.DaltavikUserId, (string)match["P1_Id"]);
+        Assert.Equal(800f, (float)match["P1_Distance"]);
+        Assert.Equal(1, (int)match["P1_Wins"]);
+        Assert.Equal(1, (int)match["P2_Losses"]);
+    }
+
+    [Fact]
+    public void ANewRandomMatchIsRecordedAndUploadedWithItsGhost()
+    {
+        TSNavigationController navigation = Navigation();
+        SelectionViewController selection = Screen<SelectionViewController>();
+        MultiplayerViewController lobby = OpenLobby(navigation, selection);
+        RunUntil(() => server.ReceivedCalls.Contains("POST matches/list"));
+
+        ((MatchesTableViewHandler)Get(lobby, "matchesListTableView")).OnCellClickedNewRandom();
+        Assert.True(RunUntil(() => navigation.TopViewController == selection), "the ride selection did not open");
+        MultiplayerRace();
+        Assert.True((bool)Get(Multiplayer, "IsRecordingAMatch"));
+
+        Call(Multiplayer, "RegisterMatchDataForNewMatch", new MatchDataObject(new byte[] { 3, 4 }, new[] { "endless_d" }, new[] { 1 }), 750f);
+        Call(Multiplayer, "UploadData");
+        Assert.False((bool)Get(Multiplayer, "UploadingIsDone"));
+        Assert.True(RunUntil(() => (bool)Get(Multiplayer, "UploadingIsDone")), "the upload did not end");
+
+        JObject match = server.Matches.Single();
+        Assert.True((bool)match["SearchingForPlayer"]);
+        Assert.Equal(750f, (float)match["P1_Distance"]);
+        Assert.Equal(new byte[] { 3, 4 }, JsonUtility.FromJson<MatchDataObject>(server.MatchData[(string)match["MatchId"]]).GhostByteData);
+    }
+
+    [Fact]
+    public void AFinishedLevelsFastestTimeIsSubmittedAndTheTopScoresShown()
+    {
+        Player.SetLoginToken("token-1");
+        server.PlayerNames["token-1"] = "Me";
+        server.LevelScores["campaign_level_2"] = new Dictionary<string, int> { { "token-0", 58000 } };
+        server.PlayerNames["token-0"] = "Fast";
+        Player.selectedLevelIndex = 2;
+        string error = null;
+        LeaderboardController.Instance.SubmitScore(Player.selectedLevelIndex, 61.25f, e => error = e);
+        Assert.True(RunUntil(() => error != null), "the score was not submitted");
+        Assert.Equal("", error);
+        Assert.Equal(61250, server.LevelScores["campaign_level_2"]["token-1"]);
+
+        VisualRankingGroup group = new VisualRankingGroup { ranksInGroup = new VisualRankingGroup.Rank[2] };
+        for (int i = 0; i < 2; i++)
+        {
+            group.ranksInGroup[i] = new VisualRankingGroup.Rank();
+            foreach (string text in new[] { "rankText", "nameText", "scoreText" }) Host.SetField(group.ranksInGroup[i], text, Make<Text>(text));
+        }
+        RankingsDisplayViewController rankings = Screen<RankingsDisplayViewController>(v =>
+        {
+            Host.SetField(v, "rankingGroup", group);
+            Host.SetField(v, "buttonGroupScoreSelection", Make<TSRadioButtonGroup>());
+        });
+        Navigation().PushViewController(rankings, false);
+
+        Assert.True(RunUntil(() => ((Text)Get(group.ranksInGroup[1], "nameText")).text == "Me"), "the scores were not shown");
+        Assert.Equal("Fast", ((Text)Get(group.ranksInGroup[0], "nameText")).text);
+        Assert.Equal("2", ((Text)Get(group.ranksInGroup[1], "rankText")).text);
+    }
+}
