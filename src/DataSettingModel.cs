@@ -106,13 +106,7 @@ public class DataSettingModel
 	/// </summary>
 	public PromoType GetPromotypeForIndex(int index)
 	{
-		List<string> parts = this.GetCommaSeparated("promo_order");
-		PromoType result;
-		if (index < 0 || index >= parts.Count || !Enum.TryParse(parts[index], true, out result))
-		{
-			return PromoType.Unkown;
-		}
-		return result;
+		return this.GetEnumInCommaSeparatedString("promo_order", index, PromoType.Unkown);
 	}
 
 	/// <summary>
@@ -120,11 +114,16 @@ public class DataSettingModel
 	/// </summary>
 	public ResultsPopupType GetResultsPopupTypeForIndex(int index)
 	{
-		List<string> parts = this.GetCommaSeparated("results_popup_order");
-		ResultsPopupType result;
+		return this.GetEnumInCommaSeparatedString("results_popup_order", index, ResultsPopupType.None);
+	}
+
+	private T GetEnumInCommaSeparatedString<T>(string key, int index, T fallback) where T : struct
+	{
+		List<string> parts = this.GetCommaSeparated(key);
+		T result;
 		if (index < 0 || index >= parts.Count || !Enum.TryParse(parts[index], true, out result))
 		{
-			return ResultsPopupType.None;
+			return fallback;
 		}
 		return result;
 	}

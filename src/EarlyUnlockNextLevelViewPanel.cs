@@ -11,12 +11,10 @@ public class EarlyUnlockNextLevelViewPanel : MonoBehaviour
     [SerializeField]
     private GameObject watchAdButton;
 
-    private int worldId;
     private Action onHasWatchedAd;
 
     public void SetValues(bool isAdAvailable, int worldId, Action onHasWatchedAd)
     {
-        this.worldId = worldId;
         this.onHasWatchedAd = onHasWatchedAd;
         if (watchAdButton != null)
         {

@@ -111,11 +111,6 @@ public class IAPStoreView : MonoBehaviour
         }
     }
 
-    public void OnCloseRequest()
-    {
-        Hide();
-    }
-
     public void OnPurchaseButtonClick()
     {
         if (!gameObject.activeSelf || !IsShowing)

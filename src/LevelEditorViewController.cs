@@ -3,7 +3,7 @@ using UnityEngine;
 
 /// <summary>
 /// The level editor's screen: places the piece picked in the piece list at the middle of the
-/// editor camera's view, deletes the selected piece, saves, tests the track, and leaves.
+/// editor camera's view, saves, and tests the track.
 /// </summary>
 public class LevelEditorViewController : TSViewController
 {
@@ -29,12 +29,6 @@ public class LevelEditorViewController : TSViewController
         TrackManager.SpawnPieceAt(data.pieceRef, position);
     }
 
-    public void OnDeleteButtonClick()
-    {
-        if (Piece.Selected != null)
-            TrackManager.Delete();
-    }
-
     public void OnSaveButtonClick()
     {
         TrackManager.Save();
@@ -49,15 +43,5 @@ public class LevelEditorViewController : TSViewController
         TrackManager.Save();
         NavigationController.PopViewController();
         LevelManager.StartGame();
-    }
-
-    public void OnBackButtonClick()
-    {
-        if (IsNavigating)
-            return;
-
-        Piece.Selected = null;
-        TrackManager.Save();
-        Singleton<GameController>.Instance.LoadMainMenuScene(false, true, false);
     }
 }

@@ -32,7 +32,6 @@ public class ParsedDataSheet
 	public DataDailyChallengeLeaguesModel DailyChallengeLeagues = new DataDailyChallengeLeaguesModel();
 	public DataDailyChallengeRewardModel DailyChallengeRewards = new DataDailyChallengeRewardModel();
 	public DataChestModel Chests = new DataChestModel();
-	public DataCreatorPartModel CreatorParts = new DataCreatorPartModel();
 
 	public ParsedDataSheet()
 	{
@@ -64,7 +63,6 @@ public class ParsedDataSheet
 		DailyChallengeLeagues = new DataDailyChallengeLeaguesModel(Copy(raw.dailyChallengeLeagues));
 		DailyChallengeRewards = new DataDailyChallengeRewardModel(Convert(raw.dailyChallengeRewards, r => new DataDailyChallengeReward(r)));
 		Chests = new DataChestModel(Copy(raw.chests));
-		CreatorParts = new DataCreatorPartModel(Copy(raw.creatorParts));
 	}
 
 	/// <summary>

@@ -177,17 +177,11 @@ public class RawDataSheet
 	}
 
 	[Serializable]
-	public class RawUserLevelsData
+	public class RawUserLevelsData : RawRewardColumns
 	{
 		public int level;
 		public int requiredXp;
 		public int maxTickets;
-		public int diamondAmount;
-		public int goldAmount;
-		public int ticketAmount;
-		public int xpAmount;
-		public int scoreAmount;
-		public string otherPrizes;
 	}
 
 	[Serializable]

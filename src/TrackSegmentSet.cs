@@ -8,6 +8,5 @@ using UnityEngine;
 [Serializable]
 public class TrackSegmentSet
 {
-    public string Name;
     public Material[] Materials;
 }

@@ -5,7 +5,7 @@ using Newtonsoft.Json;
 
 namespace CodeStage.AntiCheat.ObscuredTypes
 {
-    public sealed class ObscuredJsonConverter : JsonConverter
+    internal sealed class ObscuredJsonConverter : JsonConverter
     {
         public override bool CanConvert(Type objectType)
         {

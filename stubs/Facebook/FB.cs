@@ -1,7 +1,7 @@
 // Stand-in for the Facebook SDK (Facebook.Unity): login, logout, the graph API for the player's own profile
 // and friend list, and app requests. Not signed in unless a test signs in (FB.TestSignedIn, with
 // FB.TestUserId/TestUserName as the account); otherwise the login answers an error. The stand-in user has no
-// friends using the app. Sent app requests are recorded in FB.SentAppRequests.
+// friends using the app.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -64,9 +64,6 @@ namespace Facebook.Unity
         public static string TestUserId = "10000000000001";
         public static string TestUserName = "Test Player";
 
-        /// <summary>App requests sent, in order (tests read it).</summary>
-        public static readonly List<AppRequestResult> SentAppRequests = new List<AppRequestResult>();
-
         private static string userName;
 
         public static bool IsLoggedIn
@@ -126,51 +123,23 @@ namespace Facebook.Unity
             IEnumerable<string> excludeIds, int? maxRecipients, string data, string title,
             FacebookDelegate<IAppRequestResult> callback)
         {
-            AppRequestResult result;
-            if (!IsLoggedIn)
-            {
-                result = new AppRequestResult(message, new List<string>(), "Not signed in", false);
-            }
-            else
-            {
-                var recipients = to != null ? new List<string>(to) : new List<string>();
-                result = new AppRequestResult(message, recipients, null, recipients.Count == 0);
-                if (!result.Cancelled)
-                {
-                    SentAppRequests.Add(result);
-                }
-            }
-            callback?.Invoke(result);
+            var recipients = IsLoggedIn && to != null ? new List<string>(to) : new List<string>();
+            callback?.Invoke(new Result(IsLoggedIn ? null : "Not signed in", IsLoggedIn && recipients.Count == 0) { To = recipients });
         }
 
-        private class Result : ILoginResult, IGraphResult
+        private class Result : ILoginResult, IGraphResult, IAppRequestResult
         {
             public string Error { get; }
             public bool Cancelled { get; }
             public AccessToken AccessToken { get; set; }
             public IDictionary<string, object> ResultDictionary { get; set; }
+            public IEnumerable<string> To { get; set; }
 
             public Result(string error, bool cancelled)
             {
                 Error = error;
                 Cancelled = cancelled;
             }
-        }
-    }
-
-    public class AppRequestResult : IAppRequestResult
-    {
-        public readonly string Message;
-        public IEnumerable<string> To { get; }
-        public string Error { get; }
-        public bool Cancelled { get; }
-
-        internal AppRequestResult(string message, List<string> to, string error, bool cancelled)
-        {
-            Message = message;
-            To = to;
-            Error = error;
-            Cancelled = cancelled;
         }
     }
 }

@@ -1,7 +1,8 @@
 // Stand-in for the Firebase Analytics SDK (Firebase.Analytics.FirebaseAnalytics): the event and parameter
 // name constants the game uses, LogEvent recorded in LoggedEvents (what would have been sent) while
-// collection is enabled, and the current screen.
+// collection is enabled; a screen change is sent as a screen_view event.
 using System.Collections.Generic;
+using StandIns;
 
 namespace Firebase.Analytics
 {
@@ -19,9 +20,7 @@ namespace Firebase.Analytics
         private static bool collectionEnabled = true;
 
         /// <summary>Every event logged while collection was enabled, in order (tests read it).</summary>
-        public static readonly List<LoggedEvent> LoggedEvents = new List<LoggedEvent>();
-
-        public static string CurrentScreen { get; private set; }
+        public static readonly List<RecordedEvent> LoggedEvents = new List<RecordedEvent>();
 
         public static void SetAnalyticsCollectionEnabled(bool enabled)
         {
@@ -30,7 +29,7 @@ namespace Firebase.Analytics
 
         public static void SetCurrentScreen(string screenName, string screenClass)
         {
-            CurrentScreen = screenName;
+            LogEvent("screen_view", new Parameter("screen_name", screenName), new Parameter("screen_class", screenClass));
         }
 
         public static void LogEvent(string name, params Parameter[] parameters)
@@ -44,20 +43,7 @@ namespace Firebase.Analytics
             {
                 values[parameter.Name] = parameter.Value;
             }
-            LoggedEvents.Add(new LoggedEvent(name, values));
-        }
-    }
-
-    /// <summary>One logged event with its parameters.</summary>
-    public class LoggedEvent
-    {
-        public readonly string Name;
-        public readonly Dictionary<string, object> Parameters;
-
-        public LoggedEvent(string name, Dictionary<string, object> parameters)
-        {
-            Name = name;
-            Parameters = parameters;
+            LoggedEvents.Add(new RecordedEvent(name, values));
         }
     }
 }

@@ -88,7 +88,7 @@ namespace ServerStandIn
         /// <summary>Every call received, in order ("POST datasheet/", ...).</summary>
         public readonly List<string> ReceivedCalls = new List<string>();
 
-        public GameServer()
+        private GameServer()
         {
             Route("POST", "datasheet/versionwithidentifier", r => Response.Ok(new JObject
             {
@@ -151,7 +151,7 @@ namespace ServerStandIn
         static Response InvalidDay() => Response.Error(400, "invalid_day");
 
         /// <summary>Keeps a player's best score and ghost of the day per leaderboard.</summary>
-        public Response SubmitDailyChallengeScore(Request request)
+        private Response SubmitDailyChallengeScore(Request request)
         {
             JObject score = request.Json;
             if ((string)score["DayIdentifier"] != Day(0)) return InvalidDay();

@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using SpilGames.Unity.Base.SDK;
 using SpilGames.Unity.Helpers.GameData;
+using StandIns;
 using UnityEngine;
 
 namespace SpilGames.Unity.Base
@@ -14,7 +15,7 @@ namespace SpilGames.Unity.Base
         private const string UserIdKey = "SpilSdkUserId";
 
         /// <summary>Every tracking event the game sent, in order (tests read it).</summary>
-        public readonly List<SentEvent> SentEvents = new List<SentEvent>();
+        public readonly List<RecordedEvent> SentEvents = new List<RecordedEvent>();
 
         public event Action<bool> OnPrivacyPolicyStatus;
         public event Action<PushNotificationRewardResponse> OnReward;
@@ -136,20 +137,7 @@ namespace SpilGames.Unity.Base
                     data[(string)pairs[i]] = pairs[i + 1];
                 }
             }
-            SentEvents.Add(new SentEvent(name, data));
-        }
-    }
-
-    /// <summary>One tracking event as the SDK would have sent it.</summary>
-    public class SentEvent
-    {
-        public readonly string Name;
-        public readonly Dictionary<string, object> Data;
-
-        public SentEvent(string name, Dictionary<string, object> data)
-        {
-            Name = name;
-            Data = data;
+            SentEvents.Add(new RecordedEvent(name, data));
         }
     }
 }

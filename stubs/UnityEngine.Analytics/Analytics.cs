@@ -1,81 +1,62 @@
 // Stand-in for the engine's analytics service (UnityEngine.Analytics.Analytics and AnalyticsEvent): custom and
 // standard events recorded in Analytics.SentEvents (what would have been sent).
 using System.Collections.Generic;
+using StandIns;
 
 namespace UnityEngine.Analytics
 {
-    public enum AnalyticsResult
-    {
-        Ok
-    }
-
     public static class Analytics
     {
         /// <summary>Every event sent, in order (tests read it).</summary>
-        public static readonly List<SentAnalyticsEvent> SentEvents = new List<SentAnalyticsEvent>();
+        public static readonly List<RecordedEvent> SentEvents = new List<RecordedEvent>();
 
-        public static AnalyticsResult CustomEvent(string customEventName, IDictionary<string, object> eventData)
+        public static void CustomEvent(string customEventName, IDictionary<string, object> eventData)
         {
-            SentEvents.Add(new SentAnalyticsEvent(customEventName, new Dictionary<string, object>(eventData)));
-            return AnalyticsResult.Ok;
+            AnalyticsEvent.Send(customEventName, null, null, eventData);
         }
     }
 
     /// <summary>The standard events: a fixed event name, with the level name or step added to the data.</summary>
     public static class AnalyticsEvent
     {
-        public static AnalyticsResult LevelStart(string name, IDictionary<string, object> eventData)
+        public static void LevelStart(string name, IDictionary<string, object> eventData)
         {
-            return Send("level_start", "level_name", name, eventData);
+            Send("level_start", "level_name", name, eventData);
         }
 
-        public static AnalyticsResult LevelComplete(string name, IDictionary<string, object> eventData)
+        public static void LevelComplete(string name, IDictionary<string, object> eventData)
         {
-            return Send("level_complete", "level_name", name, eventData);
+            Send("level_complete", "level_name", name, eventData);
         }
 
-        public static AnalyticsResult LevelFail(string name, IDictionary<string, object> eventData)
+        public static void LevelFail(string name, IDictionary<string, object> eventData)
         {
-            return Send("level_fail", "level_name", name, eventData);
+            Send("level_fail", "level_name", name, eventData);
         }
 
-        public static AnalyticsResult TutorialStart()
+        public static void TutorialStart()
         {
-            return Send("tutorial_start", null, null, null);
+            Send("tutorial_start", null, null, null);
         }
 
-        public static AnalyticsResult TutorialStep(int stepIndex)
+        public static void TutorialStep(int stepIndex)
         {
-            return Send("tutorial_step", "step_index", stepIndex, null);
+            Send("tutorial_step", "step_index", stepIndex, null);
         }
 
-        public static AnalyticsResult TutorialComplete()
+        public static void TutorialComplete()
         {
-            return Send("tutorial_complete", null, null, null);
+            Send("tutorial_complete", null, null, null);
         }
 
-        private static AnalyticsResult Send(string eventName, string key, object value, IDictionary<string, object> eventData)
+        internal static void Send(string eventName, string key, object value, IDictionary<string, object> eventData)
         {
             var data = eventData != null ? new Dictionary<string, object>(eventData) : new Dictionary<string, object>();
             if (key != null)
             {
                 data[key] = value;
             }
-            Analytics.SentEvents.Add(new SentAnalyticsEvent(eventName, data));
-            return AnalyticsResult.Ok;
-        }
-    }
-
-    /// <summary>One sent event with its data.</summary>
-    public class SentAnalyticsEvent
-    {
-        public readonly string Name;
-        public readonly Dictionary<string, object> Data;
-
-        public SentAnalyticsEvent(string name, Dictionary<string, object> data)
-        {
-            Name = name;
-            Data = data;
+            Analytics.SentEvents.Add(new RecordedEvent(eventName, data));
         }
     }
 }

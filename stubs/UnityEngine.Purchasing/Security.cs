@@ -9,7 +9,7 @@ namespace UnityEngine.Purchasing.Security
 {
     public class IAPSecurityException : Exception
     {
-        public IAPSecurityException(string message) : base(message)
+        internal IAPSecurityException(string message) : base(message)
         {
         }
     }

@@ -84,7 +84,7 @@ namespace UnityEngine.SocialPlatforms
 
 namespace UnityEngine.SocialPlatforms.Impl
 {
-    public class LocalUser : ILocalUser
+    internal class LocalUser : ILocalUser
     {
         public bool authenticated { get; internal set; }
 
@@ -98,7 +98,7 @@ namespace UnityEngine.SocialPlatforms.Impl
         }
     }
 
-    public class Achievement : IAchievement
+    internal class Achievement : IAchievement
     {
         public string id { get; }
         public double percentCompleted { get; set; }

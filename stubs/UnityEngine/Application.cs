@@ -1,5 +1,5 @@
-// Stand-in for the engine's Application (UnityEngine): the player's settings (plain settable values for the launcher
-// and tests), its folders (from EngineLoop.Reset) and Quit, which ends the frame loop.
+// Stand-in for the engine's Application (UnityEngine): the player's settings (the build's fixed values; the device's
+// language and network settable by tests), its folders (from EngineLoop.Reset) and Quit, which ends the frame loop.
 using System;
 using System.IO;
 
@@ -38,11 +38,11 @@ namespace UnityEngine
 
     public static class Application
     {
-        public static string version { get; set; } = "1.0.0";
+        public static string version { get; } = "1.0.0";
 
-        public static string identifier { get; set; } = "com.example.game";
+        public static string identifier { get; } = "com.example.game";
 
-        public static RuntimePlatform platform { get; set; } = RuntimePlatform.Android;
+        public static RuntimePlatform platform { get; } = RuntimePlatform.Android;
 
         public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
 

@@ -14,32 +14,26 @@ namespace UnityEngine
     {
     }
 
-    /// <summary>The base of the attributes that change how a field shows in the editor.</summary>
-    [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
-    public abstract class PropertyAttribute : Attribute
-    {
-    }
-
-    public sealed class HeaderAttribute : PropertyAttribute
+    public sealed class HeaderAttribute : Attribute
     {
         public HeaderAttribute(string header) { }
     }
 
-    public sealed class RangeAttribute : PropertyAttribute
+    public sealed class RangeAttribute : Attribute
     {
         public RangeAttribute(float min, float max) { }
     }
 
-    public sealed class TooltipAttribute : PropertyAttribute
+    public sealed class TooltipAttribute : Attribute
     {
         public TooltipAttribute(string tooltip) { }
     }
 
-    public sealed class SpaceAttribute : PropertyAttribute
+    public sealed class SpaceAttribute : Attribute
     {
     }
 
-    public sealed class ColorUsageAttribute : PropertyAttribute
+    public sealed class ColorUsageAttribute : Attribute
     {
         public ColorUsageAttribute(bool showAlpha, bool hdr, float minBrightness, float maxBrightness, float minExposureValue, float maxExposureValue) { }
     }

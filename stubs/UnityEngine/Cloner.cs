@@ -64,7 +64,6 @@ namespace UnityEngine
             GameObject go = st is RectTransform ? new GameObject(source.name, typeof(RectTransform)) : new GameObject(source.name);
             go.layer = source.layer;
             go.tag = source.tag;
-            go.isStatic = source.isStatic;
             go.SetActive(source.activeSelf);
             map[source] = go;
             map[st] = go.transform;

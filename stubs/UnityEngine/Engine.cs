@@ -1,7 +1,7 @@
 // Stand-in for the engine's player loop (UnityEngine): the frame loop that the launcher and the tests step, and the
 // registry of live objects. It calls the behaviours' messages by name like the engine (private methods too): Awake and
 // OnEnable when a behaviour becomes active, Start before its first Update, FixedUpdate/Update/LateUpdate each frame,
-// OnDisable/OnDestroy, OnApplicationFocus/Pause/Quit; it resumes coroutines and does the end-of-frame destroys.
+// OnDisable/OnDestroy, OnApplicationFocus/Quit; it resumes coroutines and does the end-of-frame destroys.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -24,10 +24,10 @@ namespace UnityEngine
         internal static bool creatingAsset;
 
         /// <summary>The folder holding Resources/ and StreamingAssets/.</summary>
-        public static string DataFolder { get; private set; } = AppContext.BaseDirectory;
+        internal static string DataFolder { get; private set; } = AppContext.BaseDirectory;
 
         /// <summary>The player's writable folder (Application.persistentDataPath, PlayerPrefs).</summary>
-        public static string PersistentFolder { get; private set; } = Path.Combine(AppContext.BaseDirectory, "persistent");
+        internal static string PersistentFolder { get; private set; } = Path.Combine(AppContext.BaseDirectory, "persistent");
 
         /// <summary>Set by Application.Quit; Run and RunUntil stop once it is set.</summary>
         public static bool QuitRequested { get; internal set; }
@@ -110,12 +110,6 @@ namespace UnityEngine
         public static void SetFocus(bool focused)
         {
             foreach (MonoBehaviour mb in behaviours.ToArray()) Send(mb, "OnApplicationFocus", focused);
-        }
-
-        /// <summary>The application is paused or resumed: OnApplicationPause(paused) on every behaviour.</summary>
-        public static void SetPaused(bool paused)
-        {
-            foreach (MonoBehaviour mb in behaviours.ToArray()) Send(mb, "OnApplicationPause", paused);
         }
 
         // ---- registry ----

@@ -12,8 +12,6 @@ namespace UnityEngine
         internal SceneData sceneData;
         /// <summary>A template (prefab) loaded from assets: outside any scene, never live.</summary>
         internal bool isAsset;
-        /// <summary>The activeInHierarchy value the behaviours were last told about.</summary>
-        internal bool appliedActive;
         bool active = true;
 
         public GameObject() : this("New Game Object") { }
@@ -40,11 +38,11 @@ namespace UnityEngine
 
         public int layer { get; set; }
 
-        public bool isStatic { get; set; }
+        public bool isStatic { get; }
 
-        public string tag { get; set; } = "Untagged";
+        internal string tag { get; set; } = "Untagged";
 
-        public bool CompareTag(string tag) => this.tag == tag;
+        internal bool CompareTag(string tag) => this.tag == tag;
 
         public bool activeSelf => active;
 

@@ -1,9 +1,9 @@
-// Stand-in for the engine's SystemInfo (UnityEngine): the device's figures, as plain settable values.
+// Stand-in for the engine's SystemInfo (UnityEngine): the device's figures, as fixed values of the stand-in device.
 namespace UnityEngine
 {
     public static class SystemInfo
     {
         /// <summary>Memory in megabytes.</summary>
-        public static int systemMemorySize { get; set; } = 4096;
+        public static int systemMemorySize { get; } = 4096;
     }
 }

@@ -243,7 +243,7 @@ public class OnlineTests : IDisposable
             root.AddComponent<UpdatableManager>();
             TrackManager tracks = root.AddComponent<TrackManager>();
             Host.SetField(tracks, "segmentSets", new List<TrackSegmentSet>());
-            Host.SetField(tracks, "endlessStartPiece", Screen<TrackPiece>());
+            Host.SetField(tracks, "endlessStartPiece", TRResources.Load<TrackPiece>("Track Data/Pieces/Start"));
             LevelManager level = root.AddComponent<LevelManager>();
             level.TrackNames = new[] { "Endless_1" };
             level.scoreManager = root.AddComponent<ScoreManager>();
@@ -252,6 +252,16 @@ public class OnlineTests : IDisposable
             level.GhostPlayerPrefab.characterContainer = Make<Transform>("Character");
             level.GhostPlayerPrefab.rideContainer = Make<Transform>("Ride");
             Host.SetField(level.GhostPlayerPrefab, "destructibleCollider", Make<BoxCollider>());
+            GhostPlayerTrigger trigger = level.GhostPlayerPrefab.gameObject.AddComponent<GhostPlayerTrigger>();
+            Host.SetField(trigger, "ghostCollider", level.GhostPlayerPrefab.gameObject.AddComponent<SphereCollider>());
+            Host.SetField(level.GhostPlayerPrefab, "ghostPlayerTrigger", trigger);
+            Host.SetField(level.GhostPlayerPrefab, "ghostBreakCurve", new AnimationCurve());
+            MainCamera camera = Make<Camera>("MainCamera").gameObject.AddComponent<MainCamera>();
+            camera.deathTimeWarp = camera.failTimeWarp = new AnimationCurve();
+            foreach (string part in new[] { "blendTransform", "shakeTransform" }) Host.SetField(camera, part, camera.transform);
+            BackgroundCamera background = Screen<BackgroundCamera>(b => b.gameObject.AddComponent<Camera>());
+            foreach (string probes in new[] { "BackgroundProbes", "ForegroundProbes", "EditorBGProbes" }) Host.SetField(background, probes, Make<LightGroup>(probes));
+            background.gameObject.SetActive(true);
         };
         SceneManager.SceneBuilders["IngameGUI_Observer"] = scene =>
         {
@@ -286,9 +296,9 @@ public class OnlineTests : IDisposable
         Assert.Null(LevelManager.Instance.PhysicalPlayer);
         Assert.Equal(3, ((System.Collections.ICollection)Get(LevelManager.Instance.GhostPlayer, "loadedRecording")).Count); // the downloaded ghost plays
         Assert.Contains("POST dailychallenge/downloadghostdata", server.ReceivedCalls);
-        LevelManager.Instance.GhostPlayer.OnDidFinishGhost(); // the ghost's run has ended
-        EngineLoop.Step();
-        Assert.IsType<RewatchDailyChallengeViewController>(LevelManager.Instance.gameHUDViewController.NavigationController.TopViewController);
+        Assert.True(RunUntil(() => LevelManager.Instance.GameState == GameState.Playing), "the observed race did not start playing");
+        Assert.True(RunUntil(() => LevelManager.Instance.gameHUDViewController.NavigationController.TopViewController is RewatchDailyChallengeViewController), "the race did not end on the ghost's finish");
+        Assert.True((bool)Get(LevelManager.Instance.GhostPlayer, "DidFinishGhost"));
     }
 
     [Fact]
@@ -354,15 +364,20 @@ public class OnlineTests : IDisposable
         Assert.Equal(gold + paid, Player.Currencies.currencyData.goldAmount);
     }
 
-    /// <summary>Gives every unset GameObject, Text, Image, Button and effects field of a component a fresh object, as its prefab would.</summary>
+    /// <summary>Gives every unset GameObject, Text, Image, Button, effects and list field of a component a fresh object, as its prefab would.</summary>
     static T Wire<T>(T component) where T : Component
     {
         foreach (var field in typeof(T).GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public))
         {
             if (field.GetValue(component) != null) continue;
             if (field.FieldType == typeof(GameObject)) field.SetValue(component, new GameObject(field.Name));
+            else if (field.FieldType.IsGenericType && field.FieldType.GetGenericTypeDefinition() == typeof(List<>)) field.SetValue(component, Activator.CreateInstance(field.FieldType));
             else if (field.FieldType == typeof(Text) || field.FieldType == typeof(Image) || field.FieldType == typeof(Button) || field.FieldType == typeof(TSEffectsGroup))
-                field.SetValue(component, new GameObject(field.Name).AddComponent(field.FieldType));
+            {
+                Component part = new GameObject(field.Name).AddComponent(field.FieldType);
+                part.transform.SetParent(new GameObject(field.Name + "Panel").transform);
+                field.SetValue(component, part);
+            }
         }
         return component;
     }

@@ -28,7 +28,7 @@ namespace UnityEngine
     {
         readonly List<string> queue = new List<string>();
 
-        public AnimationClip clip { get; set; }
+        public AnimationClip clip { get; }
 
         public bool Play()
         {

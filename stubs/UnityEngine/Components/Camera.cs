@@ -15,7 +15,7 @@ namespace UnityEngine
         public float fieldOfView { get; set; } = 60f;
         public float orthographicSize { get; set; } = 5f;
         public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
-        public RenderTexture targetTexture { get; set; }
+        public RenderTexture targetTexture { get; }
         internal float nearClipPlane = 0.3f;
         internal float farClipPlane = 1000f;
 

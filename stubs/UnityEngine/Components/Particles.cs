@@ -56,7 +56,7 @@ namespace UnityEngine
         public struct MinMaxCurve
         {
             internal MinMaxCurve(float constant) { this.constant = constant; }
-            public float constant { get; set; }
+            public float constant { get; }
         }
 
         public struct EmitParams

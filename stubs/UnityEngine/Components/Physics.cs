@@ -151,59 +151,59 @@ namespace UnityEngine
 
     public class BoxCollider : Collider
     {
-        public Vector3 center { get; set; }
-        public Vector3 size { get; set; } = Vector3.one;
+        public Vector3 center { get; }
+        public Vector3 size { get; } = Vector3.one;
         internal override Bounds LocalBox() => new Bounds(center, size);
     }
 
     public class SphereCollider : Collider
     {
-        public Vector3 center { get; set; }
-        public float radius { get; set; } = 0.5f;
+        public Vector3 center { get; }
+        public float radius { get; } = 0.5f;
         internal override Bounds LocalBox() => new Bounds(center, Vector3.one * (radius * 2f));
     }
 
     public class CapsuleCollider : Collider
     {
-        public Vector3 center { get; set; }
-        public float radius { get; set; } = 0.5f;
-        public float height { get; set; } = 2f;
+        public Vector3 center { get; }
+        public float radius { get; } = 0.5f;
+        public float height { get; } = 2f;
         // Upright capsule (the engine's default Y direction).
         internal override Bounds LocalBox() => new Bounds(center, new Vector3(radius * 2f, Math.Max(height, radius * 2f), radius * 2f));
     }
 
     public class MeshCollider : Collider
     {
-        public Mesh sharedMesh { get; set; }
+        public Mesh sharedMesh { get; }
         internal override Bounds LocalBox() => sharedMesh != null ? sharedMesh.bounds : base.LocalBox();
     }
 
     public struct ContactPoint
     {
-        public Vector3 point { get; internal set; }
-        public Vector3 normal { get; internal set; }
-        public Collider otherCollider { get; internal set; }
+        public Vector3 point { get; }
+        public Vector3 normal { get; }
+        public Collider otherCollider { get; }
     }
 
     // What the physics engine reports about one collision; nothing here raises collisions.
     public class Collision
     {
-        public Collider collider { get; internal set; }
-        public ContactPoint[] contacts { get; internal set; } = new ContactPoint[0];
-        public Vector3 relativeVelocity { get; internal set; }
-        public Vector3 impulse { get; internal set; }
+        public Collider collider { get; }
+        public ContactPoint[] contacts { get; } = new ContactPoint[0];
+        public Vector3 relativeVelocity { get; }
+        public Vector3 impulse { get; }
         public GameObject gameObject => collider != null ? collider.gameObject : null;
     }
 
     public struct RaycastHit
     {
-        public Collider collider { get; internal set; }
-        public Vector3 point { get; internal set; }
-        public Vector3 normal { get; internal set; }
-        public int triangleIndex { get; internal set; }
-        public Vector3 barycentricCoordinate { get; internal set; }
-        public Vector2 textureCoord { get; internal set; }
-        public Vector2 textureCoord2 { get; internal set; }
+        public Collider collider { get; }
+        public Vector3 point { get; }
+        public Vector3 normal { get; }
+        public int triangleIndex { get; }
+        public Vector3 barycentricCoordinate { get; }
+        public Vector2 textureCoord { get; }
+        public Vector2 textureCoord2 { get; }
         public Transform transform => collider != null ? collider.transform : null;
     }
 
@@ -211,7 +211,7 @@ namespace UnityEngine
     {
         static readonly HashSet<int> ignoredLayerPairs = new HashSet<int>();
 
-        public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
+        public static Vector3 gravity { get; } = new Vector3(0f, -9.81f, 0f);
 
         public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore)
         {

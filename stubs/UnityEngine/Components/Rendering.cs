@@ -70,10 +70,10 @@ namespace UnityEngine
 
     public class Mesh : Object
     {
-        public int[] triangles { get; set; } = new int[0];
-        public Vector4[] tangents { get; set; } = new Vector4[0];
-        public Vector3[] normals { get; set; } = new Vector3[0];
-        public Vector2[] uv { get; set; } = new Vector2[0];
+        public int[] triangles { get; } = new int[0];
+        public Vector4[] tangents { get; } = new Vector4[0];
+        public Vector3[] normals { get; } = new Vector3[0];
+        public Vector2[] uv { get; } = new Vector2[0];
         public int blendShapeCount => 0;
 
         internal Bounds bounds => new Bounds(Vector3.zero, Vector3.zero);
@@ -254,7 +254,7 @@ namespace UnityEngine
     {
         readonly Dictionary<int, float> blendShapeWeights = new Dictionary<int, float>();
 
-        public Mesh sharedMesh { get; set; }
+        public Mesh sharedMesh { get; }
 
         public void SetBlendShapeWeight(int index, float value) { blendShapeWeights[index] = value; }
     }

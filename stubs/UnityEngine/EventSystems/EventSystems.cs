@@ -18,20 +18,18 @@ namespace UnityEngine.EventSystems
 
     public class BaseEventData
     {
-        public BaseEventData(EventSystem eventSystem) { }
     }
 
     public class AxisEventData : BaseEventData
     {
-        public AxisEventData(EventSystem eventSystem) : base(eventSystem) { }
     }
 
     public class PointerEventData : BaseEventData
     {
-        public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
+        public PointerEventData(EventSystem eventSystem) { }
 
-        public Vector2 position { get; set; }
-        public Vector2 delta { get; set; }
+        public Vector2 position { get; }
+        public Vector2 delta { get; }
     }
 
     public interface IEventSystemHandler { }

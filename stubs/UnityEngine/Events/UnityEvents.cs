@@ -28,7 +28,7 @@ namespace UnityEngine.Events
 
         public void AddListener(UnityAction<T0> call) { listeners.Add(call); }
 
-        public void Invoke(T0 arg0)
+        internal void Invoke(T0 arg0)
         {
             foreach (UnityAction<T0> l in listeners.ToArray()) l(arg0);
         }

@@ -72,9 +72,9 @@ namespace UnityEngine
     [Serializable]
     public struct Color32
     {
-        public byte r;
-        public byte g;
-        public byte b;
+        internal byte r;
+        internal byte g;
+        internal byte b;
         public byte a;
 
         internal Color32(byte r, byte g, byte b, byte a) { this.r = r; this.g = g; this.b = b; this.a = a; }

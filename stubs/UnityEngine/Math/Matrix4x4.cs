@@ -7,10 +7,8 @@ namespace UnityEngine
     public struct Matrix4x4
     {
         // mRC: row R, column C.
-        public float m00, m10, m20, m30;
-        public float m01, m11, m21, m31;
-        public float m02, m12, m22, m32;
-        public float m03, m13, m23, m33;
+        public float m00, m11, m02, m12, m33;
+        internal float m10, m20, m30, m01, m21, m31, m22, m32, m03, m13, m23;
 
         public static Matrix4x4 zero => new Matrix4x4();
 
@@ -108,18 +106,6 @@ namespace UnityEngine
             m.m22 = (zFar + zNear) / (zNear - zFar);
             m.m23 = 2f * zFar * zNear / (zNear - zFar);
             m.m32 = -1f;
-            return m;
-        }
-
-        internal static Matrix4x4 Ortho(float left, float right, float bottom, float top, float zNear, float zFar)
-        {
-            Matrix4x4 m = identity;
-            m.m00 = 2f / (right - left);
-            m.m11 = 2f / (top - bottom);
-            m.m22 = -2f / (zFar - zNear);
-            m.m03 = -(right + left) / (right - left);
-            m.m13 = -(top + bottom) / (top - bottom);
-            m.m23 = -(zFar + zNear) / (zFar - zNear);
             return m;
         }
 

@@ -164,9 +164,9 @@ namespace UnityEngine.UI
 
         public string text { get; set; } = "";
         public Font font { get; set; }
-        public int fontSize { get; set; } = 14;
-        public bool resizeTextForBestFit { get; set; }
-        public int resizeTextMaxSize { get; set; } = 40;
+        public int fontSize { get; } = 14;
+        public bool resizeTextForBestFit { get; }
+        public int resizeTextMaxSize { get; } = 40;
 
         public TextGenerator cachedTextGenerator
         {

@@ -11,7 +11,7 @@ namespace UnityEngine.UI
     {
         bool pointerInside, pointerDown, selected;
 
-        public bool interactable { get; set; } = true;
+        internal bool interactable { get; set; } = true;
 
         public virtual void OnPointerEnter(PointerEventData eventData) { pointerInside = true; }
         public virtual void OnPointerExit(PointerEventData eventData) { pointerInside = false; }
@@ -28,7 +28,7 @@ namespace UnityEngine.UI
     {
         public class ButtonClickedEvent : UnityEvent { }
 
-        public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
+        public ButtonClickedEvent onClick { get; } = new ButtonClickedEvent();
 
         void Press()
         {
@@ -46,7 +46,7 @@ namespace UnityEngine.UI
 
         float m_Value;
 
-        public SliderEvent onValueChanged { get; set; } = new SliderEvent();
+        public SliderEvent onValueChanged { get; } = new SliderEvent();
 
         // 0..1, the engine's default range.
         public float value
