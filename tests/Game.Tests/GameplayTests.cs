@@ -220,8 +220,16 @@ public class GameplayTests
 
     static TSViewController Top => Level.gameHUDViewController.NavigationController.TopViewController;
 
+    /// <summary>A restart from the level's start shows the powerup screen again; the rider starts from it.</summary>
+    static void RestartThroughThePowerupScreen()
+    {
+        Assert.True(EngineLoop.RunUntil(() => Top is PowerupViewController, 600), "no powerup screen");
+        ((PowerupViewController)Top).OnStartLevelButtonClicked();
+        Assert.True(EngineLoop.RunUntil(() => Level.GameState == GameState.Playing && Top is GameHUDViewController, 600), "race did not restart");
+    }
+
     [Fact]
-    public void AHeadHitOnTheLastLifeOffersARefillForDiamondsThatRestartsAtTheCheckpoint()
+    public void OnTheLastLifeARefillForDiamondsRestartsAtTheCheckpointAndARetryForATicketAtTheStart()
     {
         Prepare();
         Data.selectedWorldIndex = 1;
@@ -240,10 +248,25 @@ public class GameplayTests
         Assert.True(EngineLoop.RunUntil(() => Level.GameState == GameState.Playing, 600), "race did not restart");
         Assert.Equal("1", Level.VisualPlayerLivesRemaining);
         Assert.Equal(checkPoint.transform.position, Level.PhysicalPlayer.transform.position);
+
+        int tickets = Data.Currencies.currencyData.ticketAmount;
+        Level.PhysicalPlayer.Character.OnHitHead();
+        EngineLoop.Run(30);
+        Assert.Equal(GameState.Playing, Level.GameState); // a refill comes with a shield for the rest of the run
+        Bounds bounds = TrackManager.Instance.trackContainers[0].Bounds;
+        Level.PhysicalPlayer.transform.position = new Vector3(bounds.center.x, bounds.min.y - 1f, bounds.center.z); // but falling below the level ends it
+        EngineLoop.Step();
+        Assert.True(EngineLoop.RunUntil(() => Top is OutOfLivesViewController, 120), "no out-of-lives screen");
+        ((OutOfLivesViewController)Top).OnRetryButtonClick(); // retry for a ticket: from the level's start
+        Assert.Equal(tickets - 1, Data.Currencies.currencyData.ticketAmount);
+        RestartThroughThePowerupScreen();
+        Assert.Equal("1", Level.VisualPlayerLivesRemaining);
+        Assert.Null(Level.currentCheckpointIdentifier);
+        Assert.NotEqual(checkPoint.transform.position, Level.PhysicalPlayer.transform.position);
     }
 
     [Fact]
-    public void PauseAndContinue()
+    public void PauseContinueRetryForATicketAndBackToTheMenu()
     {
         Prepare();
         Data.selectedWorldIndex = 1;
@@ -256,6 +279,21 @@ public class GameplayTests
         ((PausedViewController)Top).OnContinueButtonClick();
         Assert.True(EngineLoop.RunUntil(() => Level.GameState == GameState.Playing, 600), "race did not continue");
         Assert.Equal(1f, Time.timeScale);
+
+        int tickets = Data.Currencies.currencyData.ticketAmount;
+        Level.ShowPause();
+        EngineLoop.Run(2);
+        ((PausedViewController)Top).OnRetryButtonClick();
+        Assert.Equal(tickets - 1, Data.Currencies.currencyData.ticketAmount);
+        RestartThroughThePowerupScreen();
+
+        bool menu = false;
+        Action<Scene> buildMenu = SceneManager.SceneBuilders["MainMenu"];
+        SceneManager.SceneBuilders["MainMenu"] = scene => { menu = true; buildMenu(scene); };
+        Level.ShowPause();
+        EngineLoop.Run(2);
+        ((PausedViewController)Top).OnMenuButtonClick();
+        Assert.True(EngineLoop.RunUntil(() => menu, 600), "main menu not loaded");
     }
 
     static object Field(object target, string name)
@@ -502,8 +540,12 @@ public class GameplayTests
         Assert.Equal(702L, (long)Level.CurrentScore);
         Level.PhysicalPlayer.Character.OnHitHead();
         Assert.True(EngineLoop.RunUntil(() => Top is GameFailedViewController, 120), "no fail screen");
+        Assert.Equal("2", Level.VisualPlayerLivesRemaining);
+        int tickets = Data.Currencies.currencyData.ticketAmount;
         ((GameFailedViewController)Top).OnRetryFromCheckpointClick();
         Assert.True(EngineLoop.RunUntil(() => Level.GameState == GameState.Playing && Top is GameHUDViewController, 600), "race did not restart");
+        Assert.Equal(tickets, Data.Currencies.currencyData.ticketAmount); // free
+        Assert.Equal("2", Level.VisualPlayerLivesRemaining);
         Assert.Equal(602L, (long)Level.CurrentScore);
         Assert.Equal(checkPoint.transform.position, Level.PhysicalPlayer.transform.position);
     }
