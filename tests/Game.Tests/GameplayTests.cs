@@ -292,8 +292,13 @@ public class GameplayTests
         SceneManager.SceneBuilders["MainMenu"] = scene => { menu = true; buildMenu(scene); };
         Level.ShowPause();
         EngineLoop.Run(2);
+        Setting("show_ad_when_returning_to_menu", "true"); // the sheet's switch on, for a player who may see ads: the SDK gets the event its interstitial hangs on
+        Data.canShowAds = true;
+        var sent = SpilGames.Unity.Spil.Instance.SentEvents;
+        int before = sent.Count;
         ((PausedViewController)Top).OnMenuButtonClick();
         Assert.True(EngineLoop.RunUntil(() => menu, 600), "main menu not loaded");
+        Assert.Contains(sent.Skip(before), e => e.Name == "playerDies" && (string)e.Data["level"] == "-1");
     }
 
     static object Field(object target, string name)
@@ -491,6 +496,93 @@ public class GameplayTests
             Application.internetReachability = previousReachability;
             server.Stop();
         }
+    }
+
+    /// <summary>A wall of the track's destructible kind that only a ride of the prompt's strength would break.</summary>
+    static Destructible Wall()
+    {
+        GameObject wall = new GameObject("Wall");
+        wall.AddComponent<BoxCollider>();
+        Destructible destructible = wall.AddComponent<Destructible>();
+        destructible.Identifier = "destructable_wall";
+        destructible.TriggerUIIfNotEnoughStrength = true;
+        EngineLoop.Step(); // Start reads its strength from the data sheet
+        return destructible;
+    }
+
+    static void Hit(Destructible wall)
+    {
+        Collider body = Level.PhysicalPlayer.GetComponent<SphereCollider>();
+        if (body == null) body = Level.PhysicalPlayer.gameObject.AddComponent<SphereCollider>(); // the rider's body
+        typeof(Destructible).GetMethod("OnTriggerEnter", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(wall, new object[] { body });
+        EngineLoop.Step();
+    }
+
+    [Fact]
+    public void AWallTheRideCannotBreakPromptsABetterRideWhosePressLeavesTheRaceForRideSelection()
+    {
+        Prepare();
+        Data.selectedWorldIndex = 1;
+        Data.selectedLevelIndex = 1;
+        StartLevel();
+        GameHUDViewController hud = Level.gameHUDViewController;
+        List<GameHUDViewController.BetterUIContainer> prompts = new List<GameHUDViewController.BetterUIContainer>();
+        for (int i = 0; i < 2; i++)
+        {
+            prompts.Add(new GameHUDViewController.BetterUIContainer { panelInEffects = new List<TSEffectsGroup>(), panelOutEffects = new List<TSEffectsGroup>(), rideImage = Add<Image>(hud.gameObject, "BetterRide" + i) });
+        }
+        Host.SetField(hud, "betterUIContainers", prompts);
+
+        Destructible wall = Wall();
+        Assert.True(Level.PhysicalPlayer.Ride.Strength < wall.Strength);
+        Hit(wall);
+        Assert.False(wall.GetComponent<Collider>().isTrigger); // it blocks the ride
+        Assert.Equal(1, (int)Field(hud, "currentBetterIndex")); // the prompt with the rider's ride
+        Assert.NotNull(prompts[1].rideImage.sprite);
+        EngineLoop.Run(250); // the prompt goes after 4 s; a press then does nothing
+        Assert.Equal(-1, (int)Field(hud, "currentBetterIndex"));
+        hud.OnBetterRideUIPress();
+        Assert.Equal(GameState.Playing, Level.GameState);
+
+        bool menu = false;
+        Action<Scene> buildMenu = SceneManager.SceneBuilders["MainMenu"];
+        SceneManager.SceneBuilders["MainMenu"] = scene => { menu = true; buildMenu(scene); };
+        Hit(Wall());
+        hud.OnBetterRideUIPress();
+        Assert.Equal(GameState.Paused, Level.GameState);
+        Assert.Equal(NavigateToType.Worldmap, Data.navigateToToken); // the menu opens the world map, then ride selection
+        Assert.Equal(NavigateToType.Select_Ride, Data.navigateToTokenTwo);
+        Assert.True(EngineLoop.RunUntil(() => menu && !LevelManager.Exists, 600), "main menu not loaded");
+    }
+
+    [Fact]
+    public void ADownloadedTrackIsRacedInTheUserCreatedSceneForATicket()
+    {
+        Prepare();
+        SceneManager.SceneBuilders["GameUserCreated"] = BuildGameScene;
+        SceneManager.SceneBuilders["IngameGUI_UserCreated"] = BuildIngameGUI;
+        Track track = null;
+        System.Collections.IEnumerator load = Track.LoadASyncRoutine("Level_1_2", TrackFileLocation.InternalFolder, t => track = t);
+        while (load.MoveNext()) { }
+        track.SaveAs("ucl_downloaded"); // where a downloaded track is kept
+        Singleton<GameController>.Instance.InitializeUserCreatedGameMode();
+
+        int tickets = Data.Currencies.currencyData.ticketAmount;
+        bool refused = false;
+        Data.Currencies.AddTickets(-tickets, "test", "test", false, false);
+        Singleton<GameController>.Instance.LoadUserCreatedScene(() => refused = true, true, true, false, true);
+        Assert.True(refused);
+        Data.Currencies.AddTickets(tickets, "test", "test", false, false);
+
+        Singleton<GameController>.Instance.LoadUserCreatedScene(() => refused = false, true, true, false, true);
+        Assert.Equal(tickets - 1, Data.Currencies.currencyData.ticketAmount);
+        Assert.True(EngineLoop.RunUntil(() => LevelManager.Exists && Level.GameState == GameState.Playing, 2000), "race did not start");
+        Assert.Equal(new[] { "ucl_downloaded" }, Level.TrackNames);
+        Assert.NotNull(Find<CheckPoint>("CheckPoint"));
+        Enter(Find<FinishLine>("Finish"));
+        Assert.True(EngineLoop.RunUntil(() => Top is ResultsViewController, 300), "no results");
+        Assert.Equal(GameState.Finished, Level.GameState);
+        Assert.Equal(0, (int)Data.LevelScores.GetLevelHighscoreById(Data.selectedLevelIndex)); // not a campaign level's score
     }
 
     // ---- the rules the jobs rest on ----

@@ -341,6 +341,18 @@ public class OnlineTests : IDisposable
     [InlineData(640.4f, 10)] // a draw on rounded metres returns the own ante
     public void TheRaceResultPaysTheAntes(float ownDistance, int paid)
     {
+        int gold = Player.Currencies.currencyData.goldAmount;
+
+        DailyResults(ownDistance);
+        RunUntil(() => Player.Currencies.currencyData.goldAmount != gold);
+        EngineLoop.Run(120);
+
+        Assert.Equal(gold + paid, Player.Currencies.currencyData.goldAmount);
+    }
+
+    /// <summary>A daily challenge race against a rival who reached 640 m, ended: the results screen over the race HUD.</summary>
+    static IngameDailyChallengeViewController DailyResults(float ownDistance)
+    {
         GameHUDViewController hud = Screen<GameHUDViewController>();
         Make<TSNavigationController>().rootViewController = hud;
         EngineLoop.Step();
@@ -348,6 +360,7 @@ public class OnlineTests : IDisposable
         Call(Daily, "SetLeague", DailyChallengeLeague.Silver);
         Call(Daily, "SelectNewPlayer", "rival", "Rival", "CH_Boy", "RI_Bike", 640f, false, 15);
         LevelManager level = Make<LevelManager>();
+        level.scoreManager = Make<ScoreManager>(); // a retry's reset starts here (the race scene's part is the gameplay tests')
         level.PhysicalPlayer = Screen<PhysicalPlayer>();
         typeof(PhysicalPlayer).GetProperty("FurthestDistance").SetValue(level.PhysicalPlayer, ownDistance);
         Make<UIParticleMoveToPlayer>();
@@ -355,13 +368,38 @@ public class OnlineTests : IDisposable
         Host.SetField(results, "particleToTargetEmitterPrefab", Make<ParticleToTargetEmitter>("GoldParticles"));
         Host.SetField(results, "chestResultsViewController", Screen<ChestResultViewController>());
         Host.SetField(hud, "ingameDailyChallengeViewController", results);
-        int gold = Player.Currencies.currencyData.goldAmount;
-
         hud.ShowGameResults(); // the race's end (time up or fall) shows the results this way
-        RunUntil(() => Player.Currencies.currencyData.goldAmount != gold);
-        EngineLoop.Run(120);
+        return results;
+    }
 
-        Assert.Equal(gold + paid, Player.Currencies.currencyData.goldAmount);
+    [Fact]
+    public void ARetryCostsATicketAndWithoutOneAWatchedAdGrantsIt()
+    {
+        PopupController popups = Make<PopupController>();
+        Host.SetField(popups, "popupContainer", new GameObject("Container"));
+        Host.SetField(popups, "backgroundImage", Make<Image>());
+        PopupViewController more = Screen<PopupViewController>();
+        ((List<PopupController.IdentifiablePopup>)Get(popups, "popupCollection")).Add(new PopupController.IdentifiablePopup { identifier = "PopupMoreTickets", popup = more });
+        SpilGames.Unity.Base.SDK.AdStandIn.TestMakeAvailable(SpilGames.Unity.Base.SDK.enumAdType.RewardVideo);
+        IngameDailyChallengeViewController results = DailyResults(700f);
+        Func<bool> shown = () => results.NavigationController.TopViewController == results && !results.NavigationController.IsInTransition;
+        Assert.True(RunUntil(shown), "no results screen");
+        int tickets = Player.Currencies.currencyData.ticketAmount;
+        GameHUDViewController hud = (GameHUDViewController)results.NavigationController.rootViewController;
+
+        results.OnRetryButtonClick();
+        Assert.Equal(tickets - 1, Player.Currencies.currencyData.ticketAmount);
+        Assert.True(RunUntil(() => !shown()), "the retry did not close the results");
+
+        Player.Currencies.AddTickets(-(tickets - 1), "test", "test");
+        hud.ShowGameResults(); // the retried race's end
+        Assert.True(RunUntil(shown), "no results screen");
+        results.OnRetryButtonClick(); // no ticket: the popup offers a video, which grants the ticket the retry spends
+        Assert.True(RunUntil(() => more.gameObject.activeSelf), "no more-tickets popup");
+        more.OnYes();
+        Assert.True(RunUntil(() => !shown()), "the retry after the video did not close the results");
+        Assert.Equal(0, Player.Currencies.currencyData.ticketAmount);
+        Assert.False(SpilGames.Unity.Base.SDK.AdStandIn.IsAvailable(SpilGames.Unity.Base.SDK.enumAdType.RewardVideo));
     }
 
     /// <summary>Gives every unset GameObject, Text, Image, Button, effects and list field of a component a fresh object, as its prefab would.</summary>
