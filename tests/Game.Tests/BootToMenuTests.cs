@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Facebook.Unity;
 using Launcher;
 using Notifications;
@@ -131,6 +132,47 @@ public class BootToMenuTests
         {
             Application.systemLanguage = SystemLanguage.English;
         }
+    }
+
+    [Fact]
+    public void EveryKeyTheSheetOrTheCodeNamesHasATextInBothLanguagesAndT6Labels()
+    {
+        string root = AppContext.BaseDirectory;
+        while (!Directory.Exists(Path.Combine(root, "src"))) root = Path.GetDirectoryName(root);
+        // The code's literal keys: passed to the lookup, set in the variable it looks up, or a stunt's identifier.
+        Regex literal = new Regex(@"(?:GetTranslation\(|OnPlayerDidStunt\(|(?:titleText|Translate|ribbonTextKey) = )""(\w+)""|""(\w+)""\.GetTranslation\(");
+        string[] codeKeys = Directory.GetFiles(Path.Combine(root, "src"), "*.cs", SearchOption.AllDirectories)
+            .SelectMany(f => literal.Matches(File.ReadAllText(f)).Select(m => m.Groups[1].Value + m.Groups[2].Value)).ToArray();
+        Assert.Contains("chest_bronze_txt", codeKeys);
+        string[] keys = null;
+        try
+        {
+            foreach (SystemLanguage language in new[] { SystemLanguage.ChineseSimplified, SystemLanguage.English })
+            {
+                LoadLocalization(language);
+                TestGame.LoadData();
+                ParsedDataSheet sheet = GameController.DataSheet;
+                keys = sheet.Characters.data.Select(c => c.GetTranslationKey()).Concat(sheet.Rides.data.Select(r => r.GetTranslationKey()))
+                    .Concat(sheet.Powerups.data.Select(p => p.nameTranslationKey)).Concat(sheet.Stunts.data.Select(s => s.identifier))
+                    .Concat(sheet.Destructables.destructables.Select(d => d.identifier))
+                    .Concat(sheet.IAPPacks.data.SelectMany(p => new[] { p.titleKey, p.flavorTextKey, p.ribbonTextKey }))
+                    .Concat(sheet.DailyChallengeLeagues.collection.Select(l => l.localizationIdentifier))
+                    // MissionsTableViewCell builds its keys from the mission ids.
+                    .Concat(sheet.Achievements.data.SelectMany(a => new[] { "menu_missions_" + a.id + "_title_txt", "menu_missions_" + a.id + "_description_txt" }))
+                    .Concat(codeKeys).Where(k => !string.IsNullOrEmpty(k)).ToArray();
+                Assert.DoesNotContain(keys, k => TSLocalization.GetTranslation(k, true) == "");
+            }
+        }
+        finally
+        {
+            Application.systemLanguage = SystemLanguage.English;
+        }
+        // A T6LocalizedText label (its text is its key) shows the English text too.
+        GameObject label = new GameObject("Label");
+        label.AddComponent<Text>().text = "chest_gold_txt";
+        T6LocalizedText t6Label = label.AddComponent<T6LocalizedText>();
+        Assert.Equal("Gold Chest", t6Label.Text.text);
+        Assert.All(keys, k => { t6Label.SetText(k); Assert.Equal(TSLocalization.GetTranslation(k), t6Label.Text.text); });
     }
 
     [Fact]
