@@ -419,6 +419,45 @@ public class GameplayTests
         Assert.True(loaded[loaded.Count - 1].position.x > loaded[0].position.x);
     }
 
+    [Fact]
+    public void ANormalRaceSpawnsTheLevelsShippedGhostAndPlaysItAlongTheTrack()
+    {
+        Prepare();
+        SceneManager.SceneBuilders["GameTest"] = scene =>
+        {
+            BuildGameScene(scene);
+            GameObject prefab = new GameObject("GhostPlayerPrefab");
+            prefab.SetActive(false);
+            GhostPlayer ghost = prefab.AddComponent<GhostPlayer>();
+            ghost.characterContainer = Add<Transform>(prefab, "Character");
+            ghost.rideContainer = Add<Transform>(prefab, "Ride");
+            GhostPlayerTrigger trigger = Add<GhostPlayerTrigger>(prefab, "Trigger");
+            Host.SetField(trigger, "ghostCollider", trigger.gameObject.AddComponent<BoxCollider>());
+            Host.SetField(trigger, "ghostPlayer", ghost);
+            Host.SetField(ghost, "ghostPlayerTrigger", trigger);
+            Host.SetField(ghost, "destructibleCollider", prefab.AddComponent<BoxCollider>());
+            UnityEngine.Object.FindObjectOfType<LevelManager>().GhostPlayerPrefab = ghost;
+        };
+        Data.selectedWorldIndex = 2;
+        Data.selectedLevelIndex = 5;
+        TextWriter console = Console.Out;
+        StringWriter log = new StringWriter();
+        Console.SetOut(log);
+        try
+        {
+            StartLevel();
+            EngineLoop.Run(180);
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
+        Assert.DoesNotContain("Error:", log.ToString());
+        Assert.True(Level.GhostPlayer.IsFullyInitialized);
+        Assert.Equal("RI_Kart", Level.GhostPlayer.RideInstance.name.Replace("(Clone)", "")); // the level's ghost ride
+        Assert.True(Level.GhostPlayer.transform.position.x > Find<CheckPoint>("CheckPoint").transform.position.x / 2); // it rides ahead
+    }
+
     static Track LoadLocalTrack(string name)
     {
         Track track = null;
