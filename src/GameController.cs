@@ -575,6 +575,12 @@ public class GameController : Singleton<GameController>
     {
         string currentTryingOutIdentifier = PlayerData.TryOuts.CurrentTryingOutIdentifier;
         bool onTryingOut = !string.IsNullOrEmpty(currentTryingOutIdentifier);
+        // Back to the menu, the try-out is over: the selection from before it comes back and the
+        // selection screen offers the one tried.
+        if (onTryingOut)
+        {
+            PlayerData.TryOuts.FinishCurrentTryOut();
+        }
         // During a try-out of a character (CH_ prefix) or a ride (RI_ prefix) in normal mode, the
         // menu opens on the matching selection screen, and the ad branch below is skipped.
         if (onTryingOut && GameMode == GameMode.Normal)

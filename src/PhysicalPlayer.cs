@@ -343,16 +343,16 @@ public class PhysicalPlayer : MonoBehaviour
 		{
 			if (InputController.menuPowerupUsedTutorial)
 			{
-				PlayerData.selectedPowerupIdentifier = "PU_SuperTurbo";
+				PlayerData.Powerups.selectedPowerupIdentifier = "PU_SuperTurbo";
 				InputController.menuPowerupUsedTutorial = false;
 			}
 			// An empty selection falls back to super turbo.
-			if (string.IsNullOrEmpty(PlayerData.selectedPowerupIdentifier))
+			if (string.IsNullOrEmpty(PlayerData.Powerups.selectedPowerupIdentifier))
 			{
-				PlayerData.selectedPowerupIdentifier = "PU_SuperTurbo";
+				PlayerData.Powerups.selectedPowerupIdentifier = "PU_SuperTurbo";
 			}
-			SingleSceneSingleton<LevelManager>.Instance.OnPowerupUsed(PlayerData.selectedPowerupIdentifier, true);
-			string powerupIdentifier = PlayerData.selectedPowerupIdentifier;
+			SingleSceneSingleton<LevelManager>.Instance.OnPowerupUsed(PlayerData.Powerups.selectedPowerupIdentifier, true);
+			string powerupIdentifier = PlayerData.Powerups.selectedPowerupIdentifier;
 			switch (powerupIdentifier)
 			{
 			case "PU_SuperTurbo":

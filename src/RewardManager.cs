@@ -37,6 +37,8 @@ public class RewardManager : SingleSceneSingleton<RewardManager>
     [SerializeField] private ChestRewardViewController chestRewardViewController;
     [SerializeField] private DailyBonusViewController dailyBonusViewController;
     [SerializeField] private PrizeWheelViewController prizeWheelViewController;
+    [SerializeField] private RateAppPromoViewController rateAppPromoViewController;
+    [SerializeField] private AppPromoViewController appPromoViewController;
 
     /// <summary>
     /// The chest the next RewardSource.Chest reward comes from (read for the wallet reason).
@@ -112,6 +114,11 @@ public class RewardManager : SingleSceneSingleton<RewardManager>
             case RewardSource.SpinAgainPrizeWheel:
                 reward = new DataReward { otherPrizes = identifier };
                 break;
+            case RewardSource.TeaseRateApp:
+            case RewardSource.TeaseMyDolphinShowApp:
+                // The promos after a race grant nothing: they only open their screen.
+                StartCoroutine(ShowScreen(source == RewardSource.TeaseRateApp ? (TSViewController)rateAppPromoViewController : appPromoViewController));
+                return;
             default:
                 string generalIdentifier;
                 if (!videoRewardIdentifiers.TryGetValue(identifier ?? string.Empty, out generalIdentifier))

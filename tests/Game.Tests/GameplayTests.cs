@@ -30,7 +30,7 @@ public class GameplayTests
     /// Gives every unset inspector reference of a screen the object the scene would hold: engine and UI parts as
     /// children, lists empty, nested serializable settings filled the same way.
     /// </summary>
-    static void FillAll(object target, GameObject host, int depth = 0)
+    internal static void FillAll(object target, GameObject host, int depth = 0)
     {
         const System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly;
         for (Type t = target.GetType(); t != null && t.Assembly != typeof(MonoBehaviour).Assembly && t != typeof(object); t = t.BaseType)
@@ -100,6 +100,8 @@ public class GameplayTests
         Host.SetField(physical, "colliders", new Collider[0]);
         physical.Recorder = player.AddComponent<GhostRecorder>();
         Host.SetField(physical, "SuperTurboDuration", 3f);
+        Host.SetField(physical, "ParachuteAnimation", Add<Animation>(player, "Parachute"));
+        Host.SetField(physical, "ParachuteDuration", 3f);
         p.PhysicalPlayer = physical;
         level.PlayerPrefab = p;
 
@@ -318,10 +320,11 @@ public class GameplayTests
         Data.selectedWorldIndex = 1;
         Data.selectedLevelIndex = 1;
         Data.Currencies.AddDiamonds(30, "test", "test");
-        GameController.DataSheet.Powerups.data.RemoveAll(p => p.identifier == "PU_Parachute" || p.identifier == "PU_HotAirBalloon");
+        GameController.DataSheet.Powerups.data.RemoveAll(p => p.identifier == "PU_SuperTurbo" || p.identifier == "PU_HotAirBalloon");
         PowerupViewController screen = ShowPowerups();
-        screen.OnBuyDiamondsButtonClicked(((List<DataPowerup>)Field(screen, "activePowerupData")).FindIndex(p => p.identifier == "PU_Shield"));
-        Assert.Equal(18, Data.Currencies.currencyData.diamondAmount);
+        foreach (string bought in new[] { "PU_Shield", "PU_Parachute" })
+            screen.OnBuyDiamondsButtonClicked(((List<DataPowerup>)Field(screen, "activePowerupData")).FindIndex(p => p.identifier == bought));
+        Assert.Equal(10, Data.Currencies.currencyData.diamondAmount);
         Assert.Equal(1, Data.Powerups.GetPowerupCount("PU_Shield"));
 
         screen.OnStartLevelButtonClicked();
@@ -332,21 +335,22 @@ public class GameplayTests
         Assert.Equal(GameState.Playing, Level.GameState); // the shield takes the hit
 
         int turbos = Data.Powerups.GetPowerupCount("PU_SuperTurbo"); // the free one of a new game version
-        Level.gameHUDViewController.OnButtonPowerupPress(true); // the HUD's turbo button
+        Level.gameHUDViewController.OnButtonPowerupPress(true); // the HUD's powerup button fires the parachute bought, not a turbo
         EngineLoop.Run(5);
-        Assert.Equal(turbos - 1, Data.Powerups.GetPowerupCount("PU_SuperTurbo"));
-        Assert.True((bool)Field(Level.PhysicalPlayer, "isSuperTurboEnabled"));
+        Assert.Equal(0, Data.Powerups.GetPowerupCount("PU_Parachute"));
+        Assert.Equal(turbos, Data.Powerups.GetPowerupCount("PU_SuperTurbo"));
+        Assert.True((bool)Field(Level.PhysicalPlayer, "isParachuteEnabled"));
     }
 
     [Fact]
     public void ALockedRideTriedAfterAFailIsLentForOneRaceAndThenOfferedForSale()
     {
         Prepare();
+        TutorialManager.ShouldPlayTutorial = false; // a returning player: the menu follows its tokens
+        Data.didPlayTutorial = true;
         Data.selectedWorldIndex = 2;
         Data.selectedLevelIndex = 4; // recommends the locked kart
         Data.CharacterUnlocks.GetCharacterById(Data.CharacterSkinSelections.mainSelectedSkin.identifier).statThreeUpgradeCounter = 2; // three lives
-        Setting("force_continue_button_to_load_next_level", "true");
-        Setting("show_ride_selection_after_levels", "0");
         AdStandIn.TestMakeAvailable(enumAdType.RewardVideo);
         try
         {
@@ -367,18 +371,23 @@ public class GameplayTests
             Enter(Find<FinishLine>("Finish"));
             Assert.True(EngineLoop.RunUntil(() => Top is ResultsViewController, 300), "no results");
             EngineLoop.Run(5);
-            ((ResultsViewController)Top).OnContinueButtonClick(); // goes on to the next level: the loan is over
+            bool menu = false;
+            Action<Scene> buildMenu = SceneManager.SceneBuilders["MainMenu"];
+            SceneManager.SceneBuilders["MainMenu"] = scene => { menu = true; buildMenu(scene); };
+            ((ResultsViewController)Top).OnContinueButtonClick(); // back to the menu: the loan is over
             Assert.Equal("RI_Bike", (string)Data.RideSkinSelections.mainSelectedSkin.identifier);
             Assert.Null(Data.TryOuts.CurrentTryingOutIdentifier);
+            Assert.True(EngineLoop.RunUntil(() => menu && !LevelManager.Exists, 600), "main menu not loaded");
 
-            TryOutOfferPopup offer = new GameObject("TryOutOffer").AddComponent<TryOutOfferPopup>();
-            FillAll(offer, offer.gameObject);
-            bool bought = false;
-            offer.Show(() => bought = true, cost => { }); // as the selection screen shows it while a try-out offer is pending
+            TSNavigationController nav;
+            TryOutOfferPopup offer = null;
+            MenuTests.MainMenu(out nav, null, null, m => { offer = (TryOutOfferPopup)Field(Field(m, "selectionViewController"), "tryOutOfferPopup"); FillAll(offer, offer.gameObject); });
+            EngineLoop.Run(40);
+            Assert.IsType<SelectionViewController>(nav.TopViewController); // the menu opens ride selection, which offers the ride tried
+            Assert.True(offer.IsShowing);
             Data.Currencies.AddDiamonds(40, "test", "test");
             int diamonds = Data.Currencies.currencyData.diamondAmount;
             offer.OnPurchaseWithDiamondsClick();
-            Assert.True(bought);
             Assert.Equal(diamonds - 40, Data.Currencies.currencyData.diamondAmount); // half the price
             Assert.True(Data.RideUnlocks.HasUnlocked("RI_Kart"));
             Assert.Equal("RI_Kart", (string)Data.RideSkinSelections.mainSelectedSkin.identifier);
