@@ -1,10 +1,9 @@
 using System;
 
 /// <summary>
-/// A part of the level creator.
+/// A part of the level creator, the row type of DataCreatorPartModel.
 /// </summary>
 [Serializable]
 public class DataCreatorPart
 {
-    public string identifier;
 }

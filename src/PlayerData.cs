@@ -110,6 +110,8 @@ public class PlayerData
 
     public bool didShareAnyLevel;
 
+    public bool didGetFacebookConnectReward;
+
     public int loadedCampaignLevelsVersion = 0;
 
     public List<string> lastBoughtOffersPerGameVersion = new List<string>();
@@ -184,6 +186,7 @@ public class PlayerData
         finalData.DidUserRateApp = primary.DidUserRateApp || secondary.DidUserRateApp;
         finalData.DidUserHasSeenMyDolphinApp = primary.DidUserHasSeenMyDolphinApp || secondary.DidUserHasSeenMyDolphinApp;
         finalData.didShareAnyLevel = primary.didShareAnyLevel || secondary.didShareAnyLevel;
+        finalData.didGetFacebookConnectReward = primary.didGetFacebookConnectReward || secondary.didGetFacebookConnectReward;
 
         finalData.starterPackGameVersion = primary.starterPackGameVersion;
         finalData.purchasedAnyIAP = primary.purchasedAnyIAP || secondary.purchasedAnyIAP;

@@ -33,7 +33,6 @@ public class RawDataSheet
 	public List<DataDailyChallengeLeagues> dailyChallengeLeagues = new List<DataDailyChallengeLeagues>();
 	public List<RawDataDailyChallengeReward> dailyChallengeRewards = new List<RawDataDailyChallengeReward>();
 	public List<DataChestRewardRow> chests = new List<DataChestRewardRow>();
-	public List<DataCreatorPart> creatorParts = new List<DataCreatorPart>();
 
 	/// <summary>
 	/// The reward columns shared by the rows that carry a reward.

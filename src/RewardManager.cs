@@ -85,6 +85,18 @@ public class RewardManager : SingleSceneSingleton<RewardManager>
         }
     }
 
+    /// <summary>
+    /// Pays a push-notification reward the SDK sent (its general row), one a frame.
+    /// </summary>
+    private void Update()
+    {
+        string pushReward = Singleton<SpilPushNotifications>.Instance.PopReward();
+        if (pushReward != null)
+        {
+            Reward(RewardSource.FreeReward, SpilWalletUtil.Location_PushNotification, pushReward);
+        }
+    }
+
     public static Sprite GetSprite(SpriteSize size, string rewardType, string identifier)
     {
         string path = DataReward.GetRewardIconPathByType(size, rewardType, identifier);

@@ -63,6 +63,11 @@ public class SocialNetworkWrapper : Singleton<SocialNetworkWrapper>
             }
 
             GameController.PlayerData.SetLoginToken(result.AccessToken.TokenString);
+            if (!GameController.PlayerData.didGetFacebookConnectReward && SingleSceneSingleton<RewardManager>.Exists)
+            {
+                GameController.PlayerData.didGetFacebookConnectReward = true;
+                SingleSceneSingleton<RewardManager>.Instance.Reward(RewardSource.FacebookConnect, identifier: "facebook_connect_reward");
+            }
             FB.API("me?fields=name", HttpMethod.GET, graphResult =>
             {
                 object name;

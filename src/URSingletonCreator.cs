@@ -57,6 +57,9 @@ public class URSingletonCreator : MonoBehaviour
         Singleton<NotificationsRewardHandler>.Init();
         yield return null;
 
+        Singleton<SpilPushNotifications>.Init();
+        yield return null;
+
         Singleton<GameController>.Init();
         yield return null;
 

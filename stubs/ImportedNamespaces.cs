@@ -11,7 +11,6 @@ namespace TSUnity { internal static class NamespacePlaceholder { } }
 namespace TSSpil { internal static class NamespacePlaceholder { } }
 namespace TS.Common.Http { internal static class NamespacePlaceholder { } }
 namespace TS.Common.Http.Runtime.Webrequest { internal static class NamespacePlaceholder { } }
-namespace TR.CoreGameplay.MonetizationSystem { internal static class NamespacePlaceholder { } }
 namespace Origin.Asynchronous.Promise { internal static class NamespacePlaceholder { } }
 namespace Asynchronous.AsyncFunction { internal static class NamespacePlaceholder { } }
 namespace Refactoring.Core { internal static class NamespacePlaceholder { } }

@@ -1,6 +1,7 @@
 // Stand-in for the publisher SDK's scene component (DaltavikGames.Unity.Daltavik): Initialize and the
 // privacy-policy check. The stand-in's user has given consent: after Initialize, on the next frame, the
-// status event is raised with true, as the SDK raises it once the user has answered.
+// status event is raised with true, as the SDK raises it once the user has answered, and personalized ads
+// follow that consent.
 using System;
 using UnityEngine;
 
@@ -33,6 +34,7 @@ namespace DaltavikGames.Unity
             if (privacyPolicyAnswerDue)
             {
                 privacyPolicyAnswerDue = false;
+                SpilGames.Unity.Base.SDK.AdStandIn.PersonalizedAdsEnabled = true;
                 OnPrivacyPolicyStatus?.Invoke(true);
             }
         }

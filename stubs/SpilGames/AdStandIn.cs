@@ -9,7 +9,7 @@ namespace SpilGames.Unity.Base.SDK
     {
         private static readonly HashSet<enumAdType> available = new HashSet<enumAdType>();
 
-        /// <summary>Whether the player gave consent to personalized ads; no consent unless a test gives it.</summary>
+        /// <summary>Whether the player gave consent to personalized ads: none until the SDK's privacy answer (Daltavik) gives it.</summary>
         public static bool PersonalizedAdsEnabled;
 
         /// <summary>Test-only switch: an ad of this kind becomes available. Nothing in the game calls it.</summary>

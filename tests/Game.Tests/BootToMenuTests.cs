@@ -241,6 +241,21 @@ public class BootToMenuTests
     }
 
     [Fact]
+    public void APushRewardSentAfterTheStartIsPaidByTheMenuAndSaved()
+    {
+        string persistent = ReturningPlayer();
+        Boot(persistent);
+        int diamonds = Player.Currencies.currencyData.diamondAmount;
+
+        Spil.Instance.ReceivePushNotification(Push("reward", 1));
+        new GameObject("RewardManager").AddComponent<RewardManager>(); // the menu scene's
+        EngineLoop.Run(5);
+
+        Relaunch(persistent);
+        Assert.Equal(diamonds + 10, Player.Currencies.currencyData.diamondAmount);
+    }
+
+    [Fact]
     public void TheFacebookTeaseLoginAnswersNotSignedInAndTakesTheFailurePath()
     {
         TestGame.Reset();

@@ -134,19 +134,36 @@ public class GameplayTests
         }
     }
 
-    static void Prepare()
+    /// <summary>The game's services and data as the launch scene starts them, or (fromStart) the start command's whole boot of a returning player.</summary>
+    static void Prepare(bool fromStart = false)
     {
         TestGame.Reset();
+        string persistent = TestGame.Persistent;
+        if (fromStart)
+        {
+            TestGame.LoadData();
+            Singleton<TutorialManager>.Instance.EndTutorial();
+            Singleton<GameController>.Instance.SavePlayerData();
+            TestGame.Reset();
+        }
         SceneManager.SceneBuilders["LoadingScreen"] = BuildLoadingScreen;
         SceneManager.SceneBuilders["GameTest"] = BuildGameScene;
         SceneManager.SceneBuilders["GameEndless"] = BuildGameScene;
         SceneManager.SceneBuilders["IngameGUI_Normal"] = BuildIngameGUI;
         SceneManager.SceneBuilders["IngameGUI_Multiplayer"] = BuildIngameGUI;
-        TestGame.LoadData();
+        if (fromStart)
+        {
+            Host.Start(AppContext.BaseDirectory, persistent);
+            Assert.True(EngineLoop.RunUntil(() => SplashScreenShower.IsDoneWithSplashScreens && !SceneManager.GetSceneByName("LaunchScene").isLoaded, 3000), "no main menu");
+        }
+        else
+        {
+            TestGame.LoadData();
+            bool loaded = false;
+            Singleton<AssetBundleLoader>.Instance.StartCoroutine(Singleton<AssetBundleLoader>.Instance.LoadAsync(ok => loaded = ok, AssetBundleLoader.BundlesToPreload));
+            Assert.True(EngineLoop.RunUntil(() => loaded, 100));
+        }
         UnityEngine.Object.DontDestroyOnLoad(new GameObject("AudioListener").AddComponent<AudioListener>().gameObject);
-        bool loaded = false;
-        Singleton<AssetBundleLoader>.Instance.StartCoroutine(Singleton<AssetBundleLoader>.Instance.LoadAsync(ok => loaded = ok, AssetBundleLoader.BundlesToPreload));
-        Assert.True(EngineLoop.RunUntil(() => loaded, 100));
         EngineLoop.Run(40); // the menu was up a while: a scene switch within 0.5 s of start is dropped
     }
 
@@ -263,6 +280,30 @@ public class GameplayTests
         Assert.Equal("1", Level.VisualPlayerLivesRemaining);
         Assert.Null(Level.currentCheckpointIdentifier);
         Assert.NotEqual(checkPoint.transform.position, Level.PhysicalPlayer.transform.position);
+    }
+
+    [Fact]
+    public void AfterTheStartsPrivacyConsentTheOutOfLivesScreenOffersTheWatchAdRefill()
+    {
+        Prepare(true); // the launch scene's SDK answers the privacy question: consent given
+        Data.selectedWorldIndex = 1;
+        Data.selectedLevelIndex = 2;
+        AdStandIn.TestMakeAvailable(enumAdType.RewardVideo);
+        try
+        {
+            StartLevel();
+            Enter(Find<CheckPoint>("CheckPoint"));
+            Level.PhysicalPlayer.Character.OnHitHead();
+            Assert.True(EngineLoop.RunUntil(() => Top is OutOfLivesViewController, 120), "no out-of-lives screen");
+
+            ((OutOfLivesViewController)Top).OnRefillByVideoClick();
+            Assert.True(EngineLoop.RunUntil(() => Level.GameState == GameState.Playing, 600), "race did not restart");
+            Assert.Equal("1", Level.VisualPlayerLivesRemaining);
+        }
+        finally
+        {
+            AdStandIn.Play(enumAdType.RewardVideo);
+        }
     }
 
     [Fact]

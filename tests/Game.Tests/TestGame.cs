@@ -23,6 +23,7 @@ public static class TestGame
         SetStatic(typeof(SplashScreenShower), "initializers", new System.Collections.Generic.List<SceneInitializer>());
         SetStatic(typeof(TSLocalization), "currentLocalizationIdentifier", null);
         SetStatic(typeof(PlayerCurrencyModel), "onUserCurrencyDataUpdated", null);
+        SpilGames.Unity.Base.SDK.AdStandIn.PersonalizedAdsEnabled = false; // the SDK has not answered the privacy question yet
         UnityEngine.SceneManagement.SceneManager.SceneBuilders.Clear(); // a test's scenes go; Prepare puts back the launcher's
         Host.Prepare(AppContext.BaseDirectory, Persistent);
     }
