@@ -80,6 +80,19 @@ namespace Launcher
             return bootSteps.Count == 0;
         }
 
+        /// <summary>
+        /// Starts the game-server stand-in on 127.0.0.1:port with the daily challenge races shipped beside it, prints
+        /// each call it answers, and points the game's server hosts at it (GAME_SERVER_URL).
+        /// </summary>
+        public static ServerStandIn.GameServer StartServer(int port)
+        {
+            ServerStandIn.GameServer server = ServerStandIn.GameServer.Start(port);
+            server.DailyChallengeRacesJson = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "GameServer", "DailyChallengeRaces.json"));
+            server.Log = line => Console.WriteLine("Server: " + line);
+            Environment.SetEnvironmentVariable("GAME_SERVER_URL", server.Url);
+            return server;
+        }
+
         /// <summary>Sets an inspector field the way a scene file would.</summary>
         public static void SetField(object target, string field, object value)
         {
@@ -99,6 +112,7 @@ namespace Launcher
                 if (args[i] == "--frames") frames = int.Parse(args[i + 1]);
                 else if (args[i] == "--data") data = args[i + 1];
                 else if (args[i] == "--persistent") persistent = args[i + 1];
+                else if (args[i] == "--server") Host.StartServer(int.Parse(args[i + 1]));
             }
             Host.Start(data, persistent);
             EngineLoop.RunUntil(() =>

@@ -1127,6 +1127,9 @@ public class LevelManager : SingleSceneSingleton<LevelManager> {
 			this.MultiplayerController.RegisterNewDistance( FurthestDistance, previousFurthestDistance );
 			previousFurthestDistance = FurthestDistance;
 		}
+		if ( this.GameController.GameMode == GameMode.Multiplayer ) {
+			this.MultiplayerController.UploadData();
+		}
 
 
 		if ( this.GameController.IsEndlessMode() ) {

@@ -2,6 +2,7 @@
 // 127.0.0.1 that answers the endpoints the game calls from what it holds (set by a test or the
 // launcher) and what was uploaded before. Works on JSON text only; it knows none of the game's types.
 // Answers: 2xx with the JSON of the response the game reads, otherwise the error text as the body.
+// DailyChallengeRaces.json beside it is the daily challenge races it hands out, which the launcher loads.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -87,6 +88,8 @@ namespace ServerStandIn
 
         /// <summary>Every call received, in order ("POST datasheet/", ...).</summary>
         public readonly List<string> ReceivedCalls = new List<string>();
+        /// <summary>Told each call with its answer ("GET campaign/version -> 200 {..}"), when set.</summary>
+        public Action<string> Log;
 
         private GameServer()
         {
@@ -414,7 +417,9 @@ namespace ServerStandIn
                 }
             }
 
-            byte[] bytes = Encoding.UTF8.GetBytes(response.Body ?? string.Empty);
+            string body = response.Body ?? string.Empty;
+            Log?.Invoke(request.Method + " " + request.Path + " -> " + response.Status + " " + (body.Length > 160 ? body.Substring(0, 160) + ".." : body));
+            byte[] bytes = Encoding.UTF8.GetBytes(body);
             try
             {
                 context.Response.StatusCode = response.Status;

@@ -17,7 +17,7 @@ public class BootToMenuTests
     static PlayerData Player { get { return GameController.PlayerData; } }
 
     /// <summary>A player who finished the tutorial, saved as the game saves: the folder holding the save.</summary>
-    static string ReturningPlayer()
+    internal static string ReturningPlayer()
     {
         TestGame.Reset();
         TestGame.LoadData();
@@ -28,7 +28,7 @@ public class BootToMenuTests
     }
 
     /// <summary>The start command over that player folder, run until the launch scene is gone; its output.</summary>
-    static string Boot(string persistent)
+    internal static string Boot(string persistent)
     {
         TestGame.Reset();
         TextWriter console = Console.Out;

@@ -124,6 +124,7 @@ public class GameplayTests
         Host.SetField(hud, "gameOverNoLivesMechanicViewController", Add<GameOverNoLivesViewController>(root, "GameOverNoLivesMechanic"));
         Host.SetField(hud, "resultsNormalViewController", Add<ResultsViewController>(root, "Results"));
         Host.SetField(hud, "resultsOtherViewController", Add<ResultsViewController>(root, "ResultsOther"));
+        Host.SetField(hud, "resultsMultiplayerViewController", Add<ResultsViewController>(root, "ResultsMultiplayer"));
         Host.SetField(hud, "powerupViewController", Add<PowerupViewController>(root, "Powerups"));
         Host.SetField(hud, "testCompleteViewController", Add<TestCompleteViewController>(root, "TestComplete"));
         Host.SetField(hud, "levelEditorViewController", Add<LevelEditorViewController>(root, "LevelEditor"));
@@ -134,7 +135,7 @@ public class GameplayTests
         }
     }
 
-    static void Prepare()
+    internal static void Prepare()
     {
         TestGame.Reset();
         SceneManager.SceneBuilders["LoadingScreen"] = BuildLoadingScreen;

@@ -27,8 +27,7 @@ public class OnlineTests : IDisposable
         probe.Start();
         int port = ((IPEndPoint)probe.LocalEndpoint).Port;
         probe.Stop();
-        server = GameServer.Start(port);
-        Environment.SetEnvironmentVariable("GAME_SERVER_URL", server.Url);
+        server = Host.StartServer(port); // as the start command's --server option starts it
         Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
     }
 
@@ -47,7 +46,7 @@ public class OnlineTests : IDisposable
         return new GameObject(name ?? typeof(T).Name).AddComponent<T>();
     }
 
-    // DailyChallengeController and MultiplayerController are internal to the game: reached by name.
+    // DailyChallengeController is internal to the game: reached by name.
     static object Controller(string name)
     {
         Type type = typeof(GameController).Assembly.GetType(name);
@@ -55,8 +54,6 @@ public class OnlineTests : IDisposable
     }
 
     static object Daily { get { return Controller("DailyChallengeController"); } }
-
-    static object Multiplayer { get { return Controller("MultiplayerController"); } }
 
     static object Get(object target, string name)
     {
@@ -80,8 +77,6 @@ public class OnlineTests : IDisposable
         }
         return done();
     }
-
-    const string Races = "{\"RandomId\":[3,1,2],\"RaceData\":[{\"WorldNumber\":1,\"RandomizedEndlesTrack\":[\"Endless_1\",\"Endless_2\",\"Endless_3\",\"Endless_1\"]}]}";
 
     static T Screen<T>(Action<T> wire = null) where T : Component
     {
@@ -111,7 +106,6 @@ public class OnlineTests : IDisposable
     /// <summary>The daily challenge screen as its scene holds it, pushed the way the main menu pushes it.</summary>
     DailyChallengeViewController OpenDailyChallenge(TSNavigationController navigation, SelectionViewController selection = null)
     {
-        server.DailyChallengeRacesJson = Races;
         Make<TrackManager>();
         DailyChallengeTableViewHandler table = Make<DailyChallengeTableViewHandler>();
         Host.SetField(table, "enhancedScroller", Make<EnhancedUI.EnhancedScroller.EnhancedScroller>());
@@ -145,6 +139,27 @@ public class OnlineTests : IDisposable
     static List<string> ListedNames(Component table)
     {
         return Cells(table).Select(c => ((Text)Get(c, "textName")).text).ToList();
+    }
+
+    [Fact]
+    public void TheBootsDataSheetAndCampaignChecksAreAnsweredByTheServerOption()
+    {
+        string persistent = BootToMenuTests.ReturningPlayer();
+        System.IO.TextWriter console = Console.Out;
+        System.IO.StringWriter log = new System.IO.StringWriter(); // the answers may come after the boot's last step
+        Console.SetOut(log);
+        try
+        {
+            log.Write(BootToMenuTests.Boot(persistent));
+            RunUntil(() => log.ToString().Contains("Server: GET campaign/version") && log.ToString().Contains("Server: POST datasheet/versionwithidentifier"));
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
+
+        Assert.Contains("Server: POST datasheet/versionwithidentifier -> 200 {\"DatasheetVersion\":0", log.ToString());
+        Assert.Contains("Server: GET campaign/version -> 200 {\"data\":0}", log.ToString());
     }
 
     [Fact]
@@ -229,6 +244,15 @@ public class OnlineTests : IDisposable
         Assert.Contains("POST dailychallenge/downloadghostdata", server.ReceivedCalls);
     }
 
+    /// <summary>What the endless scene holds beside a game scene's objects: the track's start piece and the background camera.</summary>
+    static void AddEndlessParts(TrackManager tracks)
+    {
+        Host.SetField(tracks, "endlessStartPiece", TRResources.Load<TrackPiece>("Track Data/Pieces/Start"));
+        BackgroundCamera background = Screen<BackgroundCamera>(b => b.gameObject.AddComponent<Camera>());
+        foreach (string probes in new[] { "BackgroundProbes", "ForegroundProbes", "EditorBGProbes" }) Host.SetField(background, probes, Make<LightGroup>(probes));
+        background.gameObject.SetActive(true);
+    }
+
     /// <summary>The scenes an observed race loads (see GameplayTests): the ghost's rider only, and the observer HUD.</summary>
     static void AddObserverScenes()
     {
@@ -243,7 +267,7 @@ public class OnlineTests : IDisposable
             root.AddComponent<UpdatableManager>();
             TrackManager tracks = root.AddComponent<TrackManager>();
             Host.SetField(tracks, "segmentSets", new List<TrackSegmentSet>());
-            Host.SetField(tracks, "endlessStartPiece", TRResources.Load<TrackPiece>("Track Data/Pieces/Start"));
+            AddEndlessParts(tracks);
             LevelManager level = root.AddComponent<LevelManager>();
             level.TrackNames = new[] { "Endless_1" };
             level.scoreManager = root.AddComponent<ScoreManager>();
@@ -259,9 +283,6 @@ public class OnlineTests : IDisposable
             MainCamera camera = Make<Camera>("MainCamera").gameObject.AddComponent<MainCamera>();
             camera.deathTimeWarp = camera.failTimeWarp = new AnimationCurve();
             foreach (string part in new[] { "blendTransform", "shakeTransform" }) Host.SetField(camera, part, camera.transform);
-            BackgroundCamera background = Screen<BackgroundCamera>(b => b.gameObject.AddComponent<Camera>());
-            foreach (string probes in new[] { "BackgroundProbes", "ForegroundProbes", "EditorBGProbes" }) Host.SetField(background, probes, Make<LightGroup>(probes));
-            background.gameObject.SetActive(true);
         };
         SceneManager.SceneBuilders["IngameGUI_Observer"] = scene =>
         {
@@ -456,15 +477,6 @@ public class OnlineTests : IDisposable
         return match;
     }
 
-    static LevelManager MultiplayerRace()
-    {
-        Singleton<GameController>.Instance.GameMode = GameMode.Multiplayer;
-        LevelManager level = Make<LevelManager>();
-        level.CurrentLevelType = GameMode.Multiplayer;
-        Make<TrackManager>();
-        return level;
-    }
-
     [Fact]
     public void TheLobbyListsThePlayersMatchesAndDeletingOneRemovesIt()
     {
@@ -494,56 +506,74 @@ public class OnlineTests : IDisposable
         Assert.DoesNotContain("POST matches/list", server.ReceivedCalls);
     }
 
-    [Fact]
-    public void AFoundRandomMatchIsRacedAndItsResultUploadedBeforeTheSceneSwitch()
+    /// <summary>
+    /// The ride selection's start button (or a race that starts again by itself), a ride of some metres ended by a
+    /// head hit, and the results' continue; runs until the race scene is left. Returns the ridden distance and tracks.
+    /// </summary>
+    static (float, string[]) Race(SelectionViewController selection)
     {
-        AddMatch("open", "rival-r", null, true, 500f);
-        TSNavigationController navigation = Navigation();
-        SelectionViewController selection = Screen<SelectionViewController>();
-        MultiplayerViewController lobby = OpenLobby(navigation, selection);
-        Assert.True(RunUntil(() => Listed(lobby).Count > 0), "no random opponent was found");
-
-        ((MatchesTableViewHandler)Get(lobby, "matchesListTableView")).OnCellClickedStart(Listed(lobby)[0]);
-        Assert.True(RunUntil(() => navigation.TopViewController == selection), "the match was not downloaded");
-        Assert.Equal(MultiplayerStateType.PlayingMatch, (MultiplayerStateType)Get(Multiplayer, "MultiplayerState"));
-
-        MultiplayerRace();
-        Call(Multiplayer, "InitializeMultiplayerMode");
-        Assert.Equal(new[] { "endless_c" }, Singleton<GameController>.Instance.GetPlayerSelectedEndlessTracks());
-        Call(Multiplayer, "RegisterNewDistance", 800f, -1f);
-        Call(Multiplayer, "UploadData");
-        Assert.False((bool)Get(Multiplayer, "UploadingIsDone"));
-        Assert.True(RunUntil(() => (bool)Get(Multiplayer, "UploadingIsDone")), "the upload did not end");
-
-        JObject match = server.Matches.Single(m => (string)m["MatchId"] == "open");
-        Assert.Equal(Player.DaltavikUserId, (string)match["P1_Id"]);
-        Assert.Equal(800f, (float)match["P1_Distance"]);
-        Assert.Equal(1, (int)match["P1_Wins"]);
-        Assert.Equal(1, (int)match["P2_Losses"]);
+        EngineLoop.Run(30); // the screen's transition
+        if (selection != null) ((SelectionStartController)Get(selection, "selectionStartController")).OnStartLevelButtonNormalClicked();
+        Assert.True(RunUntil(() => LevelManager.Exists && LevelManager.Instance.GameState == GameState.Playing), "the race did not start");
+        LevelManager level = LevelManager.Instance;
+        for (int i = 0; i < 20; i++)
+        {
+            level.PhysicalPlayer.transform.position += new Vector3(1f, 0.5f, 0f);
+            EngineLoop.Run(3);
+        }
+        level.PhysicalPlayer.Character.OnHitHead();
+        Assert.True(RunUntil(() => level.gameHUDViewController.NavigationController.TopViewController is ResultsViewController), "no results");
+        (float, string[]) ridden = (level.FurthestDistance, level.TrackNames);
+        ((ResultsViewController)level.gameHUDViewController.NavigationController.TopViewController).OnContinueButtonClick();
+        Assert.True(RunUntil(() => level == null), "the race scene was not left");
+        return ridden;
     }
 
     [Fact]
-    public void ANewRandomMatchIsRecordedAndUploadedWithItsGhost()
+    public void AMultiplayerRaceIsUploadedByTheGameAndTheMatchRacedByTheNextPlayer()
     {
+        GameplayTests.Prepare(); // the race scenes; the endless one with its own parts and a level manager of the multiplayer type
+        Action<Scene> endless = SceneManager.SceneBuilders["GameEndless"];
+        SceneManager.SceneBuilders["GameEndless"] = scene =>
+        {
+            endless(scene);
+            UnityEngine.Object.FindObjectOfType<LevelManager>().CurrentLevelType = GameMode.Multiplayer;
+            AddEndlessParts(UnityEngine.Object.FindObjectOfType<TrackManager>());
+        };
+        Player.HasUsedForcedTryoutToday = true;
+        SelectionViewController selection = MenuTests.Selection();
         TSNavigationController navigation = Navigation();
-        SelectionViewController selection = Screen<SelectionViewController>();
         MultiplayerViewController lobby = OpenLobby(navigation, selection);
-        RunUntil(() => server.ReceivedCalls.Contains("POST matches/list"));
+        Assert.True(RunUntil(() => server.ReceivedCalls.Contains("POST matches/list")), "the lobby did not ask for the matches");
 
         ((MatchesTableViewHandler)Get(lobby, "matchesListTableView")).OnCellClickedNewRandom();
         Assert.True(RunUntil(() => navigation.TopViewController == selection), "the ride selection did not open");
-        MultiplayerRace();
-        Assert.True((bool)Get(Multiplayer, "IsRecordingAMatch"));
-
-        Call(Multiplayer, "RegisterMatchDataForNewMatch", new MatchDataObject(new byte[] { 3, 4 }, new[] { "endless_d" }, new[] { 1 }), 750f);
-        Call(Multiplayer, "UploadData");
-        Assert.False((bool)Get(Multiplayer, "UploadingIsDone"));
-        Assert.True(RunUntil(() => (bool)Get(Multiplayer, "UploadingIsDone")), "the upload did not end");
+        float recorded = Race(selection).Item1;
+        Assert.True(RunUntil(() => SceneManager.GetActiveScene().name == "MainMenu"), "the menu did not load");
 
         JObject match = server.Matches.Single();
         Assert.True((bool)match["SearchingForPlayer"]);
-        Assert.Equal(750f, (float)match["P1_Distance"]);
-        Assert.Equal(new byte[] { 3, 4 }, JsonUtility.FromJson<MatchDataObject>(server.MatchData[(string)match["MatchId"]]).GhostByteData);
+        Assert.Equal(Player.DaltavikUserId, (string)match["P1_Id"]);
+        Assert.Equal(recorded, (float)match["P1_Distance"]);
+        MatchDataObject data = JsonUtility.FromJson<MatchDataObject>(server.MatchData[(string)match["MatchId"]]);
+        Assert.True(RecordingContainerBinary.ToObject(data.GhostByteData).recording.Count > 0);
+
+        match["P1_Id"] = match["P1_Name"] = "rival"; // the next player to open the lobby is matched with it
+        selection = MenuTests.Selection();
+        navigation = Navigation();
+        lobby = OpenLobby(navigation, selection);
+        Assert.True(RunUntil(() => Listed(lobby).Count > 0), "the match was not listed");
+        ((MatchesTableViewHandler)Get(lobby, "matchesListTableView")).OnCellClickedStart(Listed(lobby)[0]);
+        Assert.True(RunUntil(() => navigation.TopViewController == selection), "the match was not downloaded");
+        (float raced, string[] tracks) = Race(selection);
+        Assert.Equal(data.TrackData, tracks); // the downloaded match's course
+        Assert.Equal(raced, (float)server.Matches.Single()["P1_Distance"]); // the result is uploaded, the own player first
+        Assert.Equal(Player.DaltavikUserId, (string)server.Matches.Single()["P1_Id"]);
+        Race(null); // the race that records the own ghost for the rival follows
+        Assert.True(RunUntil(() => SceneManager.GetActiveScene().name == "MainMenu"), "the menu did not load");
+        Assert.False((bool)server.Matches.Single()["P1_IsReady"]);
+        Assert.True((bool)server.Matches.Single()["P2_IsReady"]);
+        Assert.NotEqual(data.GhostByteData, JsonUtility.FromJson<MatchDataObject>(server.MatchData[(string)match["MatchId"]]).GhostByteData);
     }
 
     [Fact]
