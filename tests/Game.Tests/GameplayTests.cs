@@ -126,6 +126,7 @@ public class GameplayTests
         Host.SetField(hud, "gameOverNoLivesMechanicViewController", Add<GameOverNoLivesViewController>(root, "GameOverNoLivesMechanic"));
         Host.SetField(hud, "resultsNormalViewController", Add<ResultsViewController>(root, "Results"));
         Host.SetField(hud, "resultsOtherViewController", Add<ResultsViewController>(root, "ResultsOther"));
+        Host.SetField(hud, "resultsMultiplayerViewController", Add<ResultsViewController>(root, "ResultsMultiplayer"));
         Host.SetField(hud, "powerupViewController", Add<PowerupViewController>(root, "Powerups"));
         Host.SetField(hud, "testCompleteViewController", Add<TestCompleteViewController>(root, "TestComplete"));
         Host.SetField(hud, "levelEditorViewController", Add<LevelEditorViewController>(root, "LevelEditor"));
@@ -137,7 +138,7 @@ public class GameplayTests
     }
 
     /// <summary>The game's services and data as the launch scene starts them, or (fromStart) the start command's whole boot of a returning player.</summary>
-    static void Prepare(bool fromStart = false)
+    internal static void Prepare(bool fromStart = false)
     {
         TestGame.Reset();
         string persistent = TestGame.Persistent;
