@@ -54,7 +54,7 @@ public class RewardManager : SingleSceneSingleton<RewardManager>
     /// </summary>
     public bool RewardScreenIsShowing
     {
-        get { return pendingScreens.Count > 0 || showRoutine != null; }
+        get { return pendingScreens.Count > 0 || showingScreens; }
     }
 
     /// <summary>
@@ -68,7 +68,7 @@ public class RewardManager : SingleSceneSingleton<RewardManager>
     };
 
     private Queue<PendingScreen> pendingScreens = new Queue<PendingScreen>();
-    private Coroutine showRoutine;
+    private bool showingScreens;
 
     private static PlayerData PlayerData { get { return GameController.PlayerData; } }
     private static ParsedDataSheet DataSheet { get { return GameController.DataSheet; } }
@@ -174,9 +174,10 @@ public class RewardManager : SingleSceneSingleton<RewardManager>
         Singleton<GameController>.Instance.SavePlayerData();
 
         pendingScreens.Enqueue(new PendingScreen { source = source, rewards = rewards, showPrizeWheel = showPrizeWheel, onShown = onShown, delay = delay });
-        if (showRoutine == null)
+        if (!showingScreens)
         {
-            showRoutine = StartCoroutine(ShowScreensRoutine());
+            showingScreens = true;
+            StartCoroutine(ShowScreensRoutine());
         }
     }
 
@@ -334,7 +335,7 @@ public class RewardManager : SingleSceneSingleton<RewardManager>
                 screen.onShown();
             }
         }
-        showRoutine = null;
+        showingScreens = false;
     }
 
     /// <summary>

@@ -2,8 +2,9 @@
 // call in a later frame, as the real one answers asynchronously. It answers unpaid (OnPurchaseFailed with
 // PaymentDeclined) unless a test's own call has set TestStore.PayNextPurchases; then it issues a receipt and
 // hands the purchase to ProcessPurchase. A paid purchase stays pending until ConfirmPendingPurchase (or a
-// Complete answer) and is delivered again on the next Initialize. Only receipts issued here pass the
-// receipt validator (Security.cs); no key material exists anywhere.
+// Complete answer) and is delivered again on the next Initialize, as is each owned non-consumable (the Android
+// store hands them back when it starts, e.g. after a reinstall). Only receipts issued here pass the receipt
+// validator (Security.cs); no key material exists anywhere.
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
@@ -38,16 +39,28 @@ namespace UnityEngine.Purchasing
                 }
                 var controller = new StoreController(listener, definitions);
                 listener.OnInitialized(controller, controller);
-                foreach (var purchase in pending.ToArray())
+                var delivered = new List<KeyValuePair<string, string>>(pending);
+                foreach (var purchase in owned)
+                {
+                    if (!delivered.Contains(purchase)) delivered.Add(purchase);
+                }
+                foreach (var purchase in delivered)
                 {
                     var product = controller.Find(purchase.Key);
-                    if (product != null)
+                    if (product != null && (pending.Contains(purchase) || product.definition.type == ProductType.NonConsumable))
                     {
                         product.receipt = purchase.Value;
                         controller.Deliver(product);
                     }
                 }
             });
+        }
+
+        /// <summary>Test-only: a new device, on which nothing was bought.</summary>
+        public static void Reset()
+        {
+            pending.Clear();
+            owned.Clear();
         }
 
         internal static bool IsIssued(string receipt)

@@ -160,7 +160,7 @@ namespace UnityEngine
                     continue;
                 }
                 object current = top.Current;
-                if (current is IEnumerator nested)
+                if (current is IEnumerator nested && !(current is CustomYieldInstruction))
                 {
                     co.stack.Push(nested);
                     continue;
@@ -181,6 +181,7 @@ namespace UnityEngine
             if (w is float until) return Time.time >= until;
             if (w is Coroutine other) return other.done;
             if (w is AsyncOperation op) return op.isDone;
+            if (w is CustomYieldInstruction custom) return !custom.keepWaiting;
             return true;
         }
 

@@ -86,6 +86,8 @@ namespace UnityEngine
             }
             Component c = (Component)Activator.CreateInstance(componentType, true);
             c.gameObject = this;
+            // As in the engine, a RectTransform takes the place of the plain Transform.
+            if (c is RectTransform rect && !(transform is RectTransform)) return transform.MoveTo(rect);
             components.Add(c);
             EngineLoop.ComponentAdded(c);
             return c;

@@ -58,6 +58,20 @@ namespace UnityEngine
             EngineLoop.SyncActivation(gameObject);
         }
 
+        /// <summary>Hands this transform's place in the hierarchy and its local values over to rect, which replaces it.</summary>
+        internal RectTransform MoveTo(RectTransform rect)
+        {
+            rect.parentTransform = parentTransform;
+            if (parentTransform != null) parentTransform.children[parentTransform.children.IndexOf(this)] = rect;
+            foreach (Transform child in children) child.parentTransform = rect;
+            rect.children.AddRange(children);
+            rect.localPos = localPos;
+            rect.localRot = localRot;
+            rect.localScl = localScl;
+            gameObject.components[0] = rect;
+            return rect;
+        }
+
         public int childCount => children.Count;
 
         public Transform GetChild(int index) => children[index];

@@ -24,9 +24,9 @@ public class StoreAndRewardTests
     static int Gold { get { return Player.Currencies.currencyData.goldAmount; } }
     static int FirstPurchaseReward { get { return Sheet.Achievements.GetById(AchievementIdentifier.BuyGoods).rewardData.diamondAmount; } }
 
-    static RewardManager StartGame()
+    static RewardManager StartGame(bool reinstall = false)
     {
-        TestGame.Reset();
+        TestGame.Reset(reinstall);
         TestStore.PayNextPurchases = false;
         TestStore.ConfirmedPurchases.Clear();
         UnityIAP.IsPurchasing = false;
@@ -261,6 +261,25 @@ public class StoreAndRewardTests
     }
 
     [Fact]
+    public void AfterAReinstallTheAndroidStoreHandsAPaidPackBack()
+    {
+        StartGame();
+        DataIAPPack pack = Sheet.IAPPacks.GetById(2);
+        IAPPackView view = Make<IAPPackView>(active: false);
+        view.ShowPurchaseButton(pack.id, "Store");
+        Paid(view.OnPurchaseButtonClick);
+        Assert.True(Player.Packs.DidBuyPack(pack.id));
+        string product = TestStore.ConfirmedPurchases[0];
+
+        // The save is lost: a new start on the same device gets the pack back from the store as it starts.
+        StartGame(reinstall: true);
+        TestGame.RunFrames(5);
+        Assert.True(Player.Packs.DidBuyPack(pack.id));
+        Assert.True(Player.RideUnlocks.HasUnlocked("RI_Kart"));
+        Assert.Equal(product, TestStore.ConfirmedPurchases[0]);
+    }
+
+    [Fact]
     public void VipSubscriptionButtonsStartTheSubscriptionPurchase()
     {
         StartGame();
@@ -304,6 +323,19 @@ public class StoreAndRewardTests
         Paid(view.OnPurchaseButtonClick);
         Assert.Equal((string)pack.limitedOfferIap, TestStore.ConfirmedPurchases[0]);
         Assert.True(Player.Packs.DidBuyPack(pack.id));
+    }
+
+    [Fact]
+    public void ThePacksOfferAPlayerOnlyRewardsTheGameReads()
+    {
+        StartGame();
+        foreach (DataIAPPack pack in Sheet.IAPPacks.data)
+        {
+            foreach (SingleReward reward in Sheet.General.GetSingleRewardCollectionById(Sheet.IAPPacks.GetGenderSpecificRewardKey(pack.id)))
+            {
+                Assert.True(reward.rewardType != "trackpiece" || Sheet.TrackPieces.GetById(reward.rewardValue) != null, pack.titleKey + " offers " + reward.rewardValue);
+            }
+        }
     }
 
     // ---- rewarded videos ----
@@ -413,13 +445,66 @@ public class StoreAndRewardTests
         Assert.True(instantBuy.IsShowing);
     }
 
-    // ---- prize wheel ----
+    [Fact]
+    public void ABronzeChestPulsesClosedUntilTappedThenOpensAndCloses()
+    {
+        RewardManager rewards = StartGame();
+        TSNavigationController navigation = Make<TSNavigationController>(n => n.rootViewController = Make<TSViewController>());
+        ChestRewardViewController chest = Make<ChestRewardViewController>(c =>
+        {
+            foreach (string sprites in new[] { "time", "race", "bronze", "silver", "gold" })
+            {
+                Host.SetField(c, sprites, Make<ChestContainerObject>(o => o.buttonChest = new GameObject("Chest").AddComponent<ButtonColliderUtil>()));
+            }
+            foreach (string view in new[] { "rewardViewOne", "rewardViewTwo", "rewardViewThree", "rewardViewFour" })
+            {
+                Host.SetField(c, view, Make<ChestRewardView>());
+            }
+        });
+        Host.SetField(rewards, "navigationController", navigation);
+        Host.SetField(rewards, "chestRewardViewController", chest);
+        TestGame.RunFrames(1);
+        int gold = Gold;
+
+        // The results screen opened a bronze chest; the closed chest replays its tweens every closedChestWaitTime (0 here).
+        RewardManager.activeRewardChestType = ChestType.Bronze;
+        rewards.Reward(RewardSource.Chest, new DataReward(0, 200, 2, 0, 0, ""), "Game Chest Screen After Results");
+        TestGame.RunFrames(3);
+        Assert.Same(chest, navigation.TopViewController);
+
+        chest.OnOpenChestClick();
+        TestGame.RunFrames(5);
+        chest.OnContinueClick();
+        TestGame.RunFrames(3);
+        Assert.False(rewards.RewardScreenIsShowing);
+        Assert.Equal(gold + 200, Gold);
+    }
 
     [Fact]
-    public void ThePrizeWheelGrantsTheQueuedIndexAndSpinsToIt()
+    public void AnEmptyChestDoubleRewardLeavesTheNextRewardScreenFreeToShow()
     {
         RewardManager rewards = StartGame();
         TSNavigationController navigation = Make<TSNavigationController>();
+        RewardViewController screen = Make<RewardViewController>();
+        Host.SetField(rewards, "navigationController", navigation);
+        Host.SetField(rewards, "rewardViewController", screen);
+
+        // The bronze chest's double-reward offer after a chest that drew no gold or XP grants an empty reward.
+        rewards.Reward(RewardSource.ChestRewardDoubler, new DataReward(), "Game Chest Screen After Results");
+        Assert.False(rewards.RewardScreenIsShowing);
+
+        // The next reward shows its screen and the reward on it.
+        rewards.Reward(RewardSource.Video, "Menu", "ad_watchToEarn_MainMenu");
+        TestGame.RunFrames(3);
+        Assert.Same(screen, navigation.TopViewController);
+        Assert.Empty((List<SingleReward>)Get(screen, "rewardsToShow"));
+    }
+
+    // ---- prize wheel ----
+
+    /// <summary>The reward manager's navigation and prize wheel screen, with its wheel, eight pieces and their texts and icons.</summary>
+    static PrizeWheelInteractionController WheelScreen(RewardManager rewards, out PrizeWheelViewController screen)
+    {
         PrizeWheelInteractionController wheel = Make<PrizeWheelInteractionController>(w =>
         {
             Host.SetField(w, "Pieces", Array8(() => Make<TSEffectsGroup>()));
@@ -427,9 +512,41 @@ public class StoreAndRewardTests
             Host.SetField(w, "pieceRewardImageValues", Array8(() => new GameObject("icon").AddComponent<UnityEngine.UI.Image>()));
             Host.SetField(w, "Wheel", new GameObject("Wheel").AddComponent<RectTransform>());
         });
-        PrizeWheelViewController screen = Make<PrizeWheelViewController>(s => Host.SetField(s, "prizeWheelInteractionController", wheel));
-        Host.SetField(rewards, "navigationController", navigation);
+        screen = Make<PrizeWheelViewController>(s => Host.SetField(s, "prizeWheelInteractionController", wheel));
+        Host.SetField(rewards, "navigationController", Make<TSNavigationController>());
         Host.SetField(rewards, "prizeWheelViewController", screen);
+        return wheel;
+    }
+
+    [Fact]
+    public void TheSeventhLoginDayOfAMonthSpinsThePrizeWheel()
+    {
+        RewardManager rewards = StartGame();
+        PrizeWheelViewController screen;
+        PrizeWheelInteractionController wheel = WheelScreen(rewards, out screen);
+        MainMenuViewController menu = Make<MainMenuViewController>(active: false);
+        typeof(TSViewController).GetProperty("NavigationController").SetValue(menu, Make<TSNavigationController>(n => n.rootViewController = Make<TSViewController>()));
+        // A player who logged in on six days of this month, the last one yesterday.
+        Player.DailyLogins.dailyLoginData.dailyLoginMonth = DateTime.Now.Month;
+        Player.DailyLogins.dailyLoginData.dailyLoginCount = 6;
+        Player.CooldownTimes.SetCooldown("dailylogin", DateTime.Now.AddDays(-1));
+        int diamonds = Diamonds;
+
+        menu.CheckDailyLogin();
+        TestGame.RunFrames(3);
+
+        Assert.Same(screen, screen.NavigationController.TopViewController);
+        DataPrizeWheel data = Sheet.PrizeWheel.GetById(rewards.LastPrizeWheelIdentifer);
+        DataReward won = new DataReward(data.options[wheel.DesiredResult]);
+        Assert.Equal(diamonds + Sheet.MonthlyLoginData.GetMonthlyLoginDataForDay(7).rewardData.diamondAmount + won.diamondAmount, Diamonds);
+    }
+
+    [Fact]
+    public void ThePrizeWheelGrantsTheQueuedIndexAndSpinsToIt()
+    {
+        RewardManager rewards = StartGame();
+        PrizeWheelViewController screen;
+        PrizeWheelInteractionController wheel = WheelScreen(rewards, out screen);
         DataPrizeWheel data = Sheet.PrizeWheel.data[0];
         int diamonds = Diamonds, gold = Gold;
 

@@ -11,8 +11,10 @@ public static class TestGame
 {
     public static string Persistent { get; private set; }
 
-    public static void Reset()
+    /// <summary>reinstall keeps what the device's store holds (the purchases made on it), as a reinstall does.</summary>
+    public static void Reset(bool reinstall = false)
     {
+        if (!reinstall) UnityEngine.Purchasing.TestStore.Reset();
         Persistent = TestFolders.NewPersistent();
         SetStatic(typeof(DataManager), "DataSheet", null);
         SetStatic(typeof(DataManager), "PlayerData", null);

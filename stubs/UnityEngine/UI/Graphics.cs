@@ -74,6 +74,7 @@ namespace UnityEngine.UI
         }
     }
 
+    [RequireComponent(typeof(RectTransform))]
     public abstract class Graphic : UIBehaviour
     {
         readonly List<UIVertex> mesh = new List<UIVertex>();
