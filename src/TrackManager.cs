@@ -595,11 +595,13 @@ public class TrackManager : SingleSceneSingleton<TrackManager>
                 }
 
                 // The lerp between the two slot offsets approximates the height for the background
-                // camera. Slot `Index` and slot `Index + 1` give the range.
+                // camera. Pool slot `Index % endlessPoolSize` and the next give the range, raised by one
+                // whole pool's rise for each lap already ridden.
                 if (t >= 0 && t < 1)
                 {
                     //get approximate height offset:
-                    float endlessOffset = Mathf.Lerp(endlessOffsets[activeEndlessContainers[i].Index], endlessOffsets[activeEndlessContainers[i].Index + 1], t);
+                    int slot = activeEndlessContainers[i].Index % endlessPoolSize;
+                    float endlessOffset = activeEndlessContainers[i].Index / endlessPoolSize * endlessOffsets[endlessPoolSize] + Mathf.Lerp(endlessOffsets[slot], endlessOffsets[slot + 1], t);
                     BackgroundCamera.Instance.Offset = Vector3.up * endlessOffset;
                 }
 

@@ -529,10 +529,10 @@ public class OnlineTests : IDisposable
         return ridden;
     }
 
-    [Fact]
-    public void AMultiplayerRaceIsUploadedByTheGameAndTheMatchRacedByTheNextPlayer()
+    /// <summary>The race scenes, the endless one with its own parts and a level manager of the multiplayer type; the lobby's new-random row, up to the ride selection.</summary>
+    SelectionViewController NewRandomMatch()
     {
-        GameplayTests.Prepare(); // the race scenes; the endless one with its own parts and a level manager of the multiplayer type
+        GameplayTests.Prepare();
         Action<Scene> endless = SceneManager.SceneBuilders["GameEndless"];
         SceneManager.SceneBuilders["GameEndless"] = scene =>
         {
@@ -548,7 +548,13 @@ public class OnlineTests : IDisposable
 
         ((MatchesTableViewHandler)Get(lobby, "matchesListTableView")).OnCellClickedNewRandom();
         Assert.True(RunUntil(() => navigation.TopViewController == selection), "the ride selection did not open");
-        float recorded = Race(selection).Item1;
+        return selection;
+    }
+
+    [Fact]
+    public void AMultiplayerRaceIsUploadedByTheGameAndTheMatchRacedByTheNextPlayer()
+    {
+        float recorded = Race(NewRandomMatch()).Item1;
         Assert.True(RunUntil(() => SceneManager.GetActiveScene().name == "MainMenu"), "the menu did not load");
 
         JObject match = server.Matches.Single();
@@ -559,9 +565,9 @@ public class OnlineTests : IDisposable
         Assert.True(RecordingContainerBinary.ToObject(data.GhostByteData).recording.Count > 0);
 
         match["P1_Id"] = match["P1_Name"] = "rival"; // the next player to open the lobby is matched with it
-        selection = MenuTests.Selection();
-        navigation = Navigation();
-        lobby = OpenLobby(navigation, selection);
+        SelectionViewController selection = MenuTests.Selection();
+        TSNavigationController navigation = Navigation();
+        MultiplayerViewController lobby = OpenLobby(navigation, selection);
         Assert.True(RunUntil(() => Listed(lobby).Count > 0), "the match was not listed");
         ((MatchesTableViewHandler)Get(lobby, "matchesListTableView")).OnCellClickedStart(Listed(lobby)[0]);
         Assert.True(RunUntil(() => navigation.TopViewController == selection), "the match was not downloaded");
@@ -574,6 +580,41 @@ public class OnlineTests : IDisposable
         Assert.False((bool)server.Matches.Single()["P1_IsReady"]);
         Assert.True((bool)server.Matches.Single()["P2_IsReady"]);
         Assert.NotEqual(data.GhostByteData, JsonUtility.FromJson<MatchDataObject>(server.MatchData[(string)match["MatchId"]]).GhostByteData);
+    }
+
+    [Fact]
+    public void AnEndlessRaceKeepsCountingPastTheEighthTrack()
+    {
+        SelectionViewController selection = NewRandomMatch();
+        EngineLoop.Run(30); // the screen's transition
+        ((SelectionStartController)Get(selection, "selectionStartController")).OnStartLevelButtonNormalClicked();
+        Assert.True(RunUntil(() => LevelManager.Exists && LevelManager.Instance.GameState == GameState.Playing), "the race did not start");
+        PhysicalPlayer rider = LevelManager.Instance.PhysicalPlayer;
+        Func<TrackContainer[]> live = () => (TrackContainer[])UnityEngine.Object.FindObjectsOfType(typeof(TrackContainer));
+        System.IO.TextWriter console = Console.Out;
+        System.IO.StringWriter log = new System.IO.StringWriter();
+        Console.SetOut(log);
+        try
+        {
+            // Along the live tracks, 2 m a frame, until the rider is well into the tenth pool slot (the pool holds eight).
+            for (int frame = 0; frame < 2000 && live().Max(c => c.Index) < 10; frame++)
+            {
+                float x = rider.transform.position.x + 2f;
+                foreach (TrackContainer track in live())
+                {
+                    Vector3 start = track.transform.TransformPoint(track.Nodes[0]), end = track.transform.TransformPoint(track.Nodes[1]);
+                    if (x >= start.x && x < end.x) rider.transform.position = Vector3.Lerp(start, end, (x - start.x) / (end.x - start.x)) + Vector3.up;
+                }
+                EngineLoop.Step();
+            }
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
+        Assert.True(live().Max(c => c.Index) >= 10, "the rider did not get past the eighth track");
+        Assert.DoesNotContain("Exception", log.ToString());
+        Assert.Equal(rider.transform.position.x, rider.FurthestDistance, 1);
     }
 
     [Fact]
