@@ -29,7 +29,7 @@ public class AppPromoViewController : TSViewController
     public override void ViewDidDisappear(bool animated)
     {
         // Runs on disappear to turn pack highlights back on after ViewWillAppear turned them off.
-        base.ViewWillDisappear(animated);
+        base.ViewDidDisappear(animated);
 
         PackHighlightEffect.SetHighlightEffect(true);
     }
