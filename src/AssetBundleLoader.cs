@@ -41,12 +41,16 @@ public class AssetBundleLoader : Singleton<AssetBundleLoader>
 
     private void LoadResourceBundles()
     {
-        IEnumerator loader = LoadAsync((bool Success) =>
+        AssetBundle Bundle;
+        if (!LoadedBundles.TryGetValue(ResourceBundleName, out Bundle))
         {
-        }, ResourceBundleName);
-        while (loader.MoveNext())
-        {
+            Bundle = AssetBundle.LoadFromFile(Path.Combine(AssetBundlePath, ResourceBundleName));
+            if (Bundle != null)
+            {
+                LoadedBundles.Add(ResourceBundleName, Bundle);
+            }
         }
+        ResourceDataBundle_ = Bundle;
     }
 
     public IEnumerator PreloadAllAsync (UnityEngine.Events.UnityAction<bool> CompletedCallback)

@@ -31,6 +31,8 @@ namespace UnityEngine
             return request;
         }
 
+        public static AssetBundle LoadFromFile(string path) => LoadFromFileAsync(path).assetBundle;
+
         public Object LoadAsset(string name, Type type) => destroyed ? null : AssetFiles.Load(folder, name, type);
 
         public AssetBundleRequest LoadAssetAsync(string name, Type type)
