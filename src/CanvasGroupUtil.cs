@@ -44,6 +44,10 @@ public class CanvasGroupUtil : MonoBehaviour
         {
             canvasGroup.alpha = targetAlpha;
             isSwitchingAlphaState = false;
+            if (targetAlpha > 0.8 && !canvasGroup.blocksRaycasts)
+            {
+                canvasGroup.blocksRaycasts = true;
+            }
 
             // Only a finished fade-out deactivates the object. Show reactivates it before fading
             // in.
