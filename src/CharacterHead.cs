@@ -88,6 +88,9 @@ public class CharacterHead : MonoBehaviour {
 
     private IEnumerator BlinkingRoutine()
     {
+        // Lets Start mark the character alive before the first check.
+        yield return null;
+
         while(Character.IsAlive)
         {
             Animator.SetTrigger(UphillRushHash.ANIMATION_BLINK);
