@@ -38,10 +38,11 @@ public class ChestRewardView : MonoBehaviour
             string rewardKey = reward.rewardValue;
 
             int rewardValue = 0;
+            bool isNumeric = int.TryParse(reward.rewardValue, out rewardValue);
 
             // Numeric values and the two special types draw their icon by type; otherwise the
             // value itself is the sprite key, e.g. a character id.
-            if (reward.rewardType == "prizewheel" || reward.rewardType == "ticket_refill" || int.TryParse(reward.rewardValue, out rewardValue))
+            if (reward.rewardType == "prizewheel" || reward.rewardType == "ticket_refill" || isNumeric)
             {
                 rewardKey = reward.rewardType;
             }
@@ -52,7 +53,7 @@ public class ChestRewardView : MonoBehaviour
 
             // Only numeric rewards show a number; e.g. gold "250" shows 250, while a prizewheel or
             // id-based reward shows no text.
-            if (reward.rewardType != rewardKey || reward.rewardType == "prizewheel")
+            if (!isNumeric || reward.rewardType == "prizewheel")
             {
                 panel.textRewardValue.text = string.Empty;
             }
