@@ -564,7 +564,7 @@ public sealed class ChestRewardViewController : TSViewController
 
     private IEnumerator ShowDoubleRewardsButtonEffects()
     {
-        yield return CoroutineUtil.WaitForSeconds(0.1f);
+        yield return CoroutineUtil.WaitForSecondsRealtime(0.1f);
 
         doubleRewardsFadeInEffect.Play(true);
     }
