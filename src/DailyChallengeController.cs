@@ -359,15 +359,15 @@ class DailyChallengeController : Singleton<DailyChallengeController>
 
         var response = webRequest.GetResponse();
 
-        // When the response itself is null, this check is skipped and the next line reads content
-        // from it.
+        // When the response itself is null, this check is skipped and the content check below
+        // handles it.
         if (response != null && !string.IsNullOrEmpty(response.Error))
         {
             Debug.LogError("Downloading of endless tracks for daily challenge failed due to reason : " + response.error);
          yield break;
         }
 
-        var content = response.content;
+        var content = response != null ? response.content : null;
 
         if (content == null)
         {
@@ -470,7 +470,7 @@ class DailyChallengeController : Singleton<DailyChallengeController>
 			yield break;
         }
 
-        var content = response.content;
+        var content = response != null ? response.content : null;
         if (content == null)
         {
 			CurrentOtherPlayer = null;
@@ -659,7 +659,7 @@ class DailyChallengeController : Singleton<DailyChallengeController>
             yield break;
         }
 
-        var content = response.content;
+        var content = response != null ? response.content : null;
 
         if (content == null)
         {
