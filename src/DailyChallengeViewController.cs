@@ -605,6 +605,7 @@ public partial class DailyChallengeViewController : TSViewController
         }
 
         UpdateValues();
+        OnClickedRaceButton();
     }
 
     public void OnClickedPrizesInfoButton()

@@ -199,6 +199,22 @@ public class OnlineTests : IDisposable
     }
 
     [Fact]
+    public void RacingForDiamondsPaysThePriceAndOpensTheRideSelection()
+    {
+        AddDailyScore("near", "Near", 700f, new byte[] { 4, 5, 6 });
+        TSNavigationController navigation = Navigation();
+        SelectionViewController selection = Screen<SelectionViewController>();
+        DailyChallengeViewController view = OpenDailyChallenge(navigation, selection);
+        Player.Currencies.AddDiamonds(25, "test", "Menu");
+        int diamonds = Player.Currencies.currencyData.diamondAmount;
+
+        view.OnClickedRaceForDiamondsButton();
+
+        Assert.True(RunUntil(() => navigation.TopViewController == selection), "the ride selection did not open");
+        Assert.Equal(diamonds - 10, Player.Currencies.currencyData.diamondAmount); // dailychallenge_race_diamonds
+    }
+
+    [Fact]
     public void ScoreAndGhostAreSubmittedOnlyWhenBetterThanThisSessionsBest()
     {
         OpenDailyChallenge(Navigation());
