@@ -300,13 +300,13 @@ public class DataDailyChallengeLeaguesModel
 	}
 
 	/// <summary>
-	/// Appends the league identifier to otherPrizes and records the league of the previous level as
-	/// unlocked today.
+	/// When the level reaches a new league, appends its identifier to otherPrizes and records the
+	/// league of the previous level as unlocked today.
 	/// </summary>
 	internal DataReward CheckAndRewardLeagueIfAvailable(int playerLevel, DataReward levelUpRewards)
 	{
 		string identifierForPlayerLevel = this.GetIdentifierForPlayerLevel(playerLevel);
-		if (string.IsNullOrEmpty(identifierForPlayerLevel))
+		if (string.IsNullOrEmpty(identifierForPlayerLevel) || identifierForPlayerLevel == this.GetIdentifierForPlayerLevel(this.PlayerData.Experience.PreviousLevel))
 		{
 			return levelUpRewards;
 		}
