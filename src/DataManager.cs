@@ -778,7 +778,7 @@ public class DataManager : Singleton<DataManager>
 				});
 			}
 		}
-		else if (response.Error == "no_data")
+		else if (response != null && response.Error == "no_data")
 		{
 			yield return UploadPlayerData(success =>
 			{
@@ -847,9 +847,13 @@ public class DataManager : Singleton<DataManager>
 		}
 		else
 		{
-			// On an upload error the callback is neither invoked nor cleared, so callers waiting
-			// on it get no answer.
+			// On an upload error the callback receives false and is cleared.
 			Debug.LogError("An error occurred uploading the playerdata!");
+			if (onlineRequestPlayerDataUploadCallback != null)
+			{
+				onlineRequestPlayerDataUploadCallback(false);
+			}
+			onlineRequestPlayerDataUploadCallback = null;
 		}
 	}
 
@@ -931,6 +935,16 @@ public class DataManager : Singleton<DataManager>
 		if (onlineRequestCampaignLevelsDownloadCallback != null)
 		{
 			RequestOnlineCampaignLevelsDownload(onlineRequestCampaignLevelsDownloadCallback);
+		}
+
+		if (onlineRequestPlayerDataDownloadCallback != null)
+		{
+			DownloadPlayerData(onlineRequestPlayerDataDownloadCallback);
+		}
+
+		if (onlineRequestPlayerDataUploadCallback != null)
+		{
+			UploadPlayerData(onlineRequestPlayerDataUploadCallback);
 		}
 	}
 
