@@ -346,7 +346,10 @@ public class Destructible : ResettableComponent
 
         // Re-enable the collisions from hitting the object
         if (ownCollider)
+        {
             ownCollider.enabled = true;
+            ownCollider.isTrigger = true;
+        }
 
         // Turns the object back on after DeactivateDelayed has switched it off.
         gameObject.SetActive(true);
