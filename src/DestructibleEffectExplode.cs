@@ -14,6 +14,7 @@ public class DestructibleEffectExplode : DestructibleEffect
     private MeshRenderer[] Children;
     private List<Vector3> startPositions;
     private List<Quaternion> startRotations;
+    private List<Coroutine> explodeRoutines = new List<Coroutine>();
 
     public float Duration = 200f;
     public Point VelocityRangeX = new Point(0.4f, 0.6f);
@@ -53,7 +54,7 @@ public class DestructibleEffectExplode : DestructibleEffect
         foreach (MeshRenderer child in Children)
         {
             // One coroutine per piece, so every piece gets its own random direction and speed.
-            StartCoroutine(Explode(child.gameObject));
+            explodeRoutines.Add(StartCoroutine(Explode(child.gameObject)));
         }
     }
 
@@ -100,6 +101,14 @@ public class DestructibleEffectExplode : DestructibleEffect
 
     public override void ResetEffect()
     {
+        foreach (Coroutine routine in explodeRoutines)
+        {
+            if (routine != null)
+            {
+                StopCoroutine(routine);
+            }
+        }
+        explodeRoutines.Clear();
         for(int i = 0; i < startPositions.Count; i++)
         {
             // Skips pieces whose objects have since been destroyed.
