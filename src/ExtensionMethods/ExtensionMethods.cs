@@ -63,7 +63,7 @@ namespace ExtensionMethods
 
             curString = curString.Replace(" ", string.Empty);
 
-            string[] curVals = curString.Split(new char[] { ',' }, System.StringSplitOptions.RemoveEmptyEntries);
+            string[] curVals = curString.Split(new string[] { delimiter }, System.StringSplitOptions.RemoveEmptyEntries);
             for (int i = 0; i < curVals.Length; i++)
             {
                 int value = 0;
