@@ -71,7 +71,7 @@ namespace ExtensionMethods
 				flipCoordinates = scale.x < 0;
 			}
 
-			if (mc != null && mc.sharedMesh != null)
+			if (mc != null && mc.sharedMesh != null && tri >= 0)
 			{
 				Mesh mesh = mc.sharedMesh;
 
