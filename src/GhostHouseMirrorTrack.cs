@@ -70,8 +70,8 @@ public class GhostHouseMirrorTrack : T6MonoBehaviour
 
         if (Target)
         {
-            // Alternates forever between entering and leaving the range. It only ends through
-            // KillCheckDistance or when this object stops its coroutines.
+            // Alternates between entering and leaving the range. It ends through
+            // KillCheckDistance, when this object stops its coroutines, or when the target is destroyed.
             while (true)
             {
                 // Wait until the user is inside the range of the trigger
@@ -86,6 +86,8 @@ public class GhostHouseMirrorTrack : T6MonoBehaviour
                     else return false;
                 });
 
+                if (!Target) yield break;
+
                 // When the player is in range, activate the component
                 Component.Activate();
 
@@ -98,6 +100,8 @@ public class GhostHouseMirrorTrack : T6MonoBehaviour
                     }
                     else return false;
                 });
+
+                if (!Target) yield break;
 
                 // When the player is out of range, deactivate the component
                 Component.Deactivate();
