@@ -167,6 +167,7 @@ public class GhostPlayer : MonoBehaviour
         // Resetting to -1 makes sure the next Update pushes the fade to the newly loaded
         // materials.
         lastSetAlpha = -1;
+        ghostRenderers.Clear();
         if (characterPrefab != null)
         {
             if (CharInstance != null)
@@ -254,6 +255,7 @@ public class GhostPlayer : MonoBehaviour
         {
             CharInstance.CharacterIK.RideIK = RideInstance.GetComponent<RideIKController>();
             CharInstance.CharacterIK.InitIK();
+            ghostRenderers.Clear();
             if (!characterIdentifier.StartsWithFast("CH_Universal"))
             {
                 var charRenderers = CharInstance.GetComponentsInChildren<Renderer>();
