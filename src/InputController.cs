@@ -108,15 +108,13 @@ public class InputController : Singleton<InputController>
     private float CalculateTiltRotation()
     {
         float num = Input.acceleration.x;
-        // A reading that jumps past 0.8 from below is ignored and the previous value is returned,
-        // damping sudden spikes.
-        if (num > 0.8f && previousTiltValue < 0.8f)
+        // A reading that jumps past 0.8 from below, or from above 0.8 to below -0.8, is ignored for
+        // one frame and the previous tilt is returned, damping sudden spikes.
+        if ((num > 0.8f && previousTiltValue < 0.8f) || (num < -0.8f && previousTiltValue > 0.8f))
         {
-            return previousTiltValue;
-        }
-        if (num < -0.8f && previousTiltValue > 0.8f)
-        {
-            return previousTiltValue;
+            float num3 = previousTiltValue;
+            previousTiltValue = num;
+            return num3 * 2f;
         }
         // Tilt is doubled, so an x reading of 0.5 steers as 1.0, the same as one held button.
         previousTiltValue = num;
