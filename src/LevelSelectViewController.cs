@@ -536,6 +536,7 @@ public class LevelSelectViewController : TSGUI.TSViewController
 
 		// Tells the map screen to open ride selection from this popup once it returns.
 		PlayerData.navigateToTokenTwo = NavigateToType.Select_Ride_FromPopup;
+		isGoingBack = true;
 		base.Back();
 	}
 
