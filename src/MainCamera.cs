@@ -84,6 +84,12 @@ public class MainCamera : MonoBehaviour {
 			blenders.RemoveRange(0, blenderEnded);
 
 		shakeTransform.localRotation = Quaternion.identity;
+		for (int i = shakers.Count - 1; i >= 0; --i) {
+			shakeTransform.localRotation *= shakers[i].Evaluate();
+			if (shakers[i].IsDone) {
+				shakers.RemoveAt(i);
+			}
+		}
 
 		if (timeWarps.Count > 0) {
 			// Active warps multiply together; finished ones are removed after their last
@@ -103,7 +109,7 @@ public class MainCamera : MonoBehaviour {
 				Time.timeScale = totalWarp;
 				// Physics step shrinks with slow motion but never exceeds one sixtieth of a
 				// second.
-				Time.fixedDeltaTime = Mathf.Max(totalWarp * 0.01f, 0.01666667f);
+				Time.fixedDeltaTime = Mathf.Min(totalWarp * 0.01f, 0.01666667f);
 			}
 		}
 	}
