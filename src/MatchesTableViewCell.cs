@@ -165,6 +165,7 @@ public class MatchesTableViewCell : EnhancedScrollerCellView {
             else if (this.imageAvatar.sprite != this.defaultSprite)
             {
                 this.imageAvatar.sprite = this.defaultSprite;
+                this.hasSetAvatar = false;
             }
         }
     }
