@@ -59,7 +59,12 @@ public sealed class MissionsTableViewCell : EnhancedScrollerCellView {
 
         // The service's answer arrives in a callback, which may come after this pooled cell has
         // been given another mission.
-        AchievementUtil.DidCompleteAchievement(id, false, OnAchievementComplete);
+        int requestedId = this.id;
+        AchievementUtil.DidCompleteAchievement(id, false, isCompleted => {
+            if (requestedId == this.id) {
+                OnAchievementComplete(isCompleted);
+            }
+        });
     }
 
     private void OnAchievementComplete(bool isCompleted) {
