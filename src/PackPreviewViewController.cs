@@ -147,6 +147,8 @@ public class PackPreviewViewController : TSViewController
 			return;
 		}
 
+        canvasGroup.alpha = 1;
+
         bool shouldShowVipPanel = !PlayerData.HasVIPSubscription && Application.internetReachability != NetworkReachability.NotReachable;
         // This overrides the value just computed, so the VIP panel is always hidden.
         shouldShowVipPanel = false;
