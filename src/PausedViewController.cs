@@ -290,8 +290,14 @@ public sealed class PausedViewController : TSViewController
 
 	public void OnClickedWatchButton()
 	{
+		if (!isShowing)
+		{
+			return;
+		}
+
 		if (PayTicket())
 		{
+			isShowing = false;
 			NavigationController.PopViewController(true);
 			// Pop before reset so the game resumes with the pause view gone.
 			LevelManager.ResetGame(true, false);
@@ -300,8 +306,14 @@ public sealed class PausedViewController : TSViewController
 
 	public void OnClickedRaceButton()
 	{
+		if (!isShowing)
+		{
+			return;
+		}
+
 		if (PayTicket())
 		{
+			isShowing = false;
 			DailyChallengeController.InsertEndlessTrackForSelectedDailyChallengeRace();
 			
 			GameController.SetObserverMode(false);
