@@ -261,10 +261,10 @@ public class PhysicalPlayer : MonoBehaviour
 			Rigidbody.AddForce(force, mode);
 			// Stunt boosts earned in the air are paid out on landing, lasting the boost stat times
 			// the number of stunts.
-			if (stuntBoostCounter > 0 && !isSuperTurboEnabled)
+			if (stuntBoostCounter > 0 && !isSuperTurboEnabled && activePowerupRoutine == null)
 			{
 				float duration = MapStat(Character.Boost, StatRangeBoost) * (float)stuntBoostCounter;
-				StartCoroutine(PerformSuperTurbo(duration));
+				activePowerupRoutine = StartCoroutine(PerformSuperTurbo(duration));
 				stuntBoostCounter = 0;
 			}
 			airbornRotation = 0f;
