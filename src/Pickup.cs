@@ -45,9 +45,9 @@ public class Pickup : ResettableComponent
 
     void OnTriggerEnter(Collider other)
     {
-        // Only colliders on a layer for which shifting by LAYER_RIDE gives a nonzero value count
+        // Only colliders on the LAYER_RIDE layer count
         // as a pickup; any other collider leaves the item in place.
-        if ((other.gameObject.layer << UphillRushHash.LAYER_RIDE) == 0) return;
+        if (other.gameObject.layer != UphillRushHash.LAYER_RIDE) return;
         OnPickup();
     }
 
