@@ -271,7 +271,7 @@ public class Player : MonoBehaviour
             if (IsMenuPlayer)
             {
                 // Make sure the camera are disabled for the menu player
-                RideInstance.FollowingCamera.gameObject.SetActive(false);
+                if (RideInstance.FollowingCamera) RideInstance.FollowingCamera.gameObject.SetActive(false);
                 CharInstance.FollowingCamera.gameObject.SetActive(false);
             }
 
