@@ -251,7 +251,7 @@ public class PlayerLevelScoreModel
 	public int GetLastUnlockedLevelBasedOnPlayerLevelAndScores()
 	{
 		int playerLevel = PlayerData.Experience.PlayerLevel;
-		int lastCompletedLevelIndex = 0;
+		int lastCompletedLevelIndex = Mathf.Max(0, DataSheet.Levels.levels.Count - 1);
 		for (int i = 0; i < DataSheet.Levels.levels.Count; ++i)
 		{
 			if (playerLevel < DataSheet.Levels.levels[i].levelsToPlay)
