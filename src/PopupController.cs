@@ -24,6 +24,7 @@ public class PopupController : SingleSceneSingleton<PopupController>
 
 	private const float maxBackgroundAlpha = 0.4f;
 	private Coroutine backgroundFadeRoutine;
+	private bool isSwitchingPopup;
     #endregion //Fields
 
     #region Monobehaviour Methods
@@ -210,7 +211,7 @@ public class PopupController : SingleSceneSingleton<PopupController>
 
 		// While a popup is active the new one only waits; it is shown when the active one closes
 		// through ClosePopup.
-		if (currentActivePopup == null)
+		if (currentActivePopup == null && !isSwitchingPopup)
 		{
 			// Let's show next popup (which will show the just added one, most likely).
 			ShowNextPopup(animated);
@@ -231,7 +232,9 @@ public class PopupController : SingleSceneSingleton<PopupController>
 	private IEnumerator SwitchPopupRoutine(QueuedPopup newPopup, bool animated)
 	{
 		// The old popup must finish its out-transition before the new one is looked up and shown.
+		isSwitchingPopup = true;
 		yield return StartCoroutine(CloseActivePopupRoutine(animated));
+		isSwitchingPopup = false;
 
 		// The popup may have been removed from the queue, for example by CloseAllPopups, while the
 		// close was animating.
@@ -306,8 +309,8 @@ public class PopupController : SingleSceneSingleton<PopupController>
 
 			var popupToClose = GetPopupViewController(currentActivePopup.identifier);
 
-			// Cleared before yielding so new ShowNewPopup calls during the fade-out start the next
-			// popup straight away.
+			// Cleared before yielding so new ShowNewPopup calls during a plain close's fade-out
+			// start the next popup straight away.
 			currentActivePopup = null;
 
 			popupToClose.ViewWillDisappear(animated);
