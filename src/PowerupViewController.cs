@@ -127,7 +127,8 @@ public sealed class PowerupViewController : TSViewController
 		// A new random set is drawn on every call, including after ad availability changes.
 		activePowerupData = DataSheet.Powerups.GetUniqueRandomPowerups(3);
 
-		// Only slots two and three are refreshed here.
+		// All three slots are refreshed here.
+		UpdatePowerup(powerupOne, 0, activePowerupData.Count > 0 && randomFreePowerup == 0);
 		UpdatePowerup(powerupTwo, 1, activePowerupData.Count > 1 && randomFreePowerup == 1);
 		UpdatePowerup(powerupThree, 2, activePowerupData.Count > 2 && randomFreePowerup == 2);
 
