@@ -500,8 +500,19 @@ public class PreviewModeHandler : SingleSceneSingleton<PreviewModeHandler>
 			return;
 		}
 
+		// Named items of a category without batches are kept and loaded again with the next batch.
+		var namedCharacters = allCharacterBatches.Count > 0 ? null : new List<string> (charactersInPack);
+		var namedRides = allRidesBatches.Count > 0 ? null : new List<string> (ridesInPack);
+
 		// Must run before the lists are replaced, since it unloads by the current names.
 		UnloadPool ();
+
+		if (namedCharacters != null) {
+			charactersInPack.AddRange (namedCharacters);
+		}
+		if (namedRides != null) {
+			ridesInPack.AddRange (namedRides);
+		}
 
 		if (allCharacterBatches.Count > 0) {
 			currentCharacterBatchIndex++;
