@@ -46,7 +46,6 @@ public class PromoScreenShower : MonoBehaviour {
                 DataIAPPack pack = DataSheet.IAPPacks.GetById( packId );
 
                 if ( pack == null || this.PlayerData.Packs.DidBuyPack( pack.id ) || this.PlayerData.Packs.DidPlayerBuyPackContents( pack ) ) {
-                    this.PlayerData.PreviewPackToShowIndex++;
                     return DeterminePromoPopup( index+1, tries+1 );
                 } else {
                     if ( GameController.debugMessagesActive ) {
@@ -143,7 +142,6 @@ public class PromoScreenShower : MonoBehaviour {
                 DataIAPPack pack = DataSheet.IAPPacks.GetById( packId );
 
                 if (pack == null || PlayerData.Packs.DidBuyPack(pack.id) || PlayerData.Packs.DidPlayerBuyPackContents(pack)) {
-                    PlayerData.ResultsPackToShowIndex++;
                     return DetermineResultsPopupType(index+1, tries+1);
                 } else {
                     if (GameController.debugMessagesActive) {
