@@ -57,7 +57,8 @@ public class ResourceLoader : Singleton<ResourceLoader>
     {
         if (this.loadedSprites.ContainsKey(resourceLoadPath))
         {
-            loadedCallback(this.loadedSprites[resourceLoadPath]);
+            if (loadedCallback != null)
+                loadedCallback(this.loadedSprites[resourceLoadPath]);
         }
         else
         {
@@ -203,7 +204,8 @@ public class ResourceLoader : Singleton<ResourceLoader>
                 }
                 for (int l = 0; l < spriteObject.callbacks.Count; l++)
                 {
-                    spriteObject.callbacks[l](sprite);
+                    if (spriteObject.callbacks[l] != null)
+                        spriteObject.callbacks[l](sprite);
                 }
                 this.loadingSprites.RemoveAt(k--);
             }
