@@ -70,8 +70,8 @@ public sealed class RewardViewController : TSViewController
     // Enable prestige menu highlighting again
     public override void ViewDidDisappear (bool animated)
     {
-        // Calls ViewWillDisappear on the base from ViewDidDisappear.
-        base.ViewWillDisappear(animated);
+        // Calls ViewDidDisappear on the base from ViewDidDisappear.
+        base.ViewDidDisappear(animated);
         PackHighlightEffect.SetHighlightEffect(true);
     }
 
