@@ -273,7 +273,7 @@ public class ScoreManager : MonoBehaviour{
             checkpointScoreData.retriesDone = totalRetries;
             checkpointScoreData = new ScoreData();
             checkpointScoreData.retriesDone = totalRetries;
-            startGameTime = (ObscuredFloat)Time.time;
+            startGameTime = (ObscuredFloat)Time.unscaledTime;
         }else{
             checkpointScoreData.retriesDone++;
             currentScoreData = new ScoreData(checkpointScoreData);
