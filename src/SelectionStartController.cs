@@ -37,6 +37,8 @@ public class SelectionStartController : MonoBehaviour
 
 	private int dailyChallengeAnteAmount = -1;
 
+	private bool payAnteOnStart = false;
+
 	#endregion
 
 	#region Properties
@@ -225,20 +227,14 @@ public class SelectionStartController : MonoBehaviour
 	}
 
     /// <summary>
-    /// The ante is taken up front. AddGold returns false when there is not enough gold; the
-    /// buy-gold popup is shown and the level is not started.
+    /// The ante is taken once the start goes ahead. Without enough gold the buy-gold popup is
+    /// shown and the level is not started.
     /// </summary>
     public void OnStartDailyChallengeWithGoldButtonClicked() {
-        if (dailyChallengeAnteAmount != -1) {
-            if (!PlayerData.Currencies.AddGold(-dailyChallengeAnteAmount, "Daily Challenge Ante", "DailyChallenge"))
-            {
-                instantBuyCurrencyPopup.ShowBuyGoldPopup(dailyChallengeAnteAmount, ShowInstantBuyDiamondsPopup);
-                return;
-            } else {
-                SpilWalletUtil.SendWalletEvent("Daily Challenge Ante");
-            }
-        }
+        if (ignoreButtons)
+            return;
 
+        payAnteOnStart = true;
         OnStartLevelButtonClicked(false, true);
     }
 
@@ -335,6 +331,15 @@ public class SelectionStartController : MonoBehaviour
 
 		ignoreButtons = true;
 
+		bool payAnte = payAnteOnStart && currentType == LevelSelectionType.DailyChallenge && dailyChallengeAnteAmount != -1;
+		if ( payAnte && !PlayerData.Currencies.HasEnoughGoldForValue(dailyChallengeAnteAmount) )
+		{
+			payAnteOnStart = false;
+			ignoreButtons = false;
+			instantBuyCurrencyPopup.ShowBuyGoldPopup(dailyChallengeAnteAmount, ShowInstantBuyDiamondsPopup);
+			return;
+		}
+
 		if ( currentType != LevelSelectionType.LevelEditorCreate )
 		{
 			// Counts starts toward the ad threshold. NotEnoughTicketsCallback takes it back when
@@ -360,6 +365,14 @@ public class SelectionStartController : MonoBehaviour
 			case LevelSelectionType.DailyChallenge:
 				GameController.InitializeDailyChallengeGameMode();
 				GameController.StartCampaignGameFromMenu( NotEnoughTicketsCallback, costsTickets );
+				// NotEnoughTicketsCallback clears ignoreButtons when the start did not go ahead; the
+				// ante then stays due for the retry.
+				if ( payAnte && ignoreButtons )
+				{
+					payAnteOnStart = false;
+					PlayerData.Currencies.AddGold(-dailyChallengeAnteAmount, "Daily Challenge Ante", "DailyChallenge");
+					SpilWalletUtil.SendWalletEvent("Daily Challenge Ante");
+				}
 				break;
 
 			case LevelSelectionType.UserCreated:
@@ -465,9 +478,12 @@ public class SelectionStartController : MonoBehaviour
 	{
 		if( success )
 		{
-			// Rewards the ticket cost of the selected campaign level, then retries the start so
+			// Rewards the ticket cost of the current mode, then retries the start so
 			// the tickets just granted pay for it.
-			int ticketAmount = ( int )DataSheet.Levels.GetTicketsToPlayById( PlayerData.selectedLevelIndex );
+			int ticketAmount = currentType == LevelSelectionType.Endless ? DataSheet.General.GetTicketCostByIdentifier( "multiplayer_level" )
+				: currentType == LevelSelectionType.Normal ? ( int )DataSheet.Levels.GetTicketsToPlayById( PlayerData.selectedLevelIndex )
+				: currentType == LevelSelectionType.DailyChallenge ? DataSheet.General.GetTicketCostByIdentifier( dailyChallengeAnteAmount != -1 ? "dailychallenge_level_ante_mode" : "dailychallenge_level" )
+				: DataSheet.General.GetTicketCostByIdentifier( "user_created_level" );
 			PlayerData.Currencies.AddTickets( ticketAmount, SpilWalletUtil.Reason_RewardAds, "Level Select" );
 			SpilWalletUtil.SendWalletEvent( SpilWalletUtil.Reason_RewardAds );
 
