@@ -164,6 +164,8 @@ public sealed class SelectionViewController : TSViewController
 
 	private bool ignoreButtonsTryOut;
 
+	private string tryOutRecommendedRideIdentifier;
+
 	private PlayerData PlayerData
 	{
 		get
@@ -1196,6 +1198,7 @@ public sealed class SelectionViewController : TSViewController
 				{
 					PlayerData.HasUsedForcedTryoutToday = true;
 				}
+				tryOutRecommendedRideIdentifier = text;
 				OnStartTryoutRecommendedRide();
 			}, delegate
 			{
@@ -1208,7 +1211,7 @@ public sealed class SelectionViewController : TSViewController
 	private void OnStartTryoutRecommendedRide()
 	{
 		string identifier = PlayerData.RideSkinSelections.mainSelectedSkin.identifier;
-		string recommendedRideById = DataSheet.Levels.GetRecommendedRideById(PlayerData.selectedLevelIndex);
+		string recommendedRideById = tryOutRecommendedRideIdentifier;
 		// Returns false when the try-out is refused, in which case nothing is selected, saved or
 		// started.
 		bool flag = PlayerData.TryOuts.TryOutIdentifier(identifier, recommendedRideById);
@@ -1578,9 +1581,9 @@ public sealed class SelectionViewController : TSViewController
 			return;
 		}
 		int num = GetStatOneLevel() + GetStatTwoLevel() + GetStatThreeLevel();
-		// Completes an achievement only when the three stat levels add up to exactly 60 on an
-		// owned item.
-		if (num != 60)
+		// Completes an achievement only when all three stat levels are at MaximumUpgradeLevel on
+		// an owned item.
+		if (num != MaximumUpgradeLevel * 3)
 		{
 			return;
 		}
