@@ -59,14 +59,12 @@ public class SocialAchievements : Singleton<SocialAchievements>
         PlayerAchievementModel achievementDB = GameController.PlayerData.Achievements;
 
         bool wasCompleted = achievementDB.DidCompleteAchievement(id);
-        if (wasCompleted)
-        { // Do not give reward if the achievement was already completed.
-            return;
+        if (!wasCompleted)
+        { // Do not change local progress or give reward if the achievement was already completed.
+            achievementDB.SetAchievementProgress(id, progress);
         }
-
-        achievementDB.SetAchievementProgress(id, progress);
-        // The reward is given once, at the first report reaching 100, because completed ids return
-        // early above.
+        // The reward is given once, at the first report reaching 100, because completed ids are
+        // skipped here.
         if (progress >= 100 && !wasCompleted)
         {
             achievementDB.GiveAchievementReward(id);

@@ -196,8 +196,8 @@ public class BootToMenuTests
 
             reported = null;
             AchievementUtil.SetAchievementProgress(UphillRushAchievement.UR_FirstRide, 100, false, ok => reported = ok);
-            EngineLoop.Run(30);
-            Assert.Null(reported);
+            Assert.True(EngineLoop.RunUntil(() => reported != null, 600));
+            Assert.True(reported); // a completed achievement is still mirrored online and answered
             Assert.Equal(diamonds + 10, Player.Currencies.currencyData.diamondAmount);
         }
         finally
