@@ -168,7 +168,7 @@ public class SpilWalletUtil
 				name = identifier,
 				amount = amount,
 				delta = delta,
-				type = -1
+				type = (int) type
 			};
 
 			trackingItems.Add(trackingItem);
