@@ -597,9 +597,8 @@ public sealed class StoreTableViewCell : EnhancedScrollerCellView
 				return;
 			}
 
-			// Diamonds are deducted before the gold check, so a product costing both loses the
-			// diamonds if gold then falls short.
-			PlayerData.Currencies.AddDiamonds(-cachedData.diamondCost, SpilWalletUtil.Reason_ItemBought, "Store");
+			// Diamonds are deducted only after the gold check, so a product costing both keeps
+			// the diamonds if gold then falls short.
 		}
 
 		if (useGold)
@@ -620,6 +619,11 @@ public sealed class StoreTableViewCell : EnhancedScrollerCellView
 			
 			// use gold!
 			PlayerData.Currencies.AddGold(-cachedData.goldCost, SpilWalletUtil.Reason_ItemBought, "Store");
+		}
+
+		if (useDiamonds)
+		{
+			PlayerData.Currencies.AddDiamonds(-cachedData.diamondCost, SpilWalletUtil.Reason_ItemBought, "Store");
 		}
 
 		if (cachedData.category == "gold")
