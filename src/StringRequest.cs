@@ -11,7 +11,7 @@ public class StringRequest : BaseRequest
 
 	public override string GetUrlParameterString(HttpRequestMethod requestMethod)
 	{
-		// The value is inserted into the query string as it stands, with no URL escaping.
-		return string.Format("?LoginToken={0}&data={1}", LoginToken, data);
+		// The value is URL-escaped before it is inserted into the query string.
+		return string.Format("?LoginToken={0}&data={1}", LoginToken, Uri.EscapeDataString(data ?? string.Empty));
 	}
 }
