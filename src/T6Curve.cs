@@ -46,9 +46,9 @@ public class T6Curve : MonoBehaviour
 
     public Vector3 GetVelocity(float t)
     {
-        // This uses TransformPoint, so the result includes the transform's position and is not a
-        // pure direction.
-        return transform.TransformPoint(GetFirstDerivative(Points[0], Points[1], Points[2], Points[3], t));
+        // This uses TransformVector, so the result is affected by rotation and scale but not by the
+        // transform's position.
+        return transform.TransformVector(GetFirstDerivative(Points[0], Points[1], Points[2], Points[3], t));
     }
 
     public Vector3 GetDirection(float t)

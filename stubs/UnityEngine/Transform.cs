@@ -141,6 +141,8 @@ namespace UnityEngine
             return parentTransform == null ? v : parentTransform.TransformPoint(v);
         }
 
+        public Vector3 TransformVector(Vector3 v) => TransformPoint(v) - TransformPoint(Vector3.zero);
+
         public Vector3 InverseTransformPoint(Vector3 p)
         {
             Vector3 v = parentTransform == null ? p : parentTransform.InverseTransformPoint(p);
