@@ -164,14 +164,15 @@ public class T6Spline : T6MonoBehaviour
 
     public void InsertAfter(int Selected)
     {
-        Vector3 Pos = Points[Selected - 1];
+        Vector3 Pos = Points[Selected];
         System.Array.Resize(ref Points, Points.Length + 3);
+        System.Array.Copy(Points, Selected + 1, Points, Selected + 4, Points.Length - Selected - 4);
         Pos.x += 1;
-        Points[Points.Length - 3] = Pos;
+        Points[Selected + 1] = Pos;
         Pos.x += 1;
-        Points[Points.Length - 2] = Pos;
+        Points[Selected + 2] = Pos;
         Pos.x += 1;
-        Points[Points.Length - 1] = Pos;
+        Points[Selected + 3] = Pos;
     }
 
     public int CurveCount
@@ -204,6 +205,8 @@ public class T6Spline : T6MonoBehaviour
         // The value of DistanceToT at distance 1 is used as the t step for one unit of length.
         // Each pass draws the segment from the previous step to the current one.
         float T = DistanceToT.Evaluate(1f);
+        if (!(T > 0f))
+            return;
         while (T <= 1f)
         {
             Vector3 Pos = GetPoint(T - DistanceToT.Evaluate(1f));
