@@ -66,8 +66,8 @@ public static class T6TouchInput
     }
 
     /// <summary>
-    /// The list is shared and never cleared: touches are appended on every call and each held-mouse
-    /// call adds another mouse touch.
+    /// The list is shared and rebuilt on every call: it holds the current touches and at most one
+    /// mouse touch while the button is held.
     /// </summary>
     public static List<T6Touch> GetTouches()
     {
@@ -75,6 +75,7 @@ public static class T6TouchInput
         {
             Touches = new List<T6Touch>();
         }
+        Touches.Clear();
         if (Input.GetMouseButton(0))
         {
             AddMouseTouch(ref Touches);
