@@ -44,6 +44,8 @@ public abstract class T6ResourceFactory<T> where T : UnityEngine.Object
         Cache.Add(Path, Resource);
         LoadInternal(Path, delegate (T Data) {
             Resource.Resource = Data;
+            // A failed load is forgotten, so a later call loads it again.
+            if (Data == null) Cache.Remove(Path);
             Resource.Event(Data);
         });
     }

@@ -36,6 +36,12 @@ public class T6URLSpriteFactory<T> : T6ResourceFactory<T> where T : UnityEngine.
         // it succeeded or failed.
         yield return www; // Async
 
+        if (!string.IsNullOrEmpty(www.error))
+        {
+            Callback(null);
+            yield break;
+        }
+
         // The sprite covers the whole texture with its pivot at the centre, so a 256 by 128 image
         // gives a Rect of (0, 0, 256, 128).
         Sprite Sprite = Sprite.Create(

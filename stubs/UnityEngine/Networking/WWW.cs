@@ -30,6 +30,9 @@ namespace UnityEngine
 
         public override bool keepWaiting => !download.IsCompleted;
 
+        /// <summary>Null while downloading and after a success.</summary>
+        public string error => download.IsCompleted && download.Result == null ? "download failed" : null;
+
         /// <summary>A texture of the downloaded image's size (read from a PNG header; 8x8 when unknown). Nothing is decoded.</summary>
         public Texture2D texture
         {
