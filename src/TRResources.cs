@@ -101,7 +101,7 @@ public class TRResources : Singleton<TRResources>
             }
             else
             {
-                CompleteAssetBundleComponentRequest(WrappedRequest, Req, Type);
+                Req.completed += (op => CompleteAssetBundleComponentRequest(WrappedRequest, Req, Type));
             }
         }
         else
