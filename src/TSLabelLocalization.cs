@@ -25,9 +25,17 @@ public class TSLabelLocalization : MonoBehaviour
     private void Start()
     {
         TSLocalization = TSLocalization.Instance;
-        // If localization is not ready at Start, the label keeps its authored text and never
-        // subscribes to updates.
-        if (!TSLocalization.IsLocalizationEnabled || !TSLocalization.IsLanguagesSet) return;
+        // If localization is not ready at Start, the label keeps its authored text until the
+        // next localization update.
+        if (!TSLocalization.IsLocalizationEnabled || !TSLocalization.IsLanguagesSet)
+        {
+            if (text == null)
+            {
+                text = gameObject.GetComponent<Text>();
+            }
+            TSLocalization.OnLocalizationUpdated += UpdateText;
+            return;
+        }
 
         if (text == null)
         {
