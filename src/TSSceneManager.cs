@@ -180,9 +180,10 @@ public class TSSceneManager : Singleton<TSSceneManager> {
             Singleton<GameController>.Instance.ResetTimeScale();
         }
         
-        if(onNameSceneLoadCallbacks.ContainsKey(levelName)){
-            onNameSceneLoadCallbacks[levelName].Invoke();
-            onNameSceneLoadCallbacks.Remove(levelName);
+        string levelKey = GetAbsoluteLevelName(levelName);
+        if(onNameSceneLoadCallbacks.ContainsKey(levelKey)){
+            onNameSceneLoadCallbacks[levelKey].Invoke();
+            onNameSceneLoadCallbacks.Remove(levelKey);
         }
     }
 
@@ -205,7 +206,7 @@ public class TSSceneManager : Singleton<TSSceneManager> {
             AsyncOperation asyncOp = SceneManager.UnloadSceneAsync(levelIndex);
             StartCoroutine(WaitForSceneUnloadRoutine(levelIndex, asyncOp));
         }else{
-            SceneManager.LoadScene(levelIndex);
+            SceneManager.UnloadScene(levelIndex);
             OnSceneDoneUnloading(levelIndex);
         }
     }
@@ -243,7 +244,7 @@ public class TSSceneManager : Singleton<TSSceneManager> {
             AsyncOperation asyncOp = SceneManager.UnloadSceneAsync(levelName);
             StartCoroutine(WaitForSceneUnloadRoutine(levelName, asyncOp));
         }else{
-            SceneManager.LoadScene(levelName);
+            SceneManager.UnloadScene(levelName);
             OnSceneDoneUnloading(levelName);
         }
     }

@@ -94,6 +94,18 @@ namespace UnityEngine.SceneManagement
             return null;
         }
 
+        /// <summary>Unloads at once; false when the scene is not loaded.</summary>
+        public static bool UnloadScene(string sceneName)
+        {
+            Scene scene = GetSceneByName(sceneName);
+            if (!scene.IsValid() || !scene.isLoaded) return false;
+            Unload(scene.Data);
+            return true;
+        }
+
+        /// <summary>No build settings here, so no scene has a build index.</summary>
+        public static bool UnloadScene(int sceneBuildIndex) => false;
+
         public static AsyncOperation UnloadSceneAsync(string sceneName) => UnloadSceneAsync(GetSceneByName(sceneName));
 
         public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex) => UnloadSceneAsync(default(Scene));
