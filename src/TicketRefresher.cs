@@ -74,10 +74,10 @@ public class TicketRefresher : Singleton<TicketRefresher>
                 int ticketsToReceive = 1;
 
                 // We're missing some ticket time, so we should generate tickets
-                while (cooldownTimeLeft < 0)
+                while (cooldownTimeLeft <= -(int)ticketRefreshInterval.TotalSeconds)
                 {
-                    // E.g. with a 600 s interval and -1300 s left, three steps bring it to 500,
-                    // giving 4 tickets in total.
+                    // E.g. with a 600 s interval and -1300 s left, two steps bring it to -100,
+                    // giving 3 tickets in total.
                     cooldownTimeLeft += (int)ticketRefreshInterval.TotalSeconds;
                     ticketsToReceive++;
                     // Yields once per step so a long time away does not block a single frame.

@@ -265,6 +265,17 @@ public class DataTests
     }
 
     [Fact]
+    public void TheTicketRefresherCountsOnlyWholeIntervalsSpentAway()
+    {
+        LoadPlayedPlayer();
+        Singleton<TicketRefresher>.Init();
+        Player.Currencies.currencyData.ticketAmount = 0;
+        Player.CooldownTimes.SetCooldown(TicketRefresher.C_ticket_timed_refresh, DateTime.UtcNow.AddSeconds(-1900)); // 3 intervals of 600 s and 100 s
+        TestGame.RunFrames(120);
+        Assert.Equal(3, Player.Currencies.currencyData.ticketAmount);
+    }
+
+    [Fact]
     public void ADailyLoginCountsOncePerDayAndIgnoresAClockSetBack()
     {
         LoadPlayedPlayer();
