@@ -342,6 +342,9 @@ public class Destructible : ResettableComponent
 
         velocity = Vector3.zero;
 
+        // Stops the hit's blend and cleanup coroutines, so they cannot change the restored state.
+        StopAllCoroutines();
+
         isDestroyed = false;
 
         // Re-enable the collisions from hitting the object
