@@ -194,8 +194,14 @@ public class GameplayTests
     /// <summary>The physics engine's part: the rider's collider enters a trigger.</summary>
     static void Enter(Component trigger)
     {
+        Enter(trigger, UphillRushHash.LAYER_RIDE > 0 ? UphillRushHash.LAYER_RIDE : 1);
+    }
+
+    /// <summary>The physics engine's part: a collider on the given layer enters a trigger.</summary>
+    static void Enter(Component trigger, int layer)
+    {
         GameObject rider = new GameObject("RiderCollider");
-        rider.layer = UphillRushHash.LAYER_RIDE > 0 ? UphillRushHash.LAYER_RIDE : 1;
+        rider.layer = layer;
         Collider collider = rider.AddComponent<BoxCollider>();
         trigger.GetType().GetMethod("OnTriggerEnter", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic)
             .Invoke(trigger, new object[] { collider });
@@ -236,6 +242,22 @@ public class GameplayTests
         Assert.True(Data.Currencies.currencyData.diamondAmount > diamonds); // the level's diamond (the finish achievements pay more)
         Assert.True(Data.Currencies.currencyData.goldAmount > gold);
         Assert.True(Data.Experience.data.experience > 0);
+    }
+
+    [Fact]
+    public void OnlyTheRideCollectsAPickup()
+    {
+        Prepare();
+        Data.selectedWorldIndex = 1;
+        Data.selectedLevelIndex = 1;
+        StartLevel();
+        Pickup coin = Find<Pickup>("Coin");
+        Enter(coin, UphillRushHash.LAYER_CHARACTER); // the rider's body, not the ride
+        Assert.True(coin.gameObject.activeSelf);
+        Assert.Equal(0L, (long)Level.CurrentScore);
+        Enter(coin);
+        Assert.False(coin.gameObject.activeSelf);
+        Assert.Equal(1L, (long)Level.CurrentScore);
     }
 
     static TSViewController Top => Level.gameHUDViewController.NavigationController.TopViewController;
