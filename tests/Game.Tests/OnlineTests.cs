@@ -306,6 +306,7 @@ public class OnlineTests : IDisposable
             navigation.allowTransitionQueueing = true;
             navigation.rootViewController = Wire(Make<GameHUDViewController>());
             Host.SetField(navigation.rootViewController, "rewatchDailyChallengeViewcontroller", Screen<RewatchDailyChallengeViewController>());
+            Host.SetField(navigation.rootViewController, "pauseViewController", Wire(Screen<PausedViewController>()));
         };
     }
 
@@ -336,6 +337,34 @@ public class OnlineTests : IDisposable
         Assert.True(RunUntil(() => LevelManager.Instance.GameState == GameState.Playing), "the observed race did not start playing");
         Assert.True(RunUntil(() => LevelManager.Instance.gameHUDViewController.NavigationController.TopViewController is RewatchDailyChallengeViewController), "the race did not end on the ghost's finish");
         Assert.True((bool)Get(LevelManager.Instance.GhostPlayer, "DidFinishGhost"));
+    }
+
+    [Fact]
+    public void WatchingAgainFromThePauseCostsOneTicketEvenOnADoubleTap()
+    {
+        AddObserverScenes();
+        var ghost = new RecordingContainerBinary { characterId = "CH_Boy", rideId = "RI_Bike" };
+        for (int i = 0; i < 3; i++) ghost.recording.Add(new RecordObjectBinary(new Vector3(i * 10f, 0f, 0f), Quaternion.identity, i));
+        AddDailyScore("rival-4", "Paused", 900f, RecordingContainerBinary.ToByteArray(ghost));
+        TSNavigationController navigation = Navigation();
+        PopupReplayViewController popup = Screen<PopupReplayViewController>();
+        DailyChallengeViewController view = OpenDailyChallenge(navigation);
+        Host.SetField(view, "replayPopupViewController", popup);
+        Host.SetField(view, "nostatsReplayPopupViewController", popup);
+        Component table = (Component)Get(view, "dailychallengeTableviewHandler");
+        RunUntil(() => ListedNames(table).Count > 0);
+        EngineLoop.Run(40);
+        Cells(table)[0].OnDownloadGhostButtonClick();
+        popup.OnClickedObserveForFree();
+        Assert.True(RunUntil(() => LevelManager.Exists && LevelManager.Instance.gameHUDViewController != null && LevelManager.Instance.GameState == GameState.Playing), "the observed race did not start playing");
+
+        LevelManager.Instance.ShowPause();
+        EngineLoop.Run(2);
+        PausedViewController pause = Assert.IsType<PausedViewController>(LevelManager.Instance.gameHUDViewController.NavigationController.TopViewController);
+        int tickets = Player.Currencies.currencyData.ticketAmount;
+        pause.OnClickedWatchButton();
+        pause.OnClickedWatchButton(); // a second tap as the pause screen closes
+        Assert.Equal(tickets - 1, Player.Currencies.currencyData.ticketAmount);
     }
 
     [Fact]
