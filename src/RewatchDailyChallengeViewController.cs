@@ -14,6 +14,9 @@ public class RewatchDailyChallengeViewController : TSViewController
     [SerializeField]
     private Text diamondAmountText;
 
+    // Set once a ticket is paid, so a second tap while the screen leaves pays nothing.
+    private bool isLeaving;
+
     #region Properties
 
     private PlayerData PlayerData
@@ -71,6 +74,7 @@ public class RewatchDailyChallengeViewController : TSViewController
     public override void ViewDidAppear(bool animated)
     {
         base.ViewDidAppear(animated);
+        isLeaving = false;
         UREvents.SetCurrentScreen("Rewatch Daily Challenge");
     }
 
@@ -161,9 +165,11 @@ public class RewatchDailyChallengeViewController : TSViewController
     /// </summary>
     public void OnClickedWatchButton()
     {
+        if (isLeaving) return;
         bool gotTicket = PayTicket();
 
         if(gotTicket) {
+            isLeaving = true;
             LevelManager.ResetGame();
             NavigationController.PopViewController();
         }
@@ -171,9 +177,11 @@ public class RewatchDailyChallengeViewController : TSViewController
 
     public void OnClickedRaceButton()
     {
+        if (isLeaving) return;
         bool gotTicket = PayTicket();
 
         if(gotTicket) {
+            isLeaving = true;
             // Order matters: the track is inserted and observer mode turned off before the daily
             // challenge mode is initialised and the game started.
             DailyChallengeController.InsertEndlessTrackForSelectedDailyChallengeRace();
