@@ -593,7 +593,7 @@ public sealed class ChestRewardViewController : TSViewController
         if (PlayerData.purchasedAnyIAP) yield break;
 
         // Wait a bit for player to really be back in the game:
-        yield return CoroutineUtil.WaitForSeconds(0.25f);
+        yield return CoroutineUtil.WaitForSecondsRealtime(0.25f);
 
         SpilAds.RequestAvailable(enumAdType.RewardVideo, delegate (bool success)
         {
