@@ -481,6 +481,51 @@ public class StoreAndRewardTests
     }
 
     [Fact]
+    public void ABronzeChestAfterTheResultsOffersTheDoubleRewardAdWhileTheGameIsPaused()
+    {
+        RewardManager rewards = StartGame();
+        TSNavigationController navigation = Make<TSNavigationController>(n => n.rootViewController = Make<TSViewController>());
+        GameObject doubleButton = new GameObject("DoubleRewards");
+        TSEffectsGroup doubleFadeIn = Make<TSEffectsGroup>();
+        ChestRewardViewController chest = Make<ChestRewardViewController>(c =>
+        {
+            foreach (string sprites in new[] { "time", "race", "bronze", "silver", "gold" })
+            {
+                Host.SetField(c, sprites, Make<ChestContainerObject>(o => o.buttonChest = new GameObject("Chest").AddComponent<ButtonColliderUtil>()));
+            }
+            foreach (string view in new[] { "rewardViewOne", "rewardViewTwo", "rewardViewThree", "rewardViewFour" })
+            {
+                Host.SetField(c, view, Make<ChestRewardView>());
+            }
+            Host.SetField(c, "buttonDoubleRewards", doubleButton);
+            Host.SetField(c, "doubleRewardsFadeInEffect", doubleFadeIn);
+        }, false);
+        Host.SetField(rewards, "navigationController", navigation);
+        Host.SetField(rewards, "chestRewardViewController", chest);
+        TestGame.RunFrames(1);
+        int fadedIn = 0;
+        doubleFadeIn.onFinished.AddListener(() => fadedIn++);
+        AdStandIn.TestMakeAvailable(enumAdType.RewardVideo);
+        try
+        {
+            // The results paused the game (timeScale 0) before their chest screen opens.
+            Time.timeScale = 0f;
+            RewardManager.activeRewardChestType = ChestType.Bronze;
+            rewards.Reward(RewardSource.Chest, new DataReward(0, 200, 2, 0, 0, ""), "Game Chest Screen After Results");
+            TestGame.RunFrames(30);
+            chest.OnOpenChestClick();
+            TestGame.RunFrames(30);
+
+            Assert.True(doubleButton.activeSelf);
+            Assert.Equal(1, fadedIn);
+        }
+        finally
+        {
+            AdStandIn.Play(enumAdType.RewardVideo);
+        }
+    }
+
+    [Fact]
     public void AnEmptyChestDoubleRewardLeavesTheNextRewardScreenFreeToShow()
     {
         RewardManager rewards = StartGame();
