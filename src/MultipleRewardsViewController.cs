@@ -75,7 +75,7 @@ public class MultipleRewardsViewController : TSViewController
 
 			// The amount text is shown only for numeric rewards other than prizewheel; named items
 			// and ticket_refill show just the icon.
-			if (reward.rewardType != rewardNameKey || reward.rewardType == "prizewheel")
+			if (reward.rewardType != rewardNameKey || reward.rewardType == "prizewheel" || reward.rewardType == "ticket_refill")
 			{
 				panel.textRewardValue.text = string.Empty;
 			}
