@@ -76,52 +76,52 @@ public class DataGeneralModel
 	/// </summary>
 	public List<SingleReward> GetSingleRewardCollectionById(string identifier, bool expandMagicKeys = false)
 	{
-		Dictionary<string, List<SingleReward>> dictionary = (!expandMagicKeys) ? this.cachedSingleRewardCollection : this.cachedExpandedSingleRewardCollection;
-		List<SingleReward> list;
-		if (dictionary.TryGetValue(identifier, out list))
+		Dictionary<string, List<SingleReward>> cache = (!expandMagicKeys) ? this.cachedSingleRewardCollection : this.cachedExpandedSingleRewardCollection;
+		List<SingleReward> rewards;
+		if (cache.TryGetValue(identifier, out rewards))
 		{
-			return list;
+			return rewards;
 		}
-		DataGeneral byId = this.GetById(identifier);
-		if (byId == null || byId.rewardData == null)
+		DataGeneral dataGeneral = this.GetById(identifier);
+		if (dataGeneral == null || dataGeneral.rewardData == null)
 		{
-			list = new List<SingleReward>();
+			rewards = new List<SingleReward>();
 		}
 		else
 		{
-			list = byId.rewardData.CreateRewardCollection();
+			rewards = dataGeneral.rewardData.CreateRewardCollection();
 		}
 		if (expandMagicKeys)
 		{
 			int i = 0;
-			while (i < list.Count)
+			while (i < rewards.Count)
 			{
 				// The magic key is replaced by one reward per available character, appended at the
 				// end; the index skips that many entries.
-				if (list[i].rewardValue == "CH_ALL")
+				if (rewards[i].rewardValue == "CH_ALL")
 				{
-					list.RemoveAt(i);
+					rewards.RemoveAt(i);
 					using (List<DataCharacter>.Enumerator enumerator = this.DataSheet.Characters.AvailableCharacters.GetEnumerator())
 					{
 						while (enumerator.MoveNext())
 						{
 							DataCharacter dataCharacter = enumerator.Current;
-							list.Add(new SingleReward("character", dataCharacter.identifier));
+							rewards.Add(new SingleReward("character", dataCharacter.identifier));
 						}
 					}
 					// Since the additions go to the end, skipping by their count can pass over
 					// unchecked entries that followed the removed key.
 					i += this.DataSheet.Characters.AvailableCharacters.Count;
 				}
-				else if (list[i].rewardValue == "RI_ALL")
+				else if (rewards[i].rewardValue == "RI_ALL")
 				{
-					list.RemoveAt(i);
+					rewards.RemoveAt(i);
 					using (List<DataRide>.Enumerator enumerator = this.DataSheet.Rides.AvailableRides.GetEnumerator())
 					{
 						while (enumerator.MoveNext())
 						{
 							DataRide dataRide = enumerator.Current;
-							list.Add(new SingleReward("ride", dataRide.identifier));
+							rewards.Add(new SingleReward("ride", dataRide.identifier));
 						}
 					}
 					i += this.DataSheet.Rides.AvailableRides.Count;
@@ -134,22 +134,22 @@ public class DataGeneralModel
 		}
 		// Keeps the first reward for each value and drops later ones with the same value, whatever
 		// their type.
-		HashSet<string> hashSet = new HashSet<string>();
+		HashSet<string> seenValues = new HashSet<string>();
 		int j = 0;
-		while (j < list.Count)
+		while (j < rewards.Count)
 		{
-			if (hashSet.Contains(list[j].rewardValue))
+			if (seenValues.Contains(rewards[j].rewardValue))
 			{
-				list.RemoveAt(j);
+				rewards.RemoveAt(j);
 			}
 			else
 			{
-				hashSet.Add(list[j].rewardValue);
+				seenValues.Add(rewards[j].rewardValue);
 				j++;
 			}
 		}
-		dictionary.Add(identifier, list);
-		return list;
+		cache.Add(identifier, rewards);
+		return rewards;
 	}
 
 	public bool RewardIsInRewardKey(string rewardKey, string identifier)
@@ -175,26 +175,26 @@ public class DataGeneralModel
 	/// </summary>
 	public int GetStarsRewarded(GameMode levelType, float value)
 	{
-		long[] array = null;
+		long[] requirements = null;
 		if (levelType == GameMode.Normal)
 		{
 			// Only Normal and UserCreated get a requirement array; any other mode leaves it null
 			// and throws on Length.
-			array = this.DataSheet.Levels.GetStarScoreRequirements(this.PlayerData.selectedLevelIndex);
+			requirements = this.DataSheet.Levels.GetStarScoreRequirements(this.PlayerData.selectedLevelIndex);
 		}
 		if (levelType == GameMode.UserCreated)
 		{
-			array = this.DataSheet.Settings.GetUCLStarRequirements();
+			requirements = this.DataSheet.Settings.GetUCLStarRequirements();
 		}
-		int num;
-		for (num = 0; num < array.Length; num++)
+		int stars;
+		for (stars = 0; stars < requirements.Length; stars++)
 		{
-			if (!this.CheckStarAwarded(levelType, value, array[num]))
+			if (!this.CheckStarAwarded(levelType, value, requirements[stars]))
 			{
 				break;
 			}
 		}
-		return num;
+		return stars;
 	}
 
 	private bool CheckStarAwarded(GameMode levelType, float value, long requirement)
@@ -242,51 +242,51 @@ public class DataGeneralModel
 			return 0;
 		}
 		string levelTypeStringFormat = this.GetLevelTypeStringFormat(levelType);
-		ObscuredInt obscuredInt = 0;
+		ObscuredInt total = 0;
 		if (starCount > 0)
 		{
 			string id = string.Format(levelTypeStringFormat, "1");
 			DataReward rewardData = this.DataSheet.General.GetById(id).rewardData;
-			obscuredInt += rewardData.xpAmount;
+			total += rewardData.xpAmount;
 		}
 		if (starCount > 1)
 		{
 			string id2 = string.Format(levelTypeStringFormat, "2");
 			DataReward rewardData2 = this.DataSheet.General.GetById(id2).rewardData;
-			obscuredInt += rewardData2.xpAmount;
+			total += rewardData2.xpAmount;
 		}
 		if (starCount > 2)
 		{
 			string id3 = string.Format(levelTypeStringFormat, "3");
 			DataReward rewardData3 = this.DataSheet.General.GetById(id3).rewardData;
-			obscuredInt += rewardData3.xpAmount;
+			total += rewardData3.xpAmount;
 		}
-		return obscuredInt;
+		return total;
 	}
 
 	public ObscuredInt GetTotalGoldRewardForStars(int starCount, GameMode levelType)
 	{
 		string levelTypeStringFormat = this.GetLevelTypeStringFormat(levelType);
-		ObscuredInt obscuredInt = 0;
+		ObscuredInt total = 0;
 		if (starCount > 0)
 		{
 			string id = string.Format(levelTypeStringFormat, "1");
 			DataReward rewardData = this.DataSheet.General.GetById(id).rewardData;
-			obscuredInt += rewardData.goldAmount;
+			total += rewardData.goldAmount;
 		}
 		if (starCount > 1)
 		{
 			string id2 = string.Format(levelTypeStringFormat, "2");
 			DataReward rewardData2 = this.DataSheet.General.GetById(id2).rewardData;
-			obscuredInt += rewardData2.goldAmount;
+			total += rewardData2.goldAmount;
 		}
 		if (starCount > 2)
 		{
 			string id3 = string.Format(levelTypeStringFormat, "3");
 			DataReward rewardData3 = this.DataSheet.General.GetById(id3).rewardData;
-			obscuredInt += rewardData3.goldAmount;
+			total += rewardData3.goldAmount;
 		}
-		return obscuredInt;
+		return total;
 	}
 
 	/// <summary>
@@ -294,16 +294,16 @@ public class DataGeneralModel
 	/// </summary>
 	public int GetTicketCostByIdentifier(string identifier)
 	{
-		DataGeneral byId = this.GetById(identifier);
-		if (byId == null)
+		DataGeneral dataGeneral = this.GetById(identifier);
+		if (dataGeneral == null)
 		{
 			return -1;
 		}
-		if (byId.rewardData == null)
+		if (dataGeneral.rewardData == null)
 		{
 			return -1;
 		}
-		int ticketAmount = byId.rewardData.ticketAmount;
+		int ticketAmount = dataGeneral.rewardData.ticketAmount;
 		return ticketAmount;
 	}
 
