@@ -114,11 +114,11 @@ public class DataChestModel
 			return new DataReward();
 		}
 		int chestRewardCount = this.DataSheet.Settings.GetChestRewardCount(chestType);
-		List<DataChestRewardRow> list = new List<DataChestRewardRow>(chestRewardCount);
+		List<DataChestRewardRow> rows = new List<DataChestRewardRow>(chestRewardCount);
 		// Caps attempts at five per wanted reward, e.g. 3 rewards allow 15 draws, so repeated
 		// duplicates or nulls cannot loop forever.
-		int num = chestRewardCount * 5;
-		while (list.Count != chestRewardCount && num > 0)
+		int attemptsLeft = chestRewardCount * 5;
+		while (rows.Count != chestRewardCount && attemptsLeft > 0)
 		{
 			DataChestRewardRow dataChestRewardRow = null;
 			switch (chestType)
@@ -137,30 +137,30 @@ public class DataChestModel
 			}
 			// Contains relies on row equality, so duplicates are only filtered as far as
 			// DataChestRewardRow defines equality.
-			if (dataChestRewardRow != null && !list.Contains(dataChestRewardRow))
+			if (dataChestRewardRow != null && !rows.Contains(dataChestRewardRow))
 			{
-				list.Add(dataChestRewardRow);
+				rows.Add(dataChestRewardRow);
 			}
-			num--;
+			attemptsLeft--;
 		}
 		// Reached when every draw failed or was a duplicate; the player gets gold instead of
 		// nothing.
-		if (list.Count == 0)
+		if (rows.Count == 0)
 		{
-			int num2 = 1;
-			int num3 = 0;
+			int goldAmount = 1;
+			int parsedAmount = 0;
 			string value = GameController.DataSheet.Settings.Get("chest_duplicate_gold_compensation");
 			if (!string.IsNullOrEmpty(value))
 			{
 				// The setting only replaces the default of 1 when it parses to a positive integer.
-				if (int.TryParse(value, out num3) && num3 > 0)
+				if (int.TryParse(value, out parsedAmount) && parsedAmount > 0)
 				{
-					num2 = num3;
+					goldAmount = parsedAmount;
 				}
 			}
-			list.Add(new DataChestRewardRow("gold", num2));
+			rows.Add(new DataChestRewardRow("gold", goldAmount));
 		}
-		return new DataReward(list);
+		return new DataReward(rows);
 	}
 
 	/// <summary>
@@ -173,29 +173,29 @@ public class DataChestModel
 		{
 			this.InitChests();
 		}
-		List<DataChestRewardRow> list = this.chestRewards[chestType];
-		if (list == null || list.Count == 0)
+		List<DataChestRewardRow> rows = this.chestRewards[chestType];
+		if (rows == null || rows.Count == 0)
 		{
 			Debug.LogError("Chest not found!");
 			return null;
 		}
-		int num = 0;
+		int chanceSum = 0;
 		int i;
-		for (i = 0; i < list.Count; i++)
+		for (i = 0; i < rows.Count; i++)
 		{
-			num += list[i].GetChanceForType(chestType);
+			chanceSum += rows[i].GetChanceForType(chestType);
 		}
 		// The upper bound is exclusive, so the roll lies in 0..total-1 and a row is always hit
 		// when the total is positive.
-		int value = UnityEngine.Random.Range(0, num);
-		num = 0;
+		int roll = UnityEngine.Random.Range(0, chanceSum);
+		chanceSum = 0;
 		i = 0;
-		while (i < list.Count)
+		while (i < rows.Count)
 		{
-			num += list[i].GetChanceForType(chestType);
-			if (num > value)
+			chanceSum += rows[i].GetChanceForType(chestType);
+			if (chanceSum > roll)
 			{
-				return list[i];
+				return rows[i];
 			}
 			i++;
 		}
