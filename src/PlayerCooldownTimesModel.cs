@@ -60,7 +60,7 @@ public class PlayerCooldownTimesModel
 
             // Timestamps are ticks from DateTime.Ticks; a stamp of 0 gives year 1, so the cooldown
             // has long expired.
-            DateTime storedDate = new DateTime((long)cooldownTime.timestamp);
+            DateTime storedDate = new DateTime(cooldownTime.timestamp);
             if (DateTime.UtcNow < (storedDate + resetTimeSpan))
             {
                 return true;
@@ -78,7 +78,7 @@ public class PlayerCooldownTimesModel
         {
             TimeSpan resetTimeSpan = DataSheet.CooldownTimes.GetTimeById(identifier);
 
-            DateTime storedDate = new DateTime((long)cooldownTime.timestamp);
+            DateTime storedDate = new DateTime(cooldownTime.timestamp);
 
             DateTime endDateTime = storedDate + resetTimeSpan;
 
@@ -98,7 +98,7 @@ public class PlayerCooldownTimesModel
 
         if(cooldownTime != null)
         {
-            return new DateTime((long)cooldownTime.timestamp);
+            return new DateTime(cooldownTime.timestamp);
         }
 
         // Unknown ids return DateTime.MinValue, which sorts before any real date.
