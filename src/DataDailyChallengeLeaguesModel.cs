@@ -159,12 +159,12 @@ public class DataDailyChallengeLeaguesModel
 			{
 				continue;
 			}
-			int num = dataDailyChallengeLeagues.anteAmount;
-			if (num == 0)
+			int anteAmount = dataDailyChallengeLeagues.anteAmount;
+			if (anteAmount == 0)
 			{
 				return -1;
 			}
-			return num;
+			return anteAmount;
 		}
 		return -1;
 	}
