@@ -42,9 +42,9 @@ public class TRResources : Singleton<TRResources>
         // GameObjects and such
         if (Type.IsSubclassOf(typeof(Component)))
         {
-            GameObject obj = (GameObject)Singleton<AssetBundleLoader>.Instance.ResourceDataBundle.LoadAsset(Path, typeof(GameObject));
-            if (obj != null)
-                return obj.GetComponent(Type);
+            GameObject prefab = (GameObject)Singleton<AssetBundleLoader>.Instance.ResourceDataBundle.LoadAsset(Path, typeof(GameObject));
+            if (prefab != null)
+                return prefab.GetComponent(Type);
             else
                 return null;
         }
@@ -68,10 +68,10 @@ public class TRResources : Singleton<TRResources>
     /// </summary>
     static void CompleteAssetBundleComponentRequest(TRResourceRequest WrappedRequest, AssetBundleRequest Req, Type Type)
     {
-        GameObject temp = (GameObject)Req.asset;
-        if (temp != null)
+        GameObject prefab = (GameObject)Req.asset;
+        if (prefab != null)
         {
-            WrappedRequest.CompleteInternal(temp.GetComponent(Type));
+            WrappedRequest.CompleteInternal(prefab.GetComponent(Type));
         }
         else
         {
@@ -144,9 +144,9 @@ public class TRResources : Singleton<TRResources>
             // GameObjects and such
             if (Type.IsSubclassOf(typeof(Component)))
             {
-                GameObject obj = (GameObject)Singleton<AssetBundleLoader>.Instance.ResourceDataBundle.LoadAsset(Name, typeof(GameObject));
-                if (obj != null)
-                    Asset = obj.GetComponent(Type);
+                GameObject prefab = (GameObject)Singleton<AssetBundleLoader>.Instance.ResourceDataBundle.LoadAsset(Name, typeof(GameObject));
+                if (prefab != null)
+                    Asset = prefab.GetComponent(Type);
             }
 
             // everything else
