@@ -41,11 +41,11 @@ public class RecordingContainerBinary
 		binForm.Binder = new RecordingBinder();
 		memStream.Write(arrBytes, 0, arrBytes.Length);
 		memStream.Seek(0, SeekOrigin.Begin);
-		object obj = (object)binForm.Deserialize(memStream);
+		object root = binForm.Deserialize(memStream);
 		
 		// If the root object is an allowed type other than the container, this returns null
 		// instead of throwing.
-		return obj as RecordingContainerBinary;
+		return root as RecordingContainerBinary;
 	}
 
 	sealed class RecordingBinder : SerializationBinder
