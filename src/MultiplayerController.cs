@@ -143,8 +143,8 @@ internal class MultiplayerController : Singleton<MultiplayerController>
 		MultiplayerPlayer ownPlayer = CurrentMatch.GetOwnPlayer();
 		MultiplayerPlayer otherPlayer = CurrentMatch.GetOtherPlayer();
 
-		ownPlayer.CharId = (string)PlayerData.CharacterSkinSelections.mainSelectedSkin.identifier;
-		ownPlayer.RideId = (string)PlayerData.RideSkinSelections.mainSelectedSkin.identifier;
+		ownPlayer.CharId = PlayerData.CharacterSkinSelections.mainSelectedSkin.identifier;
+		ownPlayer.RideId = PlayerData.RideSkinSelections.mainSelectedSkin.identifier;
 		ownPlayer.Distance = distanceToBeat;
 		ownPlayer.IsReady = false;
 
@@ -183,8 +183,8 @@ internal class MultiplayerController : Singleton<MultiplayerController>
 		else
 		{
 			ownPlayer.Distance = furthestDistance;
-			ownPlayer.CharId = (string)PlayerData.CharacterSkinSelections.mainSelectedSkin.identifier;
-			ownPlayer.RideId = (string)PlayerData.RideSkinSelections.mainSelectedSkin.identifier;
+			ownPlayer.CharId = PlayerData.CharacterSkinSelections.mainSelectedSkin.identifier;
+			ownPlayer.RideId = PlayerData.RideSkinSelections.mainSelectedSkin.identifier;
 		}
 
 		var failedToBeatOpponent = false;
@@ -487,8 +487,8 @@ internal class MultiplayerController : Singleton<MultiplayerController>
 		string playerId = PlayerData.DaltavikUserId;
 		string playerName = GetOwnPlayerName();
 		string facebookId = SocialWrapper.GetIdentifierFromNetwork(TSSocialNetwork.Facebook);
-		string rideId = (string)PlayerData.RideSkinSelections.mainSelectedSkin.identifier;
-		string charId = (string)PlayerData.CharacterSkinSelections.mainSelectedSkin.identifier;
+		string rideId = PlayerData.RideSkinSelections.mainSelectedSkin.identifier;
+		string charId = PlayerData.CharacterSkinSelections.mainSelectedSkin.identifier;
 
 		var ownPlayer = new MultiplayerPlayer() { PlayerId = playerId, PlayerName = playerName, FacebookId = facebookId, RideId = rideId, CharId = charId, Distance = distance, IsReady = true };
 
