@@ -448,7 +448,7 @@ class DailyChallengeController : Singleton<DailyChallengeController>
 
         // The final argument is 10 here and 0 for the submit and list requests; it is passed
         // straight to WebRequest.
-        matchmakingWebRequest = new WebRequest<DailyChallengeMatchResponse>("dailychallenge/matchmaking", HttpRequestMethod.POST, matchmakingRequest, false, 10, ServerHost);
+        matchmakingWebRequest = new WebRequest<DailyChallengeMatchResponse>("dailychallenge/matchmaking", HttpRequestMethod.POST, matchmakingRequest, false, Constants.C_MAX_TIMEOUT_WEBREQUESTS, ServerHost);
 
         while (!matchmakingWebRequest.IsDone())
         {
@@ -627,7 +627,7 @@ class DailyChallengeController : Singleton<DailyChallengeController>
             DayIdentifier = dayIdentifier
         };
 
-        getGhostWebrequest = new WebRequest<GhostResponse>("dailychallenge/downloadghostdata", HttpRequestMethod.POST, request, false, 10, ServerHost);
+        getGhostWebrequest = new WebRequest<GhostResponse>("dailychallenge/downloadghostdata", HttpRequestMethod.POST, request, false, Constants.C_MAX_TIMEOUT_WEBREQUESTS, ServerHost);
         while (!getGhostWebrequest.IsDone())
         {
             yield return null;
@@ -768,8 +768,8 @@ class DailyChallengeController : Singleton<DailyChallengeController>
         ghostData.Data = ownGhostData;
 
         string JSONGhostdata = JsonUtility.ToJson(ghostData);
-        string characterId = (string) PlayerData.CharacterSkinSelections.mainSelectedSkin.identifier;
-        string rideId = (string) PlayerData.RideSkinSelections.mainSelectedSkin.identifier;
+        string characterId = PlayerData.CharacterSkinSelections.mainSelectedSkin.identifier;
+        string rideId = PlayerData.RideSkinSelections.mainSelectedSkin.identifier;
 
         // Stat indices 1 to 3 map to balance, boost and special for the character, and to
         // acceleration, speed and strength for the ride, as the variable names show.
@@ -1080,8 +1080,8 @@ class DailyChallengeController : Singleton<DailyChallengeController>
 
         CurrentOwnPlayer.AnteAmount = DataSheet.DailyChallengeLeagues.GetAnteAmountForLeague(League);
 
-        CurrentOwnPlayer.CharId = (string) PlayerData.CharacterSkinSelections.mainSelectedSkin.identifier;
-        CurrentOwnPlayer.RideId = (string) PlayerData.RideSkinSelections.mainSelectedSkin.identifier;
+        CurrentOwnPlayer.CharId = PlayerData.CharacterSkinSelections.mainSelectedSkin.identifier;
+        CurrentOwnPlayer.RideId = PlayerData.RideSkinSelections.mainSelectedSkin.identifier;
 
 
         if (SocialWrapper.IsLoggedInToNetwork(TSSocialNetwork.Facebook))
