@@ -400,7 +400,7 @@ public class PreviewModeHandler : SingleSceneSingleton<PreviewModeHandler>
 	/// </summary>
 	public void LoadPackData(DataIAPPack pack)
 	{
-		var packRewardKey = DataSheet.IAPPacks.GetGenderSpecificRewardKey((int)pack.id);
+		var packRewardKey = DataSheet.IAPPacks.GetGenderSpecificRewardKey(pack.id);
 
 		if (string.IsNullOrEmpty(packRewardKey))
 		{
