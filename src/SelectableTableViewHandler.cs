@@ -115,7 +115,7 @@ public sealed class SelectableTableViewHandler : MonoBehaviour, IEnhancedScrolle
         // Order of the list matters: characters or rides first, then packs; GetCellView and
         // GetCellViewSize pick prefab and size from each item's type.
         selectables.Clear();
-        List<int> arr = null;
+        List<int> packIds = null;
 
         switch (selectionViewController.SelectionType)
         {
@@ -125,7 +125,7 @@ public sealed class SelectableTableViewHandler : MonoBehaviour, IEnhancedScrolle
                 {
                     selectables.Add(character);
                 }
-                arr = DataSheet.IAPPacks.GetActivePacksIdsForTypes(characterFilter);
+                packIds = DataSheet.IAPPacks.GetActivePacksIdsForTypes(characterFilter);
                 break;
 
             case SelectionType.Ride:
@@ -134,18 +134,18 @@ public sealed class SelectableTableViewHandler : MonoBehaviour, IEnhancedScrolle
                 {
                     selectables.Add(ride);
                 }
-                arr = DataSheet.IAPPacks.GetActivePacksIdsForTypes(rideFilter);
+                packIds = DataSheet.IAPPacks.GetActivePacksIdsForTypes(rideFilter);
                 break;
 
             // Any other selection type lists only packs, of every pack type.
             default:
-                arr = DataSheet.IAPPacks.GetActivePacksIdsForTypes(allFilter);
+                packIds = DataSheet.IAPPacks.GetActivePacksIdsForTypes(allFilter);
                 break;
         }
 
-        for (var i = 0; i < arr.Count; i++)
+        for (var i = 0; i < packIds.Count; i++)
         {
-            selectables.Add(new DataSelectable(arr[i]));
+            selectables.Add(new DataSelectable(packIds[i]));
         }
         
         // Captured before the delayed reload so the highlighted cell and the jump target come from
