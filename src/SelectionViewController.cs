@@ -804,12 +804,12 @@ public sealed class SelectionViewController : TSViewController
 			{
 				// A ride with a character icon override hides the ride display and skips its
 				// refresh.
-				bool flag4 = string.IsNullOrEmpty(rideByIdentifier.characterIconOverride);
-				if (flag4)
+				bool showRideDisplay = string.IsNullOrEmpty(rideByIdentifier.characterIconOverride);
+				if (showRideDisplay)
 				{
 					selectionRideDisplay.UpdateDisplay(SelectionType.Ride, SelectedLevelType, PlayerData.RideSkinSelections.mainSelectedSkin.identifier, forced, false);
 				}
-				selectionRideDisplay.gameObject.SetActive(flag4);
+				selectionRideDisplay.gameObject.SetActive(showRideDisplay);
 			}
 			if (selectionStartController != null)
 			{
@@ -923,25 +923,25 @@ public sealed class SelectionViewController : TSViewController
 	/// </summary>
 	private void HandleFixedRidesOrCharactersForSelectable(DataSelectable selectable, bool isLocked)
 	{
-		bool flag = false;
-		bool flag2 = false;
-		bool flag3 = selectable is DataCharacter;
-		bool flag4 = selectable is DataRide;
-		bool flag5 = false;
-		bool flag6 = false;
-		if (flag3)
+		bool hasFixedRide = false;
+		bool hasFixedCharacter = false;
+		bool isCharacter = selectable is DataCharacter;
+		bool isRide = selectable is DataRide;
+		bool viewedCharacterHasFixedRide = false;
+		bool viewedRideHasFixedCharacter = false;
+		if (isCharacter)
 		{
-			DataCharacter characterByIdentifier = DataSheet.Characters.GetCharacterByIdentifier(selectable.identifier);
-			if (characterByIdentifier != null)
+			DataCharacter selectedCharacter = DataSheet.Characters.GetCharacterByIdentifier(selectable.identifier);
+			if (selectedCharacter != null)
 			{
-				string fixedRide = characterByIdentifier.fixedRide;
-				flag = !string.IsNullOrEmpty(fixedRide);
-				DataRide rideByIdentifier = DataSheet.Rides.GetRideByIdentifier(currentViewingRideSkinIdentifier);
-				if (rideByIdentifier != null)
+				string fixedRide = selectedCharacter.fixedRide;
+				hasFixedRide = !string.IsNullOrEmpty(fixedRide);
+				DataRide viewedRide = DataSheet.Rides.GetRideByIdentifier(currentViewingRideSkinIdentifier);
+				if (viewedRide != null)
 				{
-					flag6 = !string.IsNullOrEmpty(rideByIdentifier.fixedCharacter);
+					viewedRideHasFixedCharacter = !string.IsNullOrEmpty(viewedRide.fixedCharacter);
 				}
-				if (flag)
+				if (hasFixedRide)
 				{
 					UpdatePreviewSkin(fixedRide, SelectionType.Ride);
 					if (!isLocked)
@@ -949,27 +949,27 @@ public sealed class SelectionViewController : TSViewController
 						PlayerData.RideSkinSelections.SelectSkin(fixedRide);
 					}
 				}
-				else if (flag6)
+				else if (viewedRideHasFixedCharacter)
 				{
-					string identifier = DataSheet.Rides.First.identifier;
-					UpdatePreviewSkin(identifier, SelectionType.Ride);
-					PlayerData.RideSkinSelections.SelectSkin(identifier);
+					string firstRideIdentifier = DataSheet.Rides.First.identifier;
+					UpdatePreviewSkin(firstRideIdentifier, SelectionType.Ride);
+					PlayerData.RideSkinSelections.SelectSkin(firstRideIdentifier);
 				}
 			}
 		}
-		else if (flag4)
+		else if (isRide)
 		{
-			DataRide rideByIdentifier2 = DataSheet.Rides.GetRideByIdentifier(selectable.identifier);
-			if (rideByIdentifier2 != null)
+			DataRide selectedRide = DataSheet.Rides.GetRideByIdentifier(selectable.identifier);
+			if (selectedRide != null)
 			{
-				string fixedCharacter = rideByIdentifier2.fixedCharacter;
-				flag2 = !string.IsNullOrEmpty(fixedCharacter);
-				DataCharacter characterByIdentifier2 = DataSheet.Characters.GetCharacterByIdentifier(currentViewingCharacterSkinIdentifier);
-				if (characterByIdentifier2 != null)
+				string fixedCharacter = selectedRide.fixedCharacter;
+				hasFixedCharacter = !string.IsNullOrEmpty(fixedCharacter);
+				DataCharacter viewedCharacter = DataSheet.Characters.GetCharacterByIdentifier(currentViewingCharacterSkinIdentifier);
+				if (viewedCharacter != null)
 				{
-					flag5 = !string.IsNullOrEmpty(characterByIdentifier2.fixedRide);
+					viewedCharacterHasFixedRide = !string.IsNullOrEmpty(viewedCharacter.fixedRide);
 				}
-				if (flag2)
+				if (hasFixedCharacter)
 				{
 					UpdatePreviewSkin(fixedCharacter, SelectionType.Character);
 					if (!isLocked)
@@ -977,11 +977,11 @@ public sealed class SelectionViewController : TSViewController
 						PlayerData.CharacterSkinSelections.SelectSkin(fixedCharacter);
 					}
 				}
-				else if (flag5)
+				else if (viewedCharacterHasFixedRide)
 				{
-					string identifier2 = DataSheet.Characters.First.identifier;
-					UpdatePreviewSkin(identifier2, SelectionType.Character);
-					PlayerData.CharacterSkinSelections.SelectSkin(identifier2);
+					string firstCharacterIdentifier = DataSheet.Characters.First.identifier;
+					UpdatePreviewSkin(firstCharacterIdentifier, SelectionType.Character);
+					PlayerData.CharacterSkinSelections.SelectSkin(firstCharacterIdentifier);
 				}
 			}
 		}
@@ -993,35 +993,35 @@ public sealed class SelectionViewController : TSViewController
 		{
 			return;
 		}
-		bool flag = selectable is DataCharacter;
-		bool flag2 = selectable is DataRide;
-		bool flag3 = !flag && !flag2;
-		bool flag4 = selectable.cellPackIndex != -1;
+		bool isCharacter = selectable is DataCharacter;
+		bool isRide = selectable is DataRide;
+		bool isPack = !isCharacter && !isRide;
+		bool belongsToPack = selectable.cellPackIndex != -1;
 		PlayerSelectableUnlock unlockSelectable = GetUnlockSelectable(selectable.identifier);
-		bool flag5 = unlockSelectable == null;
+		bool isLocked = unlockSelectable == null;
 		// A locked cell that belongs to a pack opens the pack view instead of selecting. So does
 		// any selectable that is neither a character nor a ride.
-		bool flag6 = (flag4 || flag3) && flag5;
-		if (!flag3)
+		bool openPackView = (belongsToPack || isPack) && isLocked;
+		if (!isPack)
 		{
 			// For gender-specific packs, the pack view opens only if this identifier is among the
 			// pack's gender-specific rewards. Otherwise the locked item is previewed like any
 			// other.
-			if (flag4 && flag5)
+			if (belongsToPack && isLocked)
 			{
-				DataIAPPack byId = DataSheet.IAPPacks.GetById(selectable.cellPackIndex);
-				if (byId != null && byId.genderSpecificReward)
+				DataIAPPack pack = DataSheet.IAPPacks.GetById(selectable.cellPackIndex);
+				if (pack != null && pack.genderSpecificReward)
 				{
-					string genderSpecificRewardKey = DataSheet.IAPPacks.GetGenderSpecificRewardKey(byId.id);
-					flag6 = DataSheet.General.RewardIsInRewardKey(genderSpecificRewardKey, selectable.identifier);
+					string genderSpecificRewardKey = DataSheet.IAPPacks.GetGenderSpecificRewardKey(pack.id);
+					openPackView = DataSheet.General.RewardIsInRewardKey(genderSpecificRewardKey, selectable.identifier);
 				}
 			}
 		}
-		if (flag5 && !flag3)
+		if (isLocked && !isPack)
 		{
 			LogEventSelectedCharacterOrRide(selectable.name);
 		}
-		if (flag6)
+		if (openPackView)
 		{
 			ShowPackView(selectable.cellPackIndex, selectable.identifier);
 			return;
@@ -1037,10 +1037,10 @@ public sealed class SelectionViewController : TSViewController
 		// ends on the selectable itself.
 		currentVisualData = selectable;
 		currentPlayerSelectableUnlock = unlockSelectable;
-		HandleFixedRidesOrCharactersForSelectable(selectable, flag5);
+		HandleFixedRidesOrCharactersForSelectable(selectable, isLocked);
 		UpdatePreviewSkin(selectable.identifier);
 		// Only owned selectables are saved as the main selection. Locked ones are only previewed.
-		if (!flag5)
+		if (!isLocked)
 		{
 			SaveSkinSelection();
 		}
@@ -1050,19 +1050,19 @@ public sealed class SelectionViewController : TSViewController
 
 	private void SaveSkinSelection(bool updateSelectedIcon = true)
 	{
-		bool flag = false;
+		bool selectionChanged = false;
 		switch (SelectionType)
 		{
 		case SelectionType.Character:
-			flag = (string)PlayerData.CharacterSkinSelections.mainSelectedSkin.identifier != currentViewingSkinIdentifier;
-			if (flag)
+			selectionChanged = PlayerData.CharacterSkinSelections.mainSelectedSkin.identifier != currentViewingSkinIdentifier;
+			if (selectionChanged)
 			{
 				PlayerData.CharacterSkinSelections.SelectSkin(currentViewingSkinIdentifier);
 			}
 			break;
 		case SelectionType.Ride:
-			flag = (string)PlayerData.RideSkinSelections.mainSelectedSkin.identifier != currentViewingSkinIdentifier;
-			if (flag)
+			selectionChanged = PlayerData.RideSkinSelections.mainSelectedSkin.identifier != currentViewingSkinIdentifier;
+			if (selectionChanged)
 			{
 				PlayerData.RideSkinSelections.SelectSkin(currentViewingSkinIdentifier);
 			}
@@ -1071,7 +1071,7 @@ public sealed class SelectionViewController : TSViewController
 		tableView.UpdateSelectedIcon();
 		// Player data is written only when the main selection actually changed. The table's
 		// selected icon is refreshed either way.
-		if (flag)
+		if (selectionChanged)
 		{
 			GameController.Instance.SavePlayerData();
 		}
@@ -1083,10 +1083,10 @@ public sealed class SelectionViewController : TSViewController
 	/// </summary>
 	private void ResetPreviewSkinToMainSelectedSkin()
 	{
-		string identifier = PlayerData.CharacterSkinSelections.mainSelectedSkin.identifier;
-		string identifier2 = PlayerData.RideSkinSelections.mainSelectedSkin.identifier;
-		UpdatePreviewSkin(identifier, SelectionType.Character);
-		UpdatePreviewSkin(identifier2, SelectionType.Ride);
+		string characterIdentifier = PlayerData.CharacterSkinSelections.mainSelectedSkin.identifier;
+		string rideIdentifier = PlayerData.RideSkinSelections.mainSelectedSkin.identifier;
+		UpdatePreviewSkin(characterIdentifier, SelectionType.Character);
+		UpdatePreviewSkin(rideIdentifier, SelectionType.Ride);
 	}
 
 	/// <summary>
@@ -1396,12 +1396,12 @@ public sealed class SelectionViewController : TSViewController
 			}
 			iapPackViewShowing = true;
 		}
-		DataIAPPack byId = DataSheet.IAPPacks.GetById(cellPackIndex);
+		DataIAPPack pack = DataSheet.IAPPacks.GetById(cellPackIndex);
 		// With no pack data the animated preview is assumed.
-		bool flag = true;
-		if (byId != null)
+		bool showAnimatedPreview = true;
+		if (pack != null)
 		{
-			flag = byId.showAnimatedPreview;
+			showAnimatedPreview = pack.showAnimatedPreview;
 		}
 		// The highlight is turned off while a pack is open and turned back on in HidePackView.
 		PackHighlightEffect.SetHighlightEffect(false);
@@ -1420,11 +1420,11 @@ public sealed class SelectionViewController : TSViewController
 		{
 			location = "Pack Selection";
 		}
-		if (flag)
+		if (showAnimatedPreview)
 		{
 			iapPackView.ShowPreviewButton(cellPackIndex, location, selectedIdentifier, delegate
 			{
-				OnClickedPackPreviewButton(byId, selectedIdentifier, location);
+				OnClickedPackPreviewButton(pack, selectedIdentifier, location);
 			}, OnPackViewCloseRequest);
 		}
 		else
@@ -1580,10 +1580,10 @@ public sealed class SelectionViewController : TSViewController
 		{
 			return;
 		}
-		int num = GetStatOneLevel() + GetStatTwoLevel() + GetStatThreeLevel();
+		int statLevelSum = GetStatOneLevel() + GetStatTwoLevel() + GetStatThreeLevel();
 		// Completes an achievement only when all three stat levels are at MaximumUpgradeLevel on
 		// an owned item.
-		if (num != MaximumUpgradeLevel * 3)
+		if (statLevelSum != MaximumUpgradeLevel * 3)
 		{
 			return;
 		}
@@ -1776,17 +1776,17 @@ public sealed class SelectionViewController : TSViewController
 			}
 			if (objectWatchVideoForReward != null)
 			{
-				bool flag = isVideoAvailable && !packPreviewView.IsShowing && DataSheet.Settings.GetBool("show_watch_ad_for_free_diamonds_button_mainmenu_and_shop");
-				if (objectWatchVideoForReward.activeSelf != flag)
+				bool showWatchVideoButton = isVideoAvailable && !packPreviewView.IsShowing && DataSheet.Settings.GetBool("show_watch_ad_for_free_diamonds_button_mainmenu_and_shop");
+				if (objectWatchVideoForReward.activeSelf != showWatchVideoButton)
 				{
-					objectWatchVideoForReward.SetActive(flag);
+					objectWatchVideoForReward.SetActive(showWatchVideoButton);
 				}
 				if (textWatchVideoForReward != null && objectWatchVideoForReward.activeSelf)
 				{
-					DataGeneral byId = DataSheet.General.GetById("advertisement_watchvideo_selection");
-					if (byId != null)
+					DataGeneral watchVideoData = DataSheet.General.GetById("advertisement_watchvideo_selection");
+					if (watchVideoData != null)
 					{
-						textWatchVideoForReward.text = byId.rewardData.diamondAmount.ToString();
+						textWatchVideoForReward.text = watchVideoData.rewardData.diamondAmount.ToString();
 					}
 				}
 			}
