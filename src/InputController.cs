@@ -107,19 +107,18 @@ public class InputController : Singleton<InputController>
 
     private float CalculateTiltRotation()
     {
-        float num = Input.acceleration.x;
+        float tiltValue = Input.acceleration.x;
         // A reading that jumps past 0.8 from below, or from above 0.8 to below -0.8, is ignored for
         // one frame and the previous tilt is returned, damping sudden spikes.
-        if ((num > 0.8f && previousTiltValue < 0.8f) || (num < -0.8f && previousTiltValue > 0.8f))
+        if ((tiltValue > 0.8f && previousTiltValue < 0.8f) || (tiltValue < -0.8f && previousTiltValue > 0.8f))
         {
-            float num3 = previousTiltValue;
-            previousTiltValue = num;
-            return num3 * 2f;
+            float lastTilt = previousTiltValue;
+            previousTiltValue = tiltValue;
+            return lastTilt * 2f;
         }
         // Tilt is doubled, so an x reading of 0.5 steers as 1.0, the same as one held button.
-        previousTiltValue = num;
-        float num2 = 2f;
-        return num * num2;
+        previousTiltValue = tiltValue;
+        return tiltValue * 2f;
     }
 
     internal void ResetInput()
@@ -186,48 +185,48 @@ public class InputController : Singleton<InputController>
     private float GetMovementValue()
     {
         // Forward and backward together cancel to 0; the result is always -1, 0 or 1.
-        float num = 0f;
+        float movement = 0f;
         if (menuMoveBackward || actionSet.MoveBackwardPressed)
         {
-            num -= 1f;
+            movement -= 1f;
         }
         if (menuMoveForward || actionSet.MoveForwardPressed)
         {
-            num += 1f;
+            movement += 1f;
         }
-        return num;
+        return movement;
     }
 
     private float GetRotationValue()
     {
         // Button, key and tilt sources add up, so rotation can exceed ±1, for example tilt 2 plus
         // a held button plus an arrow key gives 4.
-        float num = 0f;
+        float rotation = 0f;
         if (isTiltEnabled)
         {
-            num = CalculateTiltRotation();
+            rotation = CalculateTiltRotation();
         }
         else
         {
-            num = 0f;
+            rotation = 0f;
         }
         if (menuRotateLeft || actionSet.RotateLeftPress)
         {
-            num -= 1f;
+            rotation -= 1f;
         }
         if (menuRotateRight || actionSet.RotateRightPress)
         {
-            num += 1f;
+            rotation += 1f;
         }
         if (Input.GetKey(KeyCode.RightArrow))
         {
-            num += 1f;
+            rotation += 1f;
         }
         if (Input.GetKey(KeyCode.LeftArrow))
         {
-            num -= 1f;
+            rotation -= 1f;
         }
-        return num;
+        return rotation;
     }
 
     internal void SetControls(bool enabled)
