@@ -203,10 +203,10 @@ public class PhysicalPlayer : MonoBehaviour
 		UpdateTrackFrame();
 		// Submersion is halved, so a value of 2 counts as fully submerged; it is also reset to
 		// zero at the end of every step, so the water code must refill it each step.
-		float num = Submersion * 0.5f;
+		float submersionRatio = Submersion * 0.5f;
 		// Toggles only when the full-submersion state actually changes, so bubbles start or stop
 		// once per transition.
-		if (num == 1f ^ fullySubmersed)
+		if (submersionRatio == 1f ^ fullySubmersed)
 		{
 			fullySubmersed = !fullySubmersed;
 			if (fullySubmersed)
@@ -218,40 +218,40 @@ public class PhysicalPlayer : MonoBehaviour
 				Ride.EffectsManager.StopDiveBubbles();
 			}
 		}
-		Rigidbody.centerOfMass = Vector3.Lerp(CenterOfMass.localPosition, CenterOfMassFloating.localPosition, num);
-		Vector3 torque = Vector3.Cross(Rigidbody.transform.up, Vector3.up) * RightingForce * num;
+		Rigidbody.centerOfMass = Vector3.Lerp(CenterOfMass.localPosition, CenterOfMassFloating.localPosition, submersionRatio);
+		Vector3 torque = Vector3.Cross(Rigidbody.transform.up, Vector3.up) * RightingForce * submersionRatio;
 		Rigidbody.AddTorque(torque, ForceMode.Acceleration);
 		// Steering strength falls off with submersion: 1 at the surface, 1/20 when fully
 		// submerged.
-		float d = Mathf.Pow(20f, 0f - num);
-		Vector3 vector = trackFrame.Bitangent() * MapStat(Character.Balance, StatRangeAngularDrift) * ((float)Math.PI / 180f);
-		Vector3 vector2 = Vector3.back * InputController.Rotation * d * MapStat(Character.Balance, StatRangeBalance) * ((float)Math.PI / 180f);
-		Vector3 torque2 = vector2 + vector;
-		Rigidbody.AddTorque(torque2, ForceMode.Acceleration);
+		float steerFactor = Mathf.Pow(20f, -submersionRatio);
+		Vector3 driftTorque = trackFrame.Bitangent() * MapStat(Character.Balance, StatRangeAngularDrift) * ((float)Math.PI / 180f);
+		Vector3 steerTorque = Vector3.back * InputController.Rotation * steerFactor * MapStat(Character.Balance, StatRangeBalance) * ((float)Math.PI / 180f);
+		Vector3 turnTorque = steerTorque + driftTorque;
+		Rigidbody.AddTorque(turnTorque, ForceMode.Acceleration);
 		// Touching anything, standing on the track or being in water counts as contact; otherwise
 		// the rider is airborne.
 		if (ContactPoints > 0 || IsGrounded || Submersion > 0f)
 		{
-			float num2 = Vector3.Dot(trackFrame.Tangent(), Rigidbody.velocity);
+			float forwardSpeed = Vector3.Dot(trackFrame.Tangent(), Rigidbody.velocity);
 			if (RideBounce != null)
 			{
-				RideBounce.speed = num2;
+				RideBounce.speed = forwardSpeed;
 			}
 			if (!IsPreviewPlayer && !IsMenuPlayer)
 			{
 				// Super turbo multiplies top speed and acceleration, and drives forward at full
 				// input regardless of the player's movement input.
-				float num3 = (!isSuperTurboEnabled) ? 1f : SuperTurbo;
-				float d2 = (!isSuperTurboEnabled) ? InputController.Movement : 1f;
-				Vector3 vector3 = trackFrame.Tangent() * d2;
-				float num4 = MapStat(Ride.Speed, StatRangeSpeed) * num3;
-				float num5 = Vector3.Dot(vector3, Rigidbody.velocity);
-				if (num5 < num4)
+				float turboFactor = (!isSuperTurboEnabled) ? 1f : SuperTurbo;
+				float throttle = (!isSuperTurboEnabled) ? InputController.Movement : 1f;
+				Vector3 driveDirection = trackFrame.Tangent() * throttle;
+				float topSpeed = MapStat(Ride.Speed, StatRangeSpeed) * turboFactor;
+				float speed = Vector3.Dot(driveDirection, Rigidbody.velocity);
+				if (speed < topSpeed)
 				{
 					// The push fades as speed nears the target: a gap of 1 gives about 63% of full
 					// acceleration, a gap of 3 about 95%.
-					float num6 = (1f - Mathf.Exp(0f - (num4 - num5))) * MapStat(Ride.Acceleration, StatRangeAcceleration) * num3;
-					Rigidbody.AddForce(vector3 * num6, ForceMode.Acceleration);
+					float acceleration = (1f - Mathf.Exp(-(topSpeed - speed))) * MapStat(Ride.Acceleration, StatRangeAcceleration) * turboFactor;
+					Rigidbody.AddForce(driveDirection * acceleration, ForceMode.Acceleration);
 				}
 			}
 			// Pulls velocity toward the water's flow speed along the track with a damping of 0.5
@@ -263,7 +263,7 @@ public class PhysicalPlayer : MonoBehaviour
 			// the number of stunts.
 			if (stuntBoostCounter > 0 && !isSuperTurboEnabled && activePowerupRoutine == null)
 			{
-				float duration = MapStat(Character.Boost, StatRangeBoost) * (float)stuntBoostCounter;
+				float duration = MapStat(Character.Boost, StatRangeBoost) * stuntBoostCounter;
 				activePowerupRoutine = StartCoroutine(PerformSuperTurbo(duration));
 				stuntBoostCounter = 0;
 			}
@@ -320,22 +320,22 @@ public class PhysicalPlayer : MonoBehaviour
 			if (isBalloonEnabled || isParachuteEnabled)
 			{
 				// The lift acts 2.5 units above the rider so the rider hangs below the canopy.
-				Vector3 vector4 = _transform.localToWorldMatrix.MultiplyPoint3x4(new Vector3(0f, 2.5f, 0f));
-				Vector3 pointVelocity = Rigidbody.GetPointVelocity(vector4);
+				Vector3 liftPoint = _transform.localToWorldMatrix.MultiplyPoint3x4(new Vector3(0f, 2.5f, 0f));
+				Vector3 pointVelocity = Rigidbody.GetPointVelocity(liftPoint);
 				// Cancels gravity, then the balloon adds 4 upward and the parachute sinks at 1;
 				// movement input adds horizontal drift.
-				Vector3 vector5 = -Physics.gravity;
+				Vector3 lift = -Physics.gravity;
 				if (isBalloonEnabled)
 				{
-					vector5.y += 4f;
+					lift.y += 4f;
 				}
 				if (isParachuteEnabled)
 				{
-					vector5.y -= 1f;
+					lift.y -= 1f;
 				}
-				Vector3 vector6 = new Vector3(5f, 0f, 0f) * InputController.Movement;
-				Vector3 vector7 = -0.5f * pointVelocity;
-				Rigidbody.AddForceAtPosition(vector5 + vector7 + vector6, vector4, ForceMode.Acceleration);
+				Vector3 drift = new Vector3(5f, 0f, 0f) * InputController.Movement;
+				Vector3 damping = -0.5f * pointVelocity;
+				Rigidbody.AddForceAtPosition(lift + damping + drift, liftPoint, ForceMode.Acceleration);
 			}
 		}
 		// Only one power-up can run at a time; the coroutine clears this field when it ends.
@@ -385,7 +385,7 @@ public class PhysicalPlayer : MonoBehaviour
 	{
 		// Maps 1 to 20 stars onto the range: 1 star gives range.x, 20 gives range.y, and 10.5
 		// stars the midpoint.
-		float t = (float)(stars - 1) / 19f;
+		float t = (stars - 1) / 19f;
 		return Mathf.Lerp(range.x, range.y, t);
 	}
 
@@ -395,24 +395,24 @@ public class PhysicalPlayer : MonoBehaviour
 		// up to 2 units.
 		trackRay = new Ray(Rigidbody.worldCenterOfMass, (-_transform.localToWorldMatrix.Normal() - trackFrame.Normal()).normalized);
 		int layerMask = (1 << UphillRushHash.LAYER_TRACK) | (1 << UphillRushHash.LAYER_OBSTACLE) | (1 << UphillRushHash.LAYER_DESTRUCTIBLE);
-		bool flag = Physics.Raycast(trackRay, out hit, 2f, layerMask, QueryTriggerInteraction.Ignore);
-		if (flag && hit.collider.gameObject.layer == UphillRushHash.LAYER_TRACK)
+		bool rayHit = Physics.Raycast(trackRay, out hit, MaxRaycastDistance, layerMask, QueryTriggerInteraction.Ignore);
+		if (rayHit && hit.collider.gameObject.layer == UphillRushHash.LAYER_TRACK)
 		{
-			Matrix4x4 matrix4x = hit.Frame();
-			Vector3 a = matrix4x.Normal();
-			float num = Vector3.Dot(a, trackRay.direction);
+			Matrix4x4 hitFrame = hit.Frame();
+			Vector3 hitNormal = hitFrame.Normal();
+			float facing = Vector3.Dot(hitNormal, trackRay.direction);
 			// A surface facing away from the ray is treated as a miss, so the underside of a track
 			// is never taken as ground.
-			if (num < 0f)
+			if (facing < 0f)
 			{
-				trackFrame = matrix4x;
+				trackFrame = hitFrame;
 			}
 			else
 			{
-				flag = false;
+				rayHit = false;
 			}
 		}
-		if (flag && hit.collider.gameObject.layer == UphillRushHash.LAYER_TRACK)
+		if (rayHit && hit.collider.gameObject.layer == UphillRushHash.LAYER_TRACK)
 		{
 			// Track meshes encode per-surface data in UVs: uv.y is the flow speed, uv2.x marks
 			// ground and uv2.y marks water.
@@ -445,51 +445,49 @@ public class PhysicalPlayer : MonoBehaviour
 	/// </summary>
 	private void Stabilize()
 	{
-		Matrix4x4 matrix4x = Matrix4x4.Inverse(trackFrame);
-		Vector3 vector = trackFrame.Bitangent();
-		Vector3 vector2 = trackFrame.Normal();
-		Quaternion quaternion;
+		Matrix4x4 toTrack = Matrix4x4.Inverse(trackFrame);
+		Vector3 bitangent = trackFrame.Bitangent();
+		Vector3 normal = trackFrame.Normal();
+		Quaternion frameRotation;
 		if (IsGrounded)
 		{
-			quaternion = Quaternion.LookRotation(vector, vector2);
+			frameRotation = Quaternion.LookRotation(bitangent, normal);
 		}
 		else
 		{
-			quaternion = Quaternion.LookRotation(vector, _transform.up);
+			frameRotation = Quaternion.LookRotation(bitangent, _transform.up);
 		}
-		Quaternion quaternion2 = Quaternion.Inverse(quaternion);
-		Vector3 vector3 = matrix4x.MultiplyPoint3x4(Rigidbody.position);
-		Vector3 vector4 = matrix4x.MultiplyVector(Rigidbody.velocity);
-		Vector3 vector5 = matrix4x.MultiplyVector(Rigidbody.angularVelocity);
-		Quaternion quaternion3 = quaternion2 * Rigidbody.rotation;
-		Vector3 vector6 = vector3;
-		Vector3 vector7 = vector4;
-		Vector3 vector8 = vector5;
-		Quaternion identity = Quaternion.identity;
-		vector6.z = 0f;
-		vector7.z = 0f;
-		vector8.x = 0f;
-		vector8.y = 0f;
+		Quaternion inverseFrameRotation = Quaternion.Inverse(frameRotation);
+		Vector3 localPosition = toTrack.MultiplyPoint3x4(Rigidbody.position);
+		Vector3 localVelocity = toTrack.MultiplyVector(Rigidbody.velocity);
+		Vector3 localAngularVelocity = toTrack.MultiplyVector(Rigidbody.angularVelocity);
+		Quaternion localRotation = inverseFrameRotation * Rigidbody.rotation;
+		Vector3 targetPosition = localPosition;
+		Vector3 targetVelocity = localVelocity;
+		Vector3 targetAngularVelocity = localAngularVelocity;
+		targetPosition.z = 0f;
+		targetVelocity.z = 0f;
+		targetAngularVelocity.x = 0f;
+		targetAngularVelocity.y = 0f;
 		// Blend weight shrinks with distance from the frame origin: 0.5 at the origin and 1/6 at
 		// distance 2.
-		float d = 1f / (vector3.sqrMagnitude + 2f);
+		float blend = 1f / (localPosition.sqrMagnitude + 2f);
 		// Velocity is cleared first because the corrected velocity is added back below.
 		Rigidbody.velocity = Vector3.zero;
 		if (IsGrounded)
 		{
-			vector6.y = Mathf.Lerp(vector3.y, 0f, d);
-			vector7.y = Mathf.Lerp(vector4.y, 0f, d);
-			vector8.z = Mathf.Lerp(vector5.z, 0f, d);
+			targetPosition.y = Mathf.Lerp(localPosition.y, 0f, blend);
+			targetVelocity.y = Mathf.Lerp(localVelocity.y, 0f, blend);
+			targetAngularVelocity.z = Mathf.Lerp(localAngularVelocity.z, 0f, blend);
 		}
-		float t = d;
-		vector3 = Vector3.Lerp(vector3, vector6, t);
-		vector4 = Vector3.Slerp(vector4, vector7, t);
-		vector5 = Vector3.Slerp(vector5, vector8, t);
-		quaternion3 = Quaternion.Slerp(quaternion3, identity, t);
-		Rigidbody.MovePosition(trackFrame.MultiplyPoint3x4(vector3));
-		Rigidbody.velocity += trackFrame.MultiplyVector(vector4);
-		Rigidbody.angularVelocity = trackFrame.MultiplyVector(vector5);
-		Rigidbody.MoveRotation(quaternion * quaternion3);
+		localPosition = Vector3.Lerp(localPosition, targetPosition, blend);
+		localVelocity = Vector3.Slerp(localVelocity, targetVelocity, blend);
+		localAngularVelocity = Vector3.Slerp(localAngularVelocity, targetAngularVelocity, blend);
+		localRotation = Quaternion.Slerp(localRotation, Quaternion.identity, blend);
+		Rigidbody.MovePosition(trackFrame.MultiplyPoint3x4(localPosition));
+		Rigidbody.velocity += trackFrame.MultiplyVector(localVelocity);
+		Rigidbody.angularVelocity = trackFrame.MultiplyVector(localAngularVelocity);
+		Rigidbody.MoveRotation(frameRotation * localRotation);
 	}
 
 	private void OnCollisionEnter(Collision collisionInfo)
@@ -508,7 +506,7 @@ public class PhysicalPlayer : MonoBehaviour
 	private void OnCollisionExit(Collision collisionInfo)
 	{
 		ContactPoints--;
-		if ((bool)Ride && ContactPoints == 0)
+		if (Ride != null && ContactPoints == 0)
 		{
 			Ride.EffectsManager.SetTrail(Effects.WheelEffect, enabled: false);
 		}
@@ -517,11 +515,11 @@ public class PhysicalPlayer : MonoBehaviour
 	private void OnCollision(Collision collisionInfo)
 	{
 		// Wakes appear only above 2 units per second, and their strength is the speed beyond that.
-		float num = Rigidbody.velocity.magnitude - 2f;
-		Vector3 a = _transform.localToWorldMatrix.Bitangent() * 0.5f;
+		float wakeStrength = Rigidbody.velocity.magnitude - 2f;
+		Vector3 wakeOffset = _transform.localToWorldMatrix.Bitangent() * 0.5f;
 		for (int i = 0; i < collisionInfo.contacts.Length; i++)
 		{
-			if ((bool)Ride && collisionInfo.contacts[i].otherCollider.gameObject.layer == UphillRushHash.LAYER_TRACK && IsOnWaterTrack)
+			if (Ride != null && collisionInfo.contacts[i].otherCollider.gameObject.layer == UphillRushHash.LAYER_TRACK && IsOnWaterTrack)
 			{
 				Ride.EffectsManager.SetTrail(Effects.WheelEffect, enabled: true);
 			}
@@ -532,26 +530,26 @@ public class PhysicalPlayer : MonoBehaviour
 			}
 			Vector3 point = contact.point;
 			Vector3 normal = contact.normal;
-			float magnitude = collisionInfo.impulse.magnitude;
-			float num2 = Vector3.Dot(collisionInfo.relativeVelocity, normal);
-			Vector3 normalized = (-Rigidbody.transform.forward).normalized;
-			float num3 = Vector3.Dot(collisionInfo.relativeVelocity, normalized);
-			Vector3 normalized2 = (-Vector3.Cross(normal, normalized)).normalized;
-			float num4 = Vector3.Dot(collisionInfo.relativeVelocity, normalized2);
-			if (num > 0f)
+			float impulse = collisionInfo.impulse.magnitude;
+			float normalVelocity = Vector3.Dot(collisionInfo.relativeVelocity, normal);
+			Vector3 backward = (-Rigidbody.transform.forward).normalized;
+			float backwardVelocity = Vector3.Dot(collisionInfo.relativeVelocity, backward);
+			Vector3 side = (-Vector3.Cross(normal, backward)).normalized;
+			float sideVelocity = Vector3.Dot(collisionInfo.relativeVelocity, side);
+			if (wakeStrength > 0f)
 			{
-				Ride.EffectsManager.EmitWake(point + a, normal, num, 0f);
-				Ride.EffectsManager.EmitWake(point - a, normal, num, 0.01f);
+				Ride.EffectsManager.EmitWake(point + wakeOffset, normal, wakeStrength, 0f);
+				Ride.EffectsManager.EmitWake(point - wakeOffset, normal, wakeStrength, 0.01f);
 			}
-			float num5 = Mathf.Abs(num2);
-			float num6 = Mathf.Abs(num3);
-			float num7 = Mathf.Abs(num4);
+			float normalSpeed = Mathf.Abs(normalVelocity);
+			float backwardSpeed = Mathf.Abs(backwardVelocity);
+			float sideSpeed = Mathf.Abs(sideVelocity);
 			// An impact effect plays only when the hit is mainly along the contact normal and
 			// faster than 3 units per second.
-			if ((bool)Ride && collisionInfo.contacts[i].otherCollider.gameObject.layer == UphillRushHash.LAYER_TRACK && num5 > 3f && num5 > num6 && num5 > num7)
+			if (Ride != null && collisionInfo.contacts[i].otherCollider.gameObject.layer == UphillRushHash.LAYER_TRACK && normalSpeed > 3f && normalSpeed > backwardSpeed && normalSpeed > sideSpeed)
 			{
 				Quaternion rotation = Quaternion.LookRotation(trackFrame.Normal());
-				Ride.EffectsManager.EmitImpact(point, rotation, magnitude);
+				Ride.EffectsManager.EmitImpact(point, rotation, impulse);
 			}
 		}
 	}
