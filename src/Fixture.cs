@@ -31,16 +31,16 @@ public class Fixture : MonoBehaviour
         Fixture result = null;
         // Starting the best distance at the snap distance means only fixtures strictly closer than
         // 1 unit can match; with none in range the result is null.
-        float num = 1f;
+        float bestDistance = snapDistance;
         for (int i = 0; i < Fixtures.Count; i++)
         {
             if (Fixtures[i].Type == type)
             {
-                float num2 = Vector3.Distance(worldPos, Fixtures[i].transform.position);
-                if (num2 < num)
+                float distance = Vector3.Distance(worldPos, Fixtures[i].transform.position);
+                if (distance < bestDistance)
                 {
                     result = Fixtures[i];
-                    num = num2;
+                    bestDistance = distance;
                 }
             }
         }
