@@ -38,32 +38,32 @@ public class DestructibleEffectSticky : DestructibleEffect
         int count = Mathf.RoundToInt(Count.GetRandom());
 
         // Create a list with the ride sockets that the splatters could possibly attach to
-        List<T6MonoBehaviour> list = T6Utils.ShuffleList<T6MonoBehaviour>(new List<T6MonoBehaviour>(Ride.Sockets), 0x0001e240);
+        List<T6MonoBehaviour> sockets = T6Utils.ShuffleList<T6MonoBehaviour>(new List<T6MonoBehaviour>(Ride.Sockets), 0x0001e240);
 
         // Capped at the socket count, so each socket holds at most one splatter. For example, 5
         // rolled with 3 sockets gives 3.
-        count = Mathf.Min(list.Count, count);
+        count = Mathf.Min(sockets.Count, count);
 
         // While we're actively making splatters on the ride, activate their effects
         for (int i = 0; i < count; i++)
         {
             // Pull out one random socket
-            T6MonoBehaviour mono = list[0];
+            T6MonoBehaviour socket = sockets[0];
 
             // Remove that socket from the list so that we don't try to reuse the same socket for a different splatter
-            list.RemoveAt(0);
+            sockets.RemoveAt(0);
 
             // pull out random "Sticky Item" from the preset array
-            StickyItemSpawnData obj = T6Random.RandomInArray<StickyItemSpawnData>(this.StickyItems);
+            StickyItemSpawnData spawnData = T6Random.RandomInArray<StickyItemSpawnData>(this.StickyItems);
 
             // Activating the splatter socket that we pulled from the list
-            mono.transform.gameObject.SetActive(true);
+            socket.transform.gameObject.SetActive(true);
 
             // Generate the random sticky item (eg. slime, peanut butter, ect) in the activated socket
-            StickyItem item = mono.AddChild<StickyItem>(obj.EffectClass, true);
+            StickyItem item = socket.AddChild<StickyItem>(spawnData.EffectClass, true);
 
             // Set the duration in which the splatter should be sticking to the ride
-            item.Play(obj.Duration.GetRandom());
+            item.Play(spawnData.Duration.GetRandom());
 
         }
 
