@@ -69,9 +69,9 @@ public abstract class T6MotionInputKey : T6InputKey
     /// </summary>
     public bool CheckInput()
     {
-        foreach(bool old in Motion)
+        foreach(bool HasMotion in Motion)
         {
-            if (!old)
+            if (!HasMotion)
                 return false;
         }
         return true;
