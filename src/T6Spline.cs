@@ -222,7 +222,7 @@ public class T6Spline : T6MonoBehaviour
                 Gizmos.color = Color.red;
                 // Draws both edges, at 5 units to either side of the path, with i set to -1 and
                 // then to 1.
-                Gizmos.DrawLine(Pos + Left * 5 * (float)i, PosR + LeftR * 5 * (float)i);
+                Gizmos.DrawLine(Pos + Left * 5 * i, PosR + LeftR * 5 * i);
             }
 
             T += DistanceToT.Evaluate(1f);
