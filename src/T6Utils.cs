@@ -112,7 +112,7 @@ public class T6Utils
         // Duration is counted in fixed steps and not in seconds, so it takes Duration + 1 steps.
         // Because Vector3.Lerp is used, z is interpolated along with x and y.
         for(int i = 0; i <= Duration; ++i) {
-            float Progress = (float)i / Duration;
+            float Progress = i / Duration;
             Object.transform.localPosition = Vector3.Lerp(Start, Target, Smoothing(Progress));
             yield return new WaitForFixedUpdate();
         }
