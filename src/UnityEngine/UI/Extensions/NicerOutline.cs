@@ -112,7 +112,7 @@ namespace UnityEngine.UI.Extensions
             {
                 // Best-fit text scales the outline with the font size it picked: 30 used with a
                 // max of 41 gives 30 / 40 = 0.75.
-                scalingFactor = (float)txt.cachedTextGenerator.fontSizeUsedForBestFit / (float)(txt.resizeTextMaxSize - 1);
+                scalingFactor = (float)txt.cachedTextGenerator.fontSizeUsedForBestFit / (txt.resizeTextMaxSize - 1);
             }
 
             // The eight passes end with 9 vertices per input vertex; ApplyShadow grows capacity
