@@ -594,7 +594,7 @@ public class GhostPlayer : MonoBehaviour
                         TimeOffsetStrength -= TimeOffsetStrengthRateMinus;
                     }
                 }
-                TimeOffsetStrength = Mathf.Clamp(TimeOffsetStrength, -5f, 5f);
+                TimeOffsetStrength = Mathf.Clamp(TimeOffsetStrength, -TimeOffsetStrengthMax, TimeOffsetStrengthMax);
             }
             TimeOffset += TimeOffsetValuePerUpdate * TimeOffsetStrength * Time.deltaTime;
             TimeOffsetCooldown = TimeOffsetRate;
