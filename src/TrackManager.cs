@@ -165,8 +165,8 @@ public class TrackManager : SingleSceneSingleton<TrackManager>
         trackContainers = new TrackContainer[tracks.Count];
         for (int i = 0; i < tracks.Count; i++)
         {
-            GameObject obj = new GameObject();
-            trackContainers[i] = obj.AddComponent<TrackContainer>();
+            GameObject containerObject = new GameObject();
+            trackContainers[i] = containerObject.AddComponent<TrackContainer>();
         }
 
         loadingTrackContainers = new List<TrackContainer>(tracks.Count);
@@ -191,8 +191,7 @@ public class TrackManager : SingleSceneSingleton<TrackManager>
 
         // Every `LoadSingleTrackRoutine` removes its container when done, so this waits until the
         // list is empty.
-        int counter = 0;
-        while (loadingTrackContainers.Count > counter)
+        while (loadingTrackContainers.Count > 0)
         {
             yield return null;
         }
