@@ -40,21 +40,21 @@ public class TrackConverter
         existingReplacements.Clear();
         pieceCounter = 0;
 
-        JsonTrack temp = new JsonTrack();
+        JsonTrack jsonTrack = new JsonTrack();
 
-        temp.trackVersion = 0;
+        jsonTrack.trackVersion = 0;
 
-        temp.World = original.WorldIndex;
+        jsonTrack.World = original.WorldIndex;
 
         //Catchall for if the world number isn't set as it won't serialize 0 to file. So tracks will be world 1 by default
-        if (temp.World == 0)
+        if (jsonTrack.World == 0)
         {
-            temp.World = 1;
+            jsonTrack.World = 1;
         }
 
-        temp.Offset = original.Offset;
-        temp.Orientation = original.Orientation;
-        temp.Blocks = new JsonTrack.B[original.Blocks.Count];
+        jsonTrack.Offset = original.Offset;
+        jsonTrack.Orientation = original.Orientation;
+        jsonTrack.Blocks = new JsonTrack.B[original.Blocks.Count];
 
         for (int i = 0; i < original.Blocks.Count; i++)
         {
@@ -70,7 +70,7 @@ public class TrackConverter
                 pieceNeighbours[j] = ConvertIdToInt(pieceStringNeighbours[j]);
             }
 
-            temp.Blocks[i] = new JsonTrack.B()
+            jsonTrack.Blocks[i] = new JsonTrack.B()
             {
                 ID = pieceID,
                 N = pieceNeighbours,
@@ -81,7 +81,7 @@ public class TrackConverter
             };
         }
 
-        return temp;
+        return jsonTrack;
     }
 
     /// <summary>
@@ -90,18 +90,18 @@ public class TrackConverter
     /// </summary>
     public static Track JsonTrackToTrack(JsonTrack original)
     {
-        Track temp = new Track();
-        temp.WorldIndex = original.World;
+        Track track = new Track();
+        track.WorldIndex = original.World;
 
         //Catchall for if the world number isn't set as it won't serialize 0 to file. So tracks will be world 1 by default
-        if (temp.WorldIndex == 0)
+        if (track.WorldIndex == 0)
         {
-            temp.WorldIndex = 1;
+            track.WorldIndex = 1;
         }
 
-        temp.Offset = original.Offset;
-        temp.Orientation = original.Orientation;
-        temp.Blocks = new List<PieceData>(original.Blocks.Length);
+        track.Offset = original.Offset;
+        track.Orientation = original.Orientation;
+        track.Blocks = new List<PieceData>(original.Blocks.Length);
 
         for (int i = 0; i < original.Blocks.Length; i++)
         {
@@ -117,7 +117,7 @@ public class TrackConverter
                 pieceNeighbours[j] = ConvertIntToId(intPieceNeighbours[j]);
             }
 
-            temp.Blocks.Add(new PieceData()
+            track.Blocks.Add(new PieceData()
             {
                 ID = pieceId,
                 Neighbors = pieceNeighbours,
@@ -128,7 +128,7 @@ public class TrackConverter
             });
         }
 
-        return temp;
+        return track;
     }
 
     /// <summary>
@@ -237,20 +237,20 @@ public class TrackConverterNew
         existingReplacements.Clear();
         pieceCounter = 0;
 
-        JsonTrackNew temp = new JsonTrackNew();
+        JsonTrackNew jsonTrack = new JsonTrackNew();
 
-        temp.trackVersion = 1;
+        jsonTrack.trackVersion = 1;
 
-        temp.World = original.WorldIndex;
+        jsonTrack.World = original.WorldIndex;
 
-        if(temp.World == 0)
+        if(jsonTrack.World == 0)
         {
-            temp.World = 1;
+            jsonTrack.World = 1;
         }
 
-        temp.Offset = original.Offset;
-        temp.Orientation = original.Orientation;
-        temp.Blocks = new JsonTrackNew.B[original.Blocks.Count];
+        jsonTrack.Offset = original.Offset;
+        jsonTrack.Orientation = original.Orientation;
+        jsonTrack.Blocks = new JsonTrackNew.B[original.Blocks.Count];
 
         for (int i = 0; i < original.Blocks.Count; i++)
         {
@@ -270,7 +270,7 @@ public class TrackConverterNew
             // Only the z Euler angle is kept, in degrees from 0 to 360.
             float pieceRotation = original.Blocks[i].Rotation.eulerAngles.z;
 
-            temp.Blocks[i] = new JsonTrackNew.B()
+            jsonTrack.Blocks[i] = new JsonTrackNew.B()
             {
                 ID = pieceID,
                 N = pieceNeighbours,
@@ -280,23 +280,23 @@ public class TrackConverterNew
             };
         }
 
-        return temp;
+        return jsonTrack;
     }
 
     public static Track JsonTrackToTrack(JsonTrackNew original)
     {
-        Track temp = new Track();
-        temp.WorldIndex = original.World;
+        Track track = new Track();
+        track.WorldIndex = original.World;
 
         //Catchall for if the world number isn't set as it won't serialize 0 to file. So tracks will be world 1 by default
-        if (temp.WorldIndex == 0)
+        if (track.WorldIndex == 0)
         {
-            temp.WorldIndex = 1;
+            track.WorldIndex = 1;
         }
 
-        temp.Offset = original.Offset;
-        temp.Orientation = original.Orientation;
-        temp.Blocks = new List<PieceData>(original.Blocks.Length);
+        track.Offset = original.Offset;
+        track.Orientation = original.Orientation;
+        track.Blocks = new List<PieceData>(original.Blocks.Length);
 
         for (int i = 0; i < original.Blocks.Length; i++)
         {
@@ -316,7 +316,7 @@ public class TrackConverterNew
             float pieceRotation = original.Blocks[i].R;
             Quaternion pieceQuaternionRotation = Quaternion.Euler(0, 0, pieceRotation);
 
-            temp.Blocks.Add(new PieceData()
+            track.Blocks.Add(new PieceData()
             {
                 ID = pieceId,
                 Neighbors = pieceNeighbours,
@@ -327,7 +327,7 @@ public class TrackConverterNew
             });
         }
 
-        return temp;
+        return track;
     }
 
     private static int ConvertIdToInt(string neighbor)
@@ -460,15 +460,15 @@ public class Track
             yield break;
         }
 
-        Track track2 = InternalLoadTrack(json);
+        Track loadedTrack = InternalLoadTrack(json);
 
-        if(track2 == null)
+        if(loadedTrack == null)
         {
             callback(null);
             yield break;
         }
 
-        callback(track2);
+        callback(loadedTrack);
     }
 
     /// <summary>
