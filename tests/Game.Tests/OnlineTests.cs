@@ -310,13 +310,13 @@ public class OnlineTests : IDisposable
         };
     }
 
-    [Fact]
-    public void AListedGhostCanBeWatched()
+    /// <summary>Lists a three-frame ghost in the daily challenge and watches it for free from its row, as a player does.</summary>
+    void WatchAListedGhost(string id, string name)
     {
         AddObserverScenes();
         var ghost = new RecordingContainerBinary { characterId = "CH_Boy", rideId = "RI_Bike" };
         for (int i = 0; i < 3; i++) ghost.recording.Add(new RecordObjectBinary(new Vector3(i * 10f, 0f, 0f), Quaternion.identity, i));
-        AddDailyScore("rival-3", "Watched", 900f, RecordingContainerBinary.ToByteArray(ghost));
+        AddDailyScore(id, name, 900f, RecordingContainerBinary.ToByteArray(ghost));
         TSNavigationController navigation = Navigation();
         PopupReplayViewController popup = Screen<PopupReplayViewController>();
         DailyChallengeViewController view = OpenDailyChallenge(navigation);
@@ -328,6 +328,12 @@ public class OnlineTests : IDisposable
 
         Cells(table)[0].OnDownloadGhostButtonClick();
         popup.OnClickedObserveForFree();
+    }
+
+    [Fact]
+    public void AListedGhostCanBeWatched()
+    {
+        WatchAListedGhost("rival-3", "Watched");
 
         Assert.True(RunUntil(() => LevelManager.Exists && LevelManager.Instance.GhostPlayer != null && LevelManager.Instance.gameHUDViewController != null), "the observed race did not start");
         Assert.True(Singleton<GameController>.Instance.IsObserving);
@@ -342,20 +348,7 @@ public class OnlineTests : IDisposable
     [Fact]
     public void WatchingAgainFromThePauseCostsOneTicketEvenOnADoubleTap()
     {
-        AddObserverScenes();
-        var ghost = new RecordingContainerBinary { characterId = "CH_Boy", rideId = "RI_Bike" };
-        for (int i = 0; i < 3; i++) ghost.recording.Add(new RecordObjectBinary(new Vector3(i * 10f, 0f, 0f), Quaternion.identity, i));
-        AddDailyScore("rival-4", "Paused", 900f, RecordingContainerBinary.ToByteArray(ghost));
-        TSNavigationController navigation = Navigation();
-        PopupReplayViewController popup = Screen<PopupReplayViewController>();
-        DailyChallengeViewController view = OpenDailyChallenge(navigation);
-        Host.SetField(view, "replayPopupViewController", popup);
-        Host.SetField(view, "nostatsReplayPopupViewController", popup);
-        Component table = (Component)Get(view, "dailychallengeTableviewHandler");
-        RunUntil(() => ListedNames(table).Count > 0);
-        EngineLoop.Run(40);
-        Cells(table)[0].OnDownloadGhostButtonClick();
-        popup.OnClickedObserveForFree();
+        WatchAListedGhost("rival-4", "Paused");
         Assert.True(RunUntil(() => LevelManager.Exists && LevelManager.Instance.gameHUDViewController != null && LevelManager.Instance.GameState == GameState.Playing), "the observed race did not start playing");
 
         LevelManager.Instance.ShowPause();

@@ -76,6 +76,23 @@ public class StoreAndRewardTests
         return component;
     }
 
+    /// <summary>The chest screen with what its scene gives it: the five chest containers and the four reward views.</summary>
+    static ChestRewardViewController ChestScreen(Action<ChestRewardViewController> set = null, bool active = true)
+    {
+        return Make<ChestRewardViewController>(c =>
+        {
+            foreach (string sprites in new[] { "time", "race", "bronze", "silver", "gold" })
+            {
+                Host.SetField(c, sprites, Make<ChestContainerObject>(o => o.buttonChest = new GameObject("Chest").AddComponent<ButtonColliderUtil>()));
+            }
+            foreach (string view in new[] { "rewardViewOne", "rewardViewTwo", "rewardViewThree", "rewardViewFour" })
+            {
+                Host.SetField(c, view, Make<ChestRewardView>());
+            }
+            if (set != null) set(c);
+        }, active);
+    }
+
     static void Wire(object target, Transform holder)
     {
         for (Type type = target.GetType(); type != null && type.Assembly == typeof(RewardManager).Assembly; type = type.BaseType)
@@ -450,17 +467,7 @@ public class StoreAndRewardTests
     {
         RewardManager rewards = StartGame();
         TSNavigationController navigation = Make<TSNavigationController>(n => n.rootViewController = Make<TSViewController>());
-        ChestRewardViewController chest = Make<ChestRewardViewController>(c =>
-        {
-            foreach (string sprites in new[] { "time", "race", "bronze", "silver", "gold" })
-            {
-                Host.SetField(c, sprites, Make<ChestContainerObject>(o => o.buttonChest = new GameObject("Chest").AddComponent<ButtonColliderUtil>()));
-            }
-            foreach (string view in new[] { "rewardViewOne", "rewardViewTwo", "rewardViewThree", "rewardViewFour" })
-            {
-                Host.SetField(c, view, Make<ChestRewardView>());
-            }
-        });
+        ChestRewardViewController chest = ChestScreen();
         Host.SetField(rewards, "navigationController", navigation);
         Host.SetField(rewards, "chestRewardViewController", chest);
         TestGame.RunFrames(1);
@@ -487,16 +494,8 @@ public class StoreAndRewardTests
         TSNavigationController navigation = Make<TSNavigationController>(n => n.rootViewController = Make<TSViewController>());
         GameObject doubleButton = new GameObject("DoubleRewards");
         TSEffectsGroup doubleFadeIn = Make<TSEffectsGroup>();
-        ChestRewardViewController chest = Make<ChestRewardViewController>(c =>
+        ChestRewardViewController chest = ChestScreen(c =>
         {
-            foreach (string sprites in new[] { "time", "race", "bronze", "silver", "gold" })
-            {
-                Host.SetField(c, sprites, Make<ChestContainerObject>(o => o.buttonChest = new GameObject("Chest").AddComponent<ButtonColliderUtil>()));
-            }
-            foreach (string view in new[] { "rewardViewOne", "rewardViewTwo", "rewardViewThree", "rewardViewFour" })
-            {
-                Host.SetField(c, view, Make<ChestRewardView>());
-            }
             Host.SetField(c, "buttonDoubleRewards", doubleButton);
             Host.SetField(c, "doubleRewardsFadeInEffect", doubleFadeIn);
         }, false);
