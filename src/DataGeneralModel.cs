@@ -97,7 +97,7 @@ public class DataGeneralModel
 			while (i < rewards.Count)
 			{
 				// The magic key is replaced by one reward per available character, appended at the
-				// end; the index skips that many entries.
+				// end; the entry that follows the key moves up to the index, so the index stays.
 				if (rewards[i].rewardValue == "CH_ALL")
 				{
 					rewards.RemoveAt(i);
@@ -109,9 +109,6 @@ public class DataGeneralModel
 							rewards.Add(new SingleReward("character", dataCharacter.identifier));
 						}
 					}
-					// Since the additions go to the end, skipping by their count can pass over
-					// unchecked entries that followed the removed key.
-					i += this.DataSheet.Characters.AvailableCharacters.Count;
 				}
 				else if (rewards[i].rewardValue == "RI_ALL")
 				{
@@ -124,7 +121,6 @@ public class DataGeneralModel
 							rewards.Add(new SingleReward("ride", dataRide.identifier));
 						}
 					}
-					i += this.DataSheet.Rides.AvailableRides.Count;
 				}
 				else
 				{
@@ -179,7 +175,7 @@ public class DataGeneralModel
 		if (levelType == GameMode.Normal)
 		{
 			// Only Normal and UserCreated get a requirement array; any other mode leaves it null
-			// and throws on Length.
+			// and earns no stars.
 			requirements = this.DataSheet.Levels.GetStarScoreRequirements(this.PlayerData.selectedLevelIndex);
 		}
 		if (levelType == GameMode.UserCreated)
@@ -187,7 +183,7 @@ public class DataGeneralModel
 			requirements = this.DataSheet.Settings.GetUCLStarRequirements();
 		}
 		int stars;
-		for (stars = 0; stars < requirements.Length; stars++)
+		for (stars = 0; requirements != null && stars < requirements.Length; stars++)
 		{
 			if (!this.CheckStarAwarded(levelType, value, requirements[stars]))
 			{
