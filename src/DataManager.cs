@@ -772,7 +772,7 @@ public class DataManager : Singleton<DataManager>
 
 					if (onlineRequestPlayerDataDownloadCallback != null)
 					{
-						onlineRequestPlayerDataDownloadCallback(PlayerData);
+						onlineRequestPlayerDataDownloadCallback(success ? PlayerData : null);
 					}
 					onlineRequestPlayerDataDownloadCallback = null;
 				});
@@ -786,7 +786,7 @@ public class DataManager : Singleton<DataManager>
 
 				if (onlineRequestPlayerDataDownloadCallback != null)
 				{
-					onlineRequestPlayerDataDownloadCallback(PlayerData);
+					onlineRequestPlayerDataDownloadCallback(success ? PlayerData : null);
 				}
 				onlineRequestPlayerDataDownloadCallback = null;
 			});

@@ -340,7 +340,7 @@ public class GameController : Singleton<GameController>
             {
                 if (callback != null)
                 {
-                    callback(true);
+                    callback(result != null);
                 }
             });
         }
