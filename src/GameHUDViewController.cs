@@ -235,12 +235,11 @@ public sealed class GameHUDViewController : TSViewController
 
         LevelManager.Instance.gameHUDViewController = this;
 
-        UpdateVisuals();
-
-        // The powerup visuals read PlayerData, so this waits frame by frame until it is loaded.
-        // UpdateVisuals above already dereferences it.
+        // The visuals read PlayerData, so this waits frame by frame until it is loaded.
         while (PlayerData == null)
             yield return null;
+
+        UpdateVisuals();
 
         UpdatePowerupVisuals();
     }

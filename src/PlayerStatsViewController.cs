@@ -85,12 +85,13 @@ public class PlayerStatsViewController : TSViewController
 		// view.
 		PlayerExperienceModel.onUserLevelDataUpdated += UpdateUserLevelValues;
 		PlayerCurrencyModel.onUserCurrencyDataUpdated += UpdateUserCurrencyDataValues;
-		UnityIAP.OnVIPSubscriptionUpdated += PlayerData.Experience.RaiseUpdateUserLevelEventManually;
 
 		while (DataSheet == null || PlayerData == null)
 		{
 			yield return null;
 		}
+
+		UnityIAP.OnVIPSubscriptionUpdated += PlayerData.Experience.RaiseUpdateUserLevelEventManually;
 
 		// Forces both models to push current values so the texts fill in without waiting for a
 		// real change.
