@@ -198,6 +198,10 @@ public class PlayerData
 
         finalData.activeControlType = primary.activeControlType;
 
+        // The selected powerup and its count below go into the merged Powerups, so the merge
+        // comes first.
+        finalData.Powerups = PlayerPowerupModel.Merge(primary.Powerups, secondary.Powerups);
+
         // Primary's selected powerup wins if it has one. Otherwise secondary's is used, even if
         // that is empty too.
         bool hasPrimaryPowerup = !string.IsNullOrEmpty(primary.selectedPowerupIdentifier);
@@ -227,8 +231,7 @@ public class PlayerData
             finalData.previousRandomPowerupIdentifier = secondary.previousRandomPowerupIdentifier;
 
 
-        // The sub-models are merged after the powerup step above, so nothing here depends on that
-        // step's stock.
+        // The other sub-models do not depend on the powerup step above.
         finalData.TryOuts = PlayerTryOutModel.Merge(primary.TryOuts, secondary.TryOuts);
 
         finalData.CharacterSkinSelections = PlayerSkinSelectionModel.Merge(
@@ -299,10 +302,6 @@ public class PlayerData
         finalData.FreeStatUpgrades = PlayerFreeUpgradeModel.Merge(primary.FreeStatUpgrades, secondary.FreeStatUpgrades);
 
         finalData.Chests = PlayerChestDataModel.Merge(primary.Chests, secondary.Chests);
-
-        // This replaces finalData.Powerups with a new merged model, so the count added above is
-        // lost from the result. Only the two inputs' Powerups reach the merged record.
-        finalData.Powerups = PlayerPowerupModel.Merge(primary.Powerups, secondary.Powerups);
 
         // Tickets are capped only after both Currencies and Experience are merged. For example, 12
         // merged tickets with a cap of 10 end up as 10. The event is raised by hand because the
