@@ -106,6 +106,7 @@ public class TrackManager : SingleSceneSingleton<TrackManager>
         for (int i = Piece.Blocks.Count - 1; i >= 0; i--)
         {
             if (Piece.Blocks[i].Persistent) continue;
+            tracks[0].RemovePiece(Piece.Blocks[i]);
             GameObject.Destroy(Piece.Blocks[i].gameObject);
         }
         Manipulator.Instance.Hide();
@@ -472,8 +473,9 @@ public class TrackManager : SingleSceneSingleton<TrackManager>
             {
                 newTrackIndex = UnityEngine.Random.Range(0, tracks.Count);
 
-                // A rejected pick draws again without advancing the counter.
-                if (lastUsedTrackIndexes.Contains(newTrackIndex))
+                // A rejected pick draws again without advancing the counter. When the queue holds
+                // every track, no pick is rejected.
+                if (lastUsedTrackIndexes.Count < tracks.Count && lastUsedTrackIndexes.Contains(newTrackIndex))
                     continue;
 
                 // A rolling window: the oldest index leaves and the new pick enters, so the queue
@@ -673,14 +675,14 @@ public class TrackManager : SingleSceneSingleton<TrackManager>
     }
 
     /// <summary>
-    /// Names sort as strings and the last one is incremented. For example, a last name of "local_4"
-    /// gives "local_5". With no local tracks, "local_0" is assumed and "local_1" is returned. An
-    /// unparsable suffix gives "local_0".
+    /// Names sort by length, then as strings, so "local_10" comes after "local_9", and the last one
+    /// is incremented. For example, a last name of "local_4" gives "local_5". With no local tracks,
+    /// "local_0" is assumed and "local_1" is returned. An unparsable suffix gives "local_0".
     /// </summary>
     string GetNewLocalTrackName()
     {
         List<string> localTrackNames = Track.GetAllLocalTrackNames();
-        localTrackNames.Sort();
+        localTrackNames.Sort((a, b) => a.Length != b.Length ? a.Length.CompareTo(b.Length) : string.CompareOrdinal(a, b));
         if (localTrackNames.Count == 0)
         {
             localTrackNames.Add("local_0");
