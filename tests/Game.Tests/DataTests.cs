@@ -172,6 +172,20 @@ public class DataTests
     }
 
     [Fact]
+    public void CloudSaveReportsAFailureWhenTheServerCannotBeReached()
+    {
+        LoadPlayedPlayer();
+        Player.LoginToken = "token-3";
+        Application.internetReachability = NetworkReachability.NotReachable;
+        bool? result = null;
+
+        Singleton<GameController>.Instance.SavePlayerData(true, ok => result = ok);
+        Assert.True(RunUntil(() => result.HasValue));
+
+        Assert.False(result.Value);
+    }
+
+    [Fact]
     public void ANewerSheetOnTheServerIsDownloadedAndReplacesTheSheetInMemoryAndOnDisk()
     {
         WithServer(server =>
@@ -384,6 +398,9 @@ public class DataTests
         server.Currencies.currencyData.ticketAmount = 40;
         server.Experience.data.experience = 90;
         server.CharacterUnlocks.UnlockCharacter("CH_Girl", "test", "Menu");
+        local.selectedPowerupIdentifier = "PU_Shield";
+        local.selectedPowerupCount = 2;
+        server.Powerups.AddPowerupCount("PU_Shield", 3, "test", "Menu", false, false);
 
         PlayerData merged = PlayerData.Merge(local, server);
 
@@ -393,5 +410,20 @@ public class DataTests
         Assert.Equal(120, merged.Experience.data.experience);
         Assert.True(merged.CharacterUnlocks.HasUnlocked("CH_Boy"));
         Assert.True(merged.CharacterUnlocks.HasUnlocked("CH_Girl"));
+        Assert.Equal(5, merged.Powerups.GetSelectedPowerupCount()); // the selected powerup's count joins the merged stock
+    }
+
+    [Fact]
+    public void AnExpandedRewardListReplacesEachMagicKeyWithEveryCharacterOrRide()
+    {
+        TestGame.Reset();
+        TestGame.LoadData();
+        ParsedDataSheet sheet = GameController.DataSheet;
+        sheet.General.collection.Add(new DataGeneral { identifier = "pack_everything", rewardData = new DataReward { otherPrizes = "CH_ALL, RI_ALL" } });
+
+        var rewards = sheet.General.GetSingleRewardCollectionById("pack_everything", true);
+
+        Assert.DoesNotContain(rewards, reward => reward.rewardValue == "RI_ALL");
+        Assert.Equal(sheet.Characters.AvailableCharacters.Count + sheet.Rides.AvailableRides.Count, rewards.Count);
     }
 }

@@ -493,6 +493,21 @@ public class GameplayTests
     }
 
     [Fact]
+    public void AnEndlessSceneOpenedOnItsOwnThreeTracksFillsItsPool()
+    {
+        Prepare();
+        Singleton<GameController>.Instance.InitializeMultiplayerGameMode();
+        SceneManager.SceneBuilders["GameEndless"] = scene =>
+        {
+            BuildGameScene(scene);
+            UnityEngine.Object.FindObjectOfType<LevelManager>().TrackNames = new[] { "Endless_1", "Endless_2", "Endless_3" };
+        };
+        TSSceneManager.LoadScene("GameEndless");
+        Assert.True(EngineLoop.RunUntil(() => TrackManager.Exists && TrackManager.Instance.EndlessPool != null, 2000), "the pool was not filled");
+        Assert.All(TrackManager.Instance.EndlessPool, track => Assert.InRange(track, 0, 2));
+    }
+
+    [Fact]
     public void ANormalRaceSpawnsTheLevelsShippedGhostAndPlaysItAlongTheTrack()
     {
         Prepare();
@@ -539,6 +554,41 @@ public class GameplayTests
         return track;
     }
 
+    /// <summary>The level editor scene with its camera, bounds and manipulator, opened from the user-made mode on world 1.</summary>
+    static LevelEditorViewController OpenEditor()
+    {
+        Prepare();
+        SceneManager.SceneBuilders["LevelEditor"] = scene =>
+        {
+            BuildGameScene(scene);
+            UnityEngine.Object.FindObjectOfType<LevelManager>().IsLevelEditor = true;
+            new GameObject("EditorCamera").AddComponent<LevelEditorCamera>();
+            new GameObject("EditorBounds").AddComponent<LevelEditorBounds>();
+            new GameObject("Manipulator").AddComponent<Manipulator>();
+        };
+        SceneManager.SceneBuilders["IngameGUI_UserCreated"] = BuildIngameGUI;
+        Data.selectedWorldIndex = 1;
+        Singleton<GameController>.Instance.InitializeUserCreatedGameMode();
+        Singleton<GameController>.Instance.LoadGameEditorScene();
+        Assert.True(EngineLoop.RunUntil(() => LevelManager.Exists && Level.gameHUDViewController != null && Top is LevelEditorViewController, 2000), "editor not shown");
+        return (LevelEditorViewController)Top;
+    }
+
+    [Fact]
+    public void ANewTrackIsSavedUnderTheNumberAfterTheHighestLocalTrack()
+    {
+        LevelEditorViewController editor = OpenEditor();
+        string tracks = Path.Combine(TestGame.Persistent, "Tracks");
+        Directory.CreateDirectory(tracks);
+        File.WriteAllText(Path.Combine(tracks, "local_9.json"), "nine");
+        File.WriteAllText(Path.Combine(tracks, "local_10.json"), "ten");
+
+        editor.OnSaveButtonClick();
+
+        Assert.True(File.Exists(Path.Combine(tracks, "local_11.json")));
+        Assert.Equal("ten", File.ReadAllText(Path.Combine(tracks, "local_10.json")));
+    }
+
     [Fact]
     public void ABuiltTrackIsSavedLoadsBackAndIsSharedAndRated()
     {
@@ -553,22 +603,7 @@ public class GameplayTests
         Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
         try
         {
-            Prepare();
-            SceneManager.SceneBuilders["LevelEditor"] = scene =>
-            {
-                BuildGameScene(scene);
-                UnityEngine.Object.FindObjectOfType<LevelManager>().IsLevelEditor = true;
-                new GameObject("EditorCamera").AddComponent<LevelEditorCamera>();
-                new GameObject("EditorBounds").AddComponent<LevelEditorBounds>();
-                new GameObject("Manipulator").AddComponent<Manipulator>();
-            };
-            SceneManager.SceneBuilders["IngameGUI_UserCreated"] = BuildIngameGUI;
-            Data.selectedWorldIndex = 1;
-            Singleton<GameController>.Instance.InitializeUserCreatedGameMode();
-            Singleton<GameController>.Instance.LoadGameEditorScene();
-            Assert.True(EngineLoop.RunUntil(() => LevelManager.Exists && Level.gameHUDViewController != null && Top is LevelEditorViewController, 2000), "editor not shown");
-
-            LevelEditorViewController editor = (LevelEditorViewController)Top;
+            LevelEditorViewController editor = OpenEditor();
             editor.OnPieceCellClicked(new TrackPieceViewData(TRResources.Load<Piece>("Track Data/Pieces/Coin"), 5));
             editor.OnSaveButtonClick();
             Assert.True(File.Exists(Path.Combine(TestGame.Persistent, "Tracks", "local_1.json")));
